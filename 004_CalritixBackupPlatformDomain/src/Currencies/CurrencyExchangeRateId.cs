@@ -1,0 +1,11 @@
+namespace Calritix.Backup.Platform.Domain.Currencies;
+
+public readonly record struct CurrencyExchangeRateId(Guid Value)
+{
+    public static CurrencyExchangeRateId New() => new(Guid.NewGuid());
+
+    /// <summary>
+    /// Returns the bare Guid text, without the record's type name.
+    /// </summary>
+    public override string ToString() => Value.ToString();
+}

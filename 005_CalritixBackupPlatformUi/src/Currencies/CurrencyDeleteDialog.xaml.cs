@@ -1,0 +1,18 @@
+using System.Windows;
+using Syncfusion.Windows.Shared;
+
+namespace Calritix.Backup.Platform.Ui.Currencies;
+
+public partial class CurrencyDeleteDialog : ChromelessWindow
+{
+    public CurrencyDeleteDialog(CurrencyDeleteViewModel viewModel)
+    {
+        InitializeComponent();
+        DataContext = viewModel;
+    }
+
+    /// <summary>
+    /// Confirming needs no checks and makes ShowDialog return true to the caller.
+    /// </summary>
+    private void OnConfirmClick(object sender, RoutedEventArgs e) => DialogResult = true;
+}

@@ -1,0 +1,28 @@
+using System.Windows;
+using Syncfusion.Windows.Shared;
+
+namespace Calritix.Backup.Platform.Ui.Currencies;
+
+public partial class CurrencyEditDialog : ChromelessWindow
+{
+    private readonly CurrencyEditViewModel viewModel;
+
+    public CurrencyEditDialog(CurrencyEditViewModel viewModel)
+    {
+        this.viewModel = viewModel;
+        InitializeComponent();
+        DataContext = viewModel;
+    }
+
+    private void OnConfirmClick(object sender, RoutedEventArgs e)
+    {
+        // An invalid form keeps the window open. The view model has already set the message to
+        // show.
+        if (!viewModel.Validate())
+        {
+            return;
+        }
+
+        DialogResult = true;
+    }
+}

@@ -1,0 +1,10 @@
+namespace Calritix.Backup.Platform.Ui.Models;
+
+public sealed record RegionOption(Guid RegionId, string Name)
+{
+    /// <summary>
+    /// Returning Name lets WPF lists show the region without a template.
+    /// </summary>
+    public override string ToString()
+        => Name;
+}

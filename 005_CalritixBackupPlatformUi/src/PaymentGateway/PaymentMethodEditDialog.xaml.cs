@@ -1,0 +1,25 @@
+using System.Windows;
+using Syncfusion.Windows.Shared;
+
+namespace Calritix.Backup.Platform.Ui.PaymentGateway;
+
+public partial class PaymentMethodEditDialog : ChromelessWindow
+{
+    private readonly PaymentMethodEditViewModel viewModel;
+
+    public PaymentMethodEditDialog(PaymentMethodEditViewModel viewModel)
+    {
+        InitializeComponent();
+        DataContext = viewModel;
+        this.viewModel = viewModel;
+    }
+
+    private void OnConfirmClick(object sender, RoutedEventArgs e)
+    {
+        // Closing is blocked while the IBAN is invalid, so a rejected number is never returned.
+        if (!viewModel.Validate())
+            return;
+
+        DialogResult = true;
+    }
+}

@@ -1,0 +1,20 @@
+using System.Windows;
+using Syncfusion.Windows.Shared;
+
+namespace Calritix.Backup.Platform.Ui.StorageMigrations;
+
+public partial class StorageMigrationScheduleDialog : ChromelessWindow
+{
+    public StorageMigrationScheduleDialog(StorageMigrationScheduleViewModel viewModel)
+    {
+        InitializeComponent();
+        // The caller reads its choices back from the same view model instance after ShowDialog.
+        DataContext = viewModel;
+    }
+
+    private void OnConfirmClick(object sender, RoutedEventArgs e)
+    {
+        // Confirming does not revalidate here; the caller should check IsValid first.
+        DialogResult = true;
+    }
+}

@@ -1,0 +1,29 @@
+using Calritix.Platform.Common.Mvvm;
+
+namespace Calritix.Backup.Platform.Ui.Tenants;
+
+public sealed class TenantHardDeleteViewModel : ViewModelBase
+{
+    public string Title { get; set; } = string.Empty;
+    public string HeaderText => $"'{Title}' kiracısını KALICI olarak silmek üzeresiniz";
+
+    private string? confirmationText;
+
+    public string? ConfirmationText
+    {
+        get => confirmationText;
+        set
+        {
+            if (SetProperty(ref confirmationText, value))
+            {
+                OnPropertyChanged(nameof(IsConfirmed));
+            }
+        }
+    }
+
+    /// <summary>
+    /// Ordinal comparison after trimming ignores surrounding spaces, but case must match exactly,
+    /// so "acme" does not confirm "Acme".
+    /// </summary>
+    public bool IsConfirmed => string.Equals(ConfirmationText?.Trim(), Title, StringComparison.Ordinal);
+}

@@ -1,0 +1,17 @@
+using Calritix.Backup.Shared.Backup;
+
+namespace Calritix.Backup.Application.Backup;
+
+/// <summary>
+/// One backup file to upload. By default it is a data file with no parent run and no checksum.
+/// </summary>
+public sealed record BackupArtifact(
+    string FilePath,
+    string FileName,
+    long SizeBytes,
+    DateTimeOffset CreatedAt,
+    string SourceDisplayName,
+    string SourceProvider,
+    FileBackupArtifactKind ArtifactKind = FileBackupArtifactKind.Data,
+    string? ParentRunId = null,
+    string? Sha256Checksum = null);

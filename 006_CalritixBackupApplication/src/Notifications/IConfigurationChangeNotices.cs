@@ -1,0 +1,23 @@
+namespace Calritix.Backup.Application.Notifications;
+
+/// <summary>Ayar değişikliği bildiriminin kapsamı.</summary>
+public enum ConfigurationEntityKind
+{
+    /// <summary>İş tanımı.</summary>
+    BackupJob,
+    /// <summary>Varsayılan sunucu tanımı.</summary>
+    Defaults,
+}
+
+/// <summary>Ayar değişikliğinin işlem tipi.</summary>
+public enum ConfigurationChangeKind { Created, SqlServerInstallationCompleted, Updated, Deleted }
+
+/// <summary>Bildirim metninde bir alan değişikliği. Eskisi bilinmiyorsa
+/// <see cref="OldValue"/> null.</summary>
+public sealed record ConfigurationFieldChange(string FieldLabel, string? OldValue, string NewValue);
+
+/// <summary>Bildirim gövdesi: hangi kapsamda (<see cref="EntityKind"/>) hangi işlem (<see cref="ChangeKind"/>)
+/// ve değişen alanlar.</summary>
+public sealed record ConfigurationChangeNotice(
+    ConfigurationEntityKind EntityKind, ConfigurationChangeKind ChangeKind,
+    string EntityName, IReadOnlyList<ConfigurationFieldChange> FieldChanges);

@@ -1,0 +1,6 @@
+namespace Calritix.Backup.Application.Platform;
+
+public interface IPlatformAuthClient
+{
+    Task<PlatformAuthSession> SignInAsync(PlatformSignInRequest request, CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,6 @@
+namespace Calritix.Backup.Application.Platform;
+
+public interface IPlatformHealthClient
+{
+    Task<PlatformHealthStatus> CheckAsync(CancellationToken cancellationToken = default);
+}
