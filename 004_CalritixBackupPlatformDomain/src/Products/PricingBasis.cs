@@ -10,5 +10,10 @@ public enum PricingBasis
     /// changes stored values.
     /// </summary>
     StorageBased,  // Storage-Based
-    UserBased     // User/Seat-Based
+    UserBased,    // User/Seat-Based
+
+    /// <summary>
+    /// Legacy remnant that SeatLimitPolicy still recognises; last so stored values do not shift.
+    /// </summary>
+    None
 }

@@ -23,7 +23,7 @@ public sealed class ProductPrice : Entity<ProductPriceId>
         : base(id)
     {
         // Price kayitlarinda BillingCycle OneTime olamaz.
-        if (billingCycle == BillingCycle.OneTime)
+        if (billingCycle == Subscriptions.BillingCycle.OneTime)
             throw new DomainException("Fiyat kaydında BillingCycle sadece Monthly ya da Yearly olabilir.");
         // Zero passes, so a VAT-exempt price uses 0.
         if (vatRatePercent < 0m)
@@ -114,7 +114,7 @@ public sealed class ProductPrice : Entity<ProductPriceId>
 
         // Same rules as the constructor. They run before any assignment, so a rejected update
         // leaves the price unchanged.
-        if (billingCycle == BillingCycle.OneTime)
+        if (billingCycle == Subscriptions.BillingCycle.OneTime)
             throw new DomainException("Fiyat kaydında BillingCycle sadece Monthly ya da Yearly olabilir.");
         if (vatRatePercent < 0m)
             throw new DomainException("KDV oranı negatif olamaz.");

@@ -27,7 +27,7 @@ public static class StorageQuotaEvaluator
         // Same mapping as the seat check. Block rejects any overage, and unknown policies warn.
         return policy switch
         {
-            StorageQuotaPolicy.AlertOnly => StorageQuotaStatus.OverQuotaWarning,
+            StorageQuotaPolicy.Warn => StorageQuotaStatus.OverQuotaWarning,
             StorageQuotaPolicy.Block => StorageQuotaStatus.OverQuotaBlocked,
             _ => StorageQuotaStatus.OverQuotaWarning,
         };

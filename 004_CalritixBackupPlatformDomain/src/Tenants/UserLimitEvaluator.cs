@@ -27,7 +27,7 @@ public static class UserLimitEvaluator
         // warning.
         return policy switch
         {
-            UserLimitPolicy.AlertOnly => UserLimitStatus.OverLimitWarning,
+            UserLimitPolicy.Warn => UserLimitStatus.OverLimitWarning,
             UserLimitPolicy.Block => UserLimitStatus.OverLimitBlocked,
             _ => UserLimitStatus.OverLimitWarning,
         };
