@@ -361,11 +361,11 @@ public sealed class ActivationRequest : Entity<ActivationRequestId>
             throw new DomainException($"Activation request with status '{Status}' cannot be approved.");
         }
 
+        ApprovedByPlatformUserId = Guard.NotEmpty(approvedByPlatformUserId, nameof(approvedByPlatformUserId));
         Status = ActivationRequestStatus.AwaitingClientOtp;
         // A blank note is stored as null and any other note is trimmed. Approve and Reject do the
         // same.
         ApprovalNote = string.IsNullOrWhiteSpace(note) ? null : note.Trim();
-        ApprovedByPlatformUserId = Guard.NotEmpty(approvedByPlatformUserId, nameof(approvedByPlatformUserId));
         DecidedAtUtc = decidedAtUtc;
         PendingOtpChallengeId = otpChallengeId;
     }
@@ -391,10 +391,10 @@ public sealed class ActivationRequest : Entity<ActivationRequestId>
             throw new DomainException($"Activation request with status '{Status}' cannot be approved.");
         }
 
+        ApprovedByPlatformUserId = Guard.NotEmpty(approvedByPlatformUserId, nameof(approvedByPlatformUserId));
         TenantId = tenantId;
         Status = ActivationRequestStatus.Approved;
         ApprovalNote = string.IsNullOrWhiteSpace(note) ? null : note.Trim();
-        ApprovedByPlatformUserId = Guard.NotEmpty(approvedByPlatformUserId, nameof(approvedByPlatformUserId));
         DecidedAtUtc = decidedAtUtc;
     }
 
@@ -408,9 +408,9 @@ public sealed class ActivationRequest : Entity<ActivationRequestId>
             throw new DomainException($"Activation request with status '{Status}' cannot be rejected.");
         }
 
+        ApprovedByPlatformUserId = Guard.NotEmpty(approvedByPlatformUserId, nameof(approvedByPlatformUserId));
         Status = ActivationRequestStatus.Rejected;
         ApprovalNote = string.IsNullOrWhiteSpace(note) ? null : note.Trim();
-        ApprovedByPlatformUserId = Guard.NotEmpty(approvedByPlatformUserId, nameof(approvedByPlatformUserId));
         DecidedAtUtc = decidedAtUtc;
     }
 

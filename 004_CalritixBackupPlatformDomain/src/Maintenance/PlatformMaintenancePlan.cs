@@ -108,8 +108,8 @@ public sealed class PlatformMaintenancePlan : Entity<PlatformMaintenancePlanId>
             throw new DomainException("Bu bakım planı zaten iptal edilmiş.");
         }
 
-        IsCancelled = true;
         CancelledByPlatformUserId = Guard.NotEmpty(cancelledByPlatformUserId, nameof(cancelledByPlatformUserId));
+        IsCancelled = true;
         CancelledAtUtc = cancelledAtUtc;
     }
 

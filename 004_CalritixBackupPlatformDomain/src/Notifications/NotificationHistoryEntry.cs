@@ -64,8 +64,8 @@ public sealed class NotificationHistoryEntry : Entity<NotificationHistoryEntryId
     /// </summary>
     public void MarkFailed(string reason)
     {
-        Status = NotificationDeliveryStatus.Failed;
         FailureReason = Guard.NotEmpty(reason, nameof(reason));
+        Status = NotificationDeliveryStatus.Failed;
     }
 }
 

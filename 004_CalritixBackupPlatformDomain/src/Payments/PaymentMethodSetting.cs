@@ -54,9 +54,9 @@ public sealed class PaymentMethodSetting : Entity<PaymentMethodSettingId>
     /// </summary>
     public void Update(bool isEnabledForSelfService, string? instructionsText, string? ibanNumber)
     {
+        IbanNumber = string.IsNullOrWhiteSpace(ibanNumber) ? null : ValidateIbanNumber(ibanNumber);
         IsEnabledForSelfService = isEnabledForSelfService;
         InstructionsText = string.IsNullOrWhiteSpace(instructionsText) ? null : instructionsText.Trim();
-        IbanNumber = string.IsNullOrWhiteSpace(ibanNumber) ? null : ValidateIbanNumber(ibanNumber);
     }
 
     /// <summary>

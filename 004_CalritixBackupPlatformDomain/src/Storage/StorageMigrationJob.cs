@@ -137,8 +137,8 @@ public sealed class StorageMigrationJob : Entity<StorageMigrationJobId>
     public void Cancel(Guid cancelledByPlatformUserId, DateTimeOffset cancelledAtUtc)
     {
         EnsureStatus(StorageMigrationStatus.Scheduled, nameof(Cancel));
-        Status = StorageMigrationStatus.Cancelled;
         CancelledByPlatformUserId = Guard.NotEmpty(cancelledByPlatformUserId, nameof(cancelledByPlatformUserId));
+        Status = StorageMigrationStatus.Cancelled;
         FinishedAtUtc = cancelledAtUtc;
     }
 

@@ -354,7 +354,7 @@ public sealed class TenantApplicationSubscription : Entity<TenantApplicationSubs
 
     /// <summary>
     /// Moves any non-cancelled status to Active, including Expired and Paused, and replaces both
-    /// dates.
+    /// dates. Like Resume, it clears the pause origin and reason.
     /// </summary>
     public void Renew(DateTimeOffset newEndDate, DateTimeOffset? newRenewalDate)
     {
@@ -364,6 +364,8 @@ public sealed class TenantApplicationSubscription : Entity<TenantApplicationSubs
         }
 
         Status = SubscriptionStatus.Active;
+        PausedByPlatform = false;
+        PauseReason = null;
         EndDate = newEndDate;
         RenewalDate = newRenewalDate;
     }

@@ -252,8 +252,8 @@ public sealed class Tenant : Entity<TenantId>
     /// </summary>
     public void ChangeLegalIdentity(TenantEntityType entityType, string taxOrNationalId, string? taxOffice)
     {
-        EntityType = entityType;
         TaxOrNationalId = ValidateTaxOrNationalId(Guard.NotEmpty(taxOrNationalId, nameof(taxOrNationalId)), entityType);
+        EntityType = entityType;
         TaxOffice = string.IsNullOrWhiteSpace(taxOffice) ? null : taxOffice.Trim();
     }
 
