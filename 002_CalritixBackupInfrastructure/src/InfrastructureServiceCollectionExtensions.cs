@@ -183,11 +183,11 @@ public static class InfrastructureServiceCollectionExtensions
             sp.GetRequiredService<IProvisioningSettingsReader>(),
             sp.GetRequiredService<IResumableUploadState>()));
         services.AddSingleton<IStorageProvider>(sp => new S3CompatibleStorageProvider(
-            StorageProviderKind.BackblazeB2Compatible,
+            StorageProviderKind.BackblazeB2,
             sp.GetRequiredService<IProvisioningSettingsReader>(),
             sp.GetRequiredService<IResumableUploadState>()));
         services.AddSingleton<IStorageProvider>(sp => new S3CompatibleStorageProvider(
-            StorageProviderKind.S3Compatible,
+            StorageProviderKind.CalritixMinio,
             sp.GetRequiredService<IProvisioningSettingsReader>(),
             sp.GetRequiredService<IResumableUploadState>()));
         services.AddSingleton<IStorageProvider, AzureBlobStorageProvider>();
@@ -195,7 +195,7 @@ public static class InfrastructureServiceCollectionExtensions
         // OneDrive for Business and SharePoint Online share one provider type, told apart only by
         // the kind passed in.
         services.AddSingleton<IStorageProvider>(sp => new OneDriveStorageProvider(
-            StorageProviderKind.OneDriveForBusiness,
+            StorageProviderKind.OneDriveBusiness,
             sp.GetRequiredService<IResumableUploadState>()));
         services.AddSingleton<IStorageProvider>(sp => new OneDriveStorageProvider(
             StorageProviderKind.SharePointOnline,

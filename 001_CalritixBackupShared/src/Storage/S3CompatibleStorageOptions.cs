@@ -6,19 +6,22 @@ namespace Calritix.Backup.Shared.Storage;
 /// </summary>
 public sealed class S3CompatibleStorageOptions
 {
-    public string EndpointUrl { get; set; } = string.Empty;
+    public string ServiceUrl { get; set; } = string.Empty;
 
     public string Region { get; set; } = string.Empty;
 
     public string BucketName { get; set; } = string.Empty;
 
-    public string AccessKey { get; set; } = string.Empty;
+    /// <summary>Key prefix inside the bucket; empty means the bucket root.</summary>
+    public string Prefix { get; set; } = string.Empty;
 
-    public string SecretKey { get; set; } = string.Empty;
+    public string AccessKeyId { get; set; } = string.Empty;
 
-    public bool UseHttps { get; set; } = true;
+    public string SecretAccessKey { get; set; } = string.Empty;
 
-    public bool UsePathStyle { get; set; } = true;
+    public bool UseSsl { get; set; } = true;
+
+    public bool ForcePathStyle { get; set; } = true;
 
     public StorageImmutabilityMode ImmutabilityMode { get; set; } =
         StorageImmutabilityMode.ComplianceObjectLock;

@@ -93,7 +93,7 @@ public sealed class LocalFileSystemStorageProvider(IResumableUploadState resumab
 
         // Protection is applied only after a successful upload; with mode None the file stays
         // writable so it can be overwritten or deleted later.
-        if (uploadResult.Succeeded && request.Target.LocalFileSystem.ImmutabilityMode != StorageImmutabilityMode.None)
+        if (uploadResult.Succeeded && request.Target.LocalFileSystem.ImmutabilityMode != StorageImmutabilityMode.Disabled)
         {
             var warning = LocalWriteProtectionApplier.Apply(destinationPath, request.Target.LocalFileSystem.ImmutabilityMode);
             if (warning is not null)

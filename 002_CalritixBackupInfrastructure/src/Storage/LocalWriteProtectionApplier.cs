@@ -19,7 +19,7 @@ internal static class LocalWriteProtectionApplier
     public static string? Apply(string filePath, StorageImmutabilityMode mode)
     {
         // Returning null here means "nothing to warn about", the same as a successful apply.
-        if (mode == StorageImmutabilityMode.None)
+        if (mode == StorageImmutabilityMode.Disabled)
         {
             return null;
         }

@@ -88,7 +88,7 @@ public sealed class NetworkShareStorageProvider(IResumableUploadState resumableU
             "File uploaded to network share.",
             cancellationToken).ConfigureAwait(false);
 
-        if (uploadResult.Succeeded && request.Target.NetworkShare.ImmutabilityMode != StorageImmutabilityMode.None)
+        if (uploadResult.Succeeded && request.Target.NetworkShare.ImmutabilityMode != StorageImmutabilityMode.Disabled)
         {
             // The same ACL rules are used on the share, so the remote file system must support
             // NTFS ACLs and the account must be allowed to change permissions.

@@ -3,7 +3,7 @@ using Calritix.Backup.Shared.Backup;
 namespace Calritix.Backup.Application.Backup;
 
 /// <summary>
-/// One backup file to upload. By default it is a data file with no parent run and no checksum.
+/// One backup file to upload. By default it is a full copy with no parent run and no checksum.
 /// </summary>
 public sealed record BackupArtifact(
     string FilePath,
@@ -12,6 +12,6 @@ public sealed record BackupArtifact(
     DateTimeOffset CreatedAt,
     string SourceDisplayName,
     string SourceProvider,
-    FileBackupArtifactKind ArtifactKind = FileBackupArtifactKind.Data,
+    FileBackupArtifactKind ArtifactKind = FileBackupArtifactKind.Full,
     string? ParentRunId = null,
     string? Sha256Checksum = null);

@@ -44,10 +44,10 @@ public sealed class BackupObjectKeyFormatter : IBackupObjectKeyFormatter
             .Replace("{sourceCategory}", CreateSafeSegment(ResolveSourceCategory(context.Artifact.SourceProvider)), StringComparison.OrdinalIgnoreCase)
             .Replace("{runId}", CreateSafeSegment(context.RunId), StringComparison.OrdinalIgnoreCase)
             .Replace("{yyyy}", context.StartedAt.ToString("yyyy", CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase)
-            .Replace("{MM}", context.StartedAt.ToString("MM", CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase)
+            .Replace("{MM}", context.StartedAt.ToString("MM", CultureInfo.InvariantCulture), StringComparison.Ordinal)
             .Replace("{dd}", context.StartedAt.ToString("dd", CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase)
             .Replace("{HH}", context.StartedAt.ToString("HH", CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase)
-            .Replace("{mm}", context.StartedAt.ToString("mm", CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase)
+            .Replace("{mm}", context.StartedAt.ToString("mm", CultureInfo.InvariantCulture), StringComparison.Ordinal)
             .Replace("{ss}", context.StartedAt.ToString("ss", CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase)
             .Replace("{fileName}", CreateSafeFileName(context.Artifact.FileName), StringComparison.OrdinalIgnoreCase));
 

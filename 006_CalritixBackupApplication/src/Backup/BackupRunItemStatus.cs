@@ -1,7 +1,4 @@
-using Calritix.Backup.Shared.Compression;
 using Calritix.Backup.Shared.Databases;
-using Calritix.Backup.Shared.Encryption;
-using Calritix.Backup.Shared.Retention;
 using Calritix.Backup.Shared.Storage;
 using System.ComponentModel.DataAnnotations;
 

@@ -1,9 +1,5 @@
-using Calritix.Backup.Application.Encryption;
-using Calritix.Backup.Application.Localization;
 using Calritix.Backup.Shared.Backup;
 using Calritix.Backup.Shared.Configuration;
-using Calritix.Backup.Shared.Planning;
-using Calritix.Backup.Shared.RunLogging;
 using Calritix.Backup.Shared.Scheduling;
 using Calritix.Backup.Shared.Sources;
 using Calritix.Backup.Shared.Storage;
@@ -34,7 +30,7 @@ public sealed record BackupRetentionHoldItem(
     string Message,
     DateTimeOffset HeldAtUtc,
     DateTimeOffset PurgeAfterUtc,
-    FileBackupArtifactKind ArtifactKind = FileBackupArtifactKind.FullArchive,
+    FileBackupArtifactKind ArtifactKind = FileBackupArtifactKind.Full,
     string? ParentRunId = null,
     string? Sha256Checksum = null);
 
@@ -51,7 +47,7 @@ public sealed record FileSystemBackupBuildRequest(
     int FullBackupIntervalRuns = 7,
     FileBackupManifest? PreviousManifest = null,
     string? EncryptionPassword = null,
-    BackupEncryptionFormat EncryptionFormat = BackupEncryptionFormat.LegacyAesCbc)
+    BackupEncryptionFormat EncryptionFormat = BackupEncryptionFormat.Pbes2Aes)
 {
     /// <summary>
     /// Replaces the compiler-generated member list of this record so ToString masks

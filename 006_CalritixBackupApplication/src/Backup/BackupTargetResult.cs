@@ -5,7 +5,7 @@ namespace Calritix.Backup.Application.Backup;
 
 /// <summary>
 /// Outcome of one backup sent to one storage target. Optional fields stay null if not given, and
-/// ArtifactKind defaults to Base.
+/// ArtifactKind defaults to Full.
 /// </summary>
 public sealed record BackupTargetResult(
     string TargetId,
@@ -17,6 +17,6 @@ public sealed record BackupTargetResult(
     long? SizeBytes = null,
     string? SourceName = null,
     string? SourceProvider = null,
-    FileBackupArtifactKind ArtifactKind = FileBackupArtifactKind.Base,
+    FileBackupArtifactKind ArtifactKind = FileBackupArtifactKind.Full,
     string? ParentRunId = null,
     string? Sha256Checksum = null);

@@ -1,5 +1,7 @@
 using System.IO.Compression;
 using Calritix.Backup.Shared.Backup;
+using Calritix.Backup.Shared.Configuration;
+using Calritix.Backup.Shared.Scheduling;
 using Calritix.Backup.Shared.Sources;
 using System.IO.Enumeration;
 
@@ -9,14 +11,16 @@ namespace Calritix.Backup.Application.Backup;
 // and returns that local artifact to the normal backup upload pipeline.
 public sealed class FileSystemBackupArtifactBuilder : IFileSystemBackupArtifactBuilder
 {
-    // Builds one zip artifact for a configured file system source.
-    public async Task<BackupArtifact> BuildAsync(
-        FileSystemSourceOptions source,
-        string workingDirectoryPath,
-        string? encryptionPassword = null,
+    // Builds one zip artifact for a configured file system source: every file on a full run, only
+    // the files changed since the previous manifest on a differential run.
+    public async Task<FileSystemBackupBuildResult> BuildAsync(
+        FileSystemBackupBuildRequest request,
         CancellationToken cancellationToken = default)
     {
-        ArgumentNullException.ThrowIfNull(source);
+        ArgumentNullException.ThrowIfNull(request);
+        FileSystemSourceOptions source = request.Source;
+        string workingDirectoryPath = request.WorkingDirectoryPath;
+        string? encryptionPassword = request.EncryptionPassword;
 
         if (source.IncludePaths.Count == 0)
         {
@@ -24,6 +28,15 @@ public sealed class FileSystemBackupArtifactBuilder : IFileSystemBackupArtifactB
         }
 
         Directory.CreateDirectory(workingDirectoryPath);
+
+        // A differential run needs a manifest that names its full run; every FullBackupIntervalRuns
+        // runs (the full one included) a new full copy starts the next chain.
+        FileBackupManifest? previous = request.PreviousManifest;
+        bool isIncremental = request.BackupMode == FileBackupMode.Differential
+            && previous is not null
+            && !string.IsNullOrWhiteSpace(previous.LastFullRunId)
+            && previous.RunsSinceLastFull + 1 < request.FullBackupIntervalRuns;
+        BuildScope scope = new(isIncremental ? previous!.Files : null, new Dictionary<string, FileBackupManifestEntry>());
 
         DateTimeOffset createdAt = DateTimeOffset.UtcNow;
         string safeName = CreateSafeName(source.Name);
@@ -41,7 +54,7 @@ public sealed class FileSystemBackupArtifactBuilder : IFileSystemBackupArtifactB
             foreach (string includePath in source.IncludePaths.Where(path => !string.IsNullOrWhiteSpace(path)))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                AddPathToArchive(archive, includePath, source, cancellationToken);
+                AddPathToArchive(archive, includePath, source, scope, cancellationToken);
             }
         }
 
@@ -54,36 +67,62 @@ public sealed class FileSystemBackupArtifactBuilder : IFileSystemBackupArtifactB
                     "\"" + source.Name + "\" kaynağı için Şifreleme açık ama Ayarlar > Varsayılanlar'da bir yedekleme şifreleme parolası tanımlı değil.");
             }
 
-            string encryptedFilePath = zipFilePath + ".cbenc";
-            await BackupFileEncryptor.EncryptFileAsync(zipFilePath, encryptedFilePath, encryptionPassword, cancellationToken).ConfigureAwait(false);
-            // The plain zip is removed once the encrypted copy exists, so only the .cbenc file is
-            // left in the working directory and handed on.
-            File.Delete(zipFilePath);
-            zipFilePath = encryptedFilePath;
+            if (request.EncryptionFormat == BackupEncryptionFormat.LegacyAesCbc)
+            {
+                string encryptedFilePath = zipFilePath + ".cbenc";
+                await BackupFileEncryptor.EncryptFileAsync(zipFilePath, encryptedFilePath, encryptionPassword, cancellationToken).ConfigureAwait(false);
+                // The plain zip is removed once the encrypted copy exists, so only the .cbenc file is
+                // left in the working directory and handed on.
+                File.Delete(zipFilePath);
+                zipFilePath = encryptedFilePath;
+            }
+            else
+            {
+                // The AES zip replaces the plain one under the same name.
+                string encryptedFilePath = zipFilePath + ".aes";
+                await ZipAesEncryptor.EncryptZipAsync(zipFilePath, encryptedFilePath, encryptionPassword, source.Compress, cancellationToken).ConfigureAwait(false);
+                File.Move(encryptedFilePath, zipFilePath, overwrite: true);
+            }
         }
 
         FileInfo fileInfo = new FileInfo(zipFilePath);
-        return new BackupArtifact(
+        BackupArtifact artifact = new BackupArtifact(
             zipFilePath,
             fileInfo.Name,
             fileInfo.Length,
             createdAt,
             source.Name,
-            "FileSystem");
+            "FileSystem",
+            isIncremental ? FileBackupArtifactKind.Incremental : FileBackupArtifactKind.Full,
+            isIncremental ? previous!.LastFullRunId : null);
+        FileBackupManifest updatedManifest = new FileBackupManifest(
+            request.JobId,
+            source.Id,
+            isIncremental ? previous!.LastFullRunId : request.RunId,
+            isIncremental ? previous!.RunsSinceLastFull + 1 : 0,
+            scope.CurrentFiles);
+        return new FileSystemBackupBuildResult(artifact, updatedManifest, isIncremental);
     }
+
+    // PreviousFiles is null on a full run; CurrentFiles collects every file seen for the next
+    // manifest, whether it was archived or not.
+    private sealed record BuildScope(
+        IReadOnlyDictionary<string, FileBackupManifestEntry>? PreviousFiles,
+        Dictionary<string, FileBackupManifestEntry> CurrentFiles);
 
     // Adds either a single file or a directory tree to the zip archive.
     private static void AddPathToArchive(
         ZipArchive archive,
         string includePath,
         FileSystemSourceOptions source,
+        BuildScope scope,
         CancellationToken cancellationToken)
     {
         string fullPath = Path.GetFullPath(includePath);
 
         if (File.Exists(fullPath))
         {
-            AddFileToArchive(archive, fullPath, Path.GetFileName(fullPath), source, cancellationToken);
+            AddFileToArchive(archive, fullPath, Path.GetFileName(fullPath), source, scope, cancellationToken);
             return;
         }
 
@@ -103,7 +142,7 @@ public sealed class FileSystemBackupArtifactBuilder : IFileSystemBackupArtifactB
             // Entry names always start with the folder's own name, so a root of C:\Data\ gives
             // entries like "Data/sub/a.txt"; the trailing separator is trimmed first because
             // GetFileName would return empty for it.
-            AddFileToArchive(archive, filePath, Path.Combine(rootEntryName, relativePath), source, cancellationToken);
+            AddFileToArchive(archive, filePath, Path.Combine(rootEntryName, relativePath), source, scope, cancellationToken);
         }
 
         if (!source.PreserveEmptyDirectories)
@@ -137,6 +176,7 @@ public sealed class FileSystemBackupArtifactBuilder : IFileSystemBackupArtifactB
         string filePath,
         string entryPath,
         FileSystemSourceOptions source,
+        BuildScope scope,
         CancellationToken cancellationToken)
     {
         if (IsExcluded(entryPath, source.ExcludePatterns))
@@ -146,6 +186,18 @@ public sealed class FileSystemBackupArtifactBuilder : IFileSystemBackupArtifactB
 
         cancellationToken.ThrowIfCancellationRequested();
 
+        // A file counts as unchanged when its size and last write time equal the manifest's.
+        string entryName = NormalizeEntryName(entryPath);
+        FileInfo fileInfo = new FileInfo(filePath);
+        FileBackupManifestEntry current = new FileBackupManifestEntry(fileInfo.Length, new DateTimeOffset(fileInfo.LastWriteTimeUtc));
+        scope.CurrentFiles[entryName] = current;
+        if (scope.PreviousFiles is not null
+            && scope.PreviousFiles.TryGetValue(entryName, out FileBackupManifestEntry? previous)
+            && previous == current)
+        {
+            return;
+        }
+
         CompressionLevel compressionLevel = source.Compress
             ? CompressionLevel.Optimal
             : CompressionLevel.NoCompression;
@@ -153,7 +205,7 @@ public sealed class FileSystemBackupArtifactBuilder : IFileSystemBackupArtifactB
         ZipFileExtensions.CreateEntryFromFile(
             archive,
             filePath,
-            NormalizeEntryName(entryPath),
+            entryName,
             compressionLevel);
     }
 

@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using System.Text.Json;
-using Calritix.Backup.Application.Abstractions;
 
 namespace Calritix.Backup.Application.Backup;
 

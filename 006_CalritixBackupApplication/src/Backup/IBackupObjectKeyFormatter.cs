@@ -1,4 +1,3 @@
-using Calritix.Backup.Shared.Naming;
 
 namespace Calritix.Backup.Application.Backup;
 

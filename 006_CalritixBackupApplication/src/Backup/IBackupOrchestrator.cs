@@ -1,13 +1,7 @@
 using Calritix.Backup.Application.Databases.Operations;
 using Calritix.Backup.Application.Storage.Operations;
-using Calritix.Backup.Shared.Certificates;
-using Calritix.Backup.Shared.Compression;
 using Calritix.Backup.Shared.Databases;
-using Calritix.Backup.Shared.Encryption;
-using Calritix.Backup.Shared.Naming;
-using Calritix.Backup.Shared.Retention;
 using Calritix.Backup.Shared.Scheduling;
-using Calritix.Backup.Shared.Serilog;
 using Calritix.Backup.Shared.Sources;
 using Calritix.Backup.Shared.Storage;
 using Microsoft.Extensions.Logging;

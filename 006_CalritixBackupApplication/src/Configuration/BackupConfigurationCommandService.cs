@@ -303,7 +303,7 @@ public sealed class BackupConfigurationCommandService : IBackupConfigurationComm
         target.Name = RequireValue(request.Name, "Hedef adı boş olamaz.");
         // Only a target already marked as platform-managed may use this provider. Because the
         // check runs before Provider is assigned, an ordinary target cannot be switched to it.
-        if (request.Provider == StorageProviderKind.PlatformCapacity && !target.IsPlatformManaged)
+        if (request.Provider == StorageProviderKind.CalritixMinio && !target.IsPlatformManaged)
         {
             throw new InvalidOperationException("Calritix Platform Yedekleme hedef türü elle oluşturulamaz/seçilemez - bu hedef, aktivasyonda çözülen aboneliğin Storage Server bilgilerinden otomatik olarak yönetilir.");
         }
@@ -371,7 +371,7 @@ public sealed class BackupConfigurationCommandService : IBackupConfigurationComm
         // was chosen. Fields belonging to other providers are still stored as they were sent.
         ValidateTargetLocation(target);
         // A null or non-positive retention is accepted only when immutability is off.
-        if (target.ImmutabilityMode != StorageImmutabilityMode.None
+        if (target.ImmutabilityMode != StorageImmutabilityMode.Disabled
             && (target.RetentionDays is null or <= 0))
         {
             throw new InvalidOperationException("Değişmezlik modu/Yazma koruması seçiliyken saklama süresi (gün) 1 veya daha büyük olmalıdır.");
@@ -531,7 +531,7 @@ public sealed class BackupConfigurationCommandService : IBackupConfigurationComm
             case StorageProviderKind.LocalFileSystem:
                 RequireValue(target.LocalFileSystem.DirectoryPath, "Yerel klasör yolu boş olamaz.");
                 break;
-            case StorageProviderKind.NetworkSharePath:
+            case StorageProviderKind.NetworkShare:
                 RequireValue(target.NetworkShare.SharePath, "Ağ paylaşımı yolu boş olamaz.");
                 break;
             case StorageProviderKind.AzureBlobStorage:
@@ -539,8 +539,8 @@ public sealed class BackupConfigurationCommandService : IBackupConfigurationComm
                 RequireValue(target.AzureBlobStorage.ContainerName, "Azure container adı boş olamaz.");
                 break;
             case StorageProviderKind.GoogleDrive:
-            case StorageProviderKind.MicrosoftOneDrive:
-            case StorageProviderKind.DropboxCloud:
+            case StorageProviderKind.OneDriveBusiness:
+            case StorageProviderKind.OneDrivePersonal:
                 // The cloud drive providers need a connected account, which is shown by a stored
                 // refresh token.
                 if (string.IsNullOrWhiteSpace(target.CloudDrive.RefreshToken))

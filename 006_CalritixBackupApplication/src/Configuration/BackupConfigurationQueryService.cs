@@ -207,7 +207,7 @@ public sealed class BackupConfigurationQueryService(
             StorageProviderKind.LocalFileSystem => target.LocalFileSystem.DirectoryPath,
             StorageProviderKind.NetworkShare => target.NetworkShare.SharePath,
             StorageProviderKind.AzureBlobStorage => target.AzureBlobStorage.ContainerName,
-            StorageProviderKind.GoogleDriveClient or StorageProviderKind.GoogleDriveServiceAccount or StorageProviderKind.OneDriveClient => string.IsNullOrWhiteSpace(target.CloudDrive.FolderPath) ? target.CloudDrive.RootFolderId : target.CloudDrive.FolderPath,
+            StorageProviderKind.GoogleDrive or StorageProviderKind.OneDriveBusiness or StorageProviderKind.OneDrivePersonal => string.IsNullOrWhiteSpace(target.CloudDrive.FolderPath) ? target.CloudDrive.RootFolderId : target.CloudDrive.FolderPath,
             _ => target.S3Compatible.BucketName
         };
     }

@@ -1,15 +1,6 @@
-using Calritix.Backup.Shared.Certificates;
-using Calritix.Backup.Shared.Compression;
 using Calritix.Backup.Shared.Configuration;
-using Calritix.Backup.Shared.Cpu;
 using Calritix.Backup.Shared.Databases;
-using Calritix.Backup.Shared.Encryption;
-using Calritix.Backup.Shared.Explorer;
 using Calritix.Backup.Shared.Notifications;
-using Calritix.Backup.Shared.Naming;
-using Calritix.Backup.Shared.Recovery;
-using Calritix.Backup.Shared.Replication;
-using Calritix.Backup.Shared.Retention;
 using Calritix.Backup.Shared.Scheduling;
 using Calritix.Backup.Shared.Sources;
 using Calritix.Backup.Shared.Storage;

@@ -52,7 +52,7 @@ public sealed class PlatformStorageTargetReconciler(IBackupConfigurationStore co
         // Each field written below is checked here; a field written but not checked would never
         // trigger a save when it alone changes.
         if (!isNew &&
-            target.Provider == StorageProviderKind.S3Compatible &&
+            target.Provider == StorageProviderKind.CalritixMinio &&
             string.Equals(target.S3Compatible.ServiceUrl, claims.StorageServerEndpoint, StringComparison.Ordinal) &&
             string.Equals(target.S3Compatible.BucketName, claims.StorageServerBucketName, StringComparison.Ordinal) &&
             string.Equals(target.S3Compatible.AccessKeyId, claims.StorageServerAccessKey, StringComparison.Ordinal) &&
@@ -69,7 +69,7 @@ public sealed class PlatformStorageTargetReconciler(IBackupConfigurationStore co
             return;
         }
 
-        target.Provider = StorageProviderKind.S3Compatible;
+        target.Provider = StorageProviderKind.CalritixMinio;
         target.S3Compatible.ServiceUrl = claims.StorageServerEndpoint;
         target.S3Compatible.BucketName = claims.StorageServerBucketName;
         target.S3Compatible.AccessKeyId = claims.StorageServerAccessKey;

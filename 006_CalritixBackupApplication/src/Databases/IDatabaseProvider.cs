@@ -4,8 +4,6 @@ using Calritix.Backup.Application.Storage;
 using Calritix.Backup.Application.Storage.Operations;
 using Calritix.Backup.Shared.Configuration;
 using Calritix.Backup.Shared.Databases;
-using Calritix.Backup.Shared.Email;
-using Calritix.Backup.Shared.Limits;
 using Calritix.Backup.Shared.Notifications;
 using Calritix.Backup.Shared.Storage;
 using Microsoft.Extensions.Logging;

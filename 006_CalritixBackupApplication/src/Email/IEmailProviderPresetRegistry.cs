@@ -3,23 +3,15 @@ using Calritix.Backup.Application.ServiceControl;
 using Calritix.Backup.Application.Sms;
 using Calritix.Backup.Application.Storage.Operations;
 using Calritix.Backup.Application.WhatsApp;
-using Calritix.Backup.Shared.Compression;
 using Calritix.Backup.Shared.Configuration;
 using Calritix.Backup.Shared.Databases;
-using Calritix.Backup.Shared.Email;
-using Calritix.Backup.Shared.Encryption;
-using Calritix.Backup.Shared.Naming;
 using Calritix.Backup.Shared.Notifications;
 using Calritix.Backup.Shared.Platform;
-using Calritix.Backup.Shared.Retention;
 using Calritix.Backup.Shared.Scheduling;
-using Calritix.Backup.Shared.Serilog;
-using Calritix.Backup.Shared.Sms;
 using Calritix.Backup.Shared.Sources;
 using Calritix.Backup.Shared.Storage;
 using Microsoft.Extensions.Logging;
 using Calritix.Platform.Common.Email;
-using Calritix.Platform.Common.EventLogs;
 
 namespace Calritix.Backup.Application.Email;
 

@@ -23,7 +23,7 @@ public sealed record BackupExplorerItem(
     string ObjectKey,
     long? SizeBytes,
     string Message,
-    FileBackupArtifactKind ArtifactKind = FileBackupArtifactKind.FileBackup,
+    FileBackupArtifactKind ArtifactKind = FileBackupArtifactKind.Full,
     string? ParentRunId = null,
     DateTimeOffset? PurgeAfterUtc = null,
     string? Sha256Checksum = null);

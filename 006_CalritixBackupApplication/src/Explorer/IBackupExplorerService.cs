@@ -1,5 +1,3 @@
-using Calritix.Backup.Shared.Explorer;
-using Calritix.Backup.Shared.Maintenance;
 using Calritix.Backup.Shared.Storage;
 
 namespace Calritix.Backup.Application.Explorer;

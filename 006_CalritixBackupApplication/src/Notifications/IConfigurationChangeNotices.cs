@@ -1,17 +1,5 @@
 namespace Calritix.Backup.Application.Notifications;
 
-/// <summary>Ayar değişikliği bildiriminin kapsamı.</summary>
-public enum ConfigurationEntityKind
-{
-    /// <summary>İş tanımı.</summary>
-    BackupJob,
-    /// <summary>Varsayılan sunucu tanımı.</summary>
-    Defaults,
-}
-
-/// <summary>Ayar değişikliğinin işlem tipi.</summary>
-public enum ConfigurationChangeKind { Created, SqlServerInstallationCompleted, Updated, Deleted }
-
 /// <summary>Bildirim metninde bir alan değişikliği. Eskisi bilinmiyorsa
 /// <see cref="OldValue"/> null.</summary>
 public sealed record ConfigurationFieldChange(string FieldLabel, string? OldValue, string NewValue);

@@ -1,9 +1,7 @@
 using Calritix.Backup.Application.Backup;
 using Calritix.Backup.Application.ServiceControl;
 using Calritix.Backup.Shared.Configuration;
-using Calritix.Backup.Shared.Email;
 using System.ComponentModel.DataAnnotations;
-using Calritix.Platform.Common.Storage;
 
 namespace Calritix.Backup.Application.Notifications;
 

@@ -158,14 +158,14 @@ public sealed class WhatsAppBackupNotificationService : IBackupNotificationServi
             .ToList();
     }
 
-    private static bool ShouldNotify(WhatsAppOptions options, Shared.Backup.BackupRunStatus status)
+    private static bool ShouldNotify(WhatsAppOptions options, BackupRunStatus status)
     {
         return status switch
         {
-            Shared.Backup.BackupRunStatus.Succeeded => options.NotifyOnSuccess,
-            Shared.Backup.BackupRunStatus.PartiallySucceeded => options.NotifyOnPartialSuccess,
-            Shared.Backup.BackupRunStatus.Failed => options.NotifyOnFailure,
-            Shared.Backup.BackupRunStatus.Cancelled => false,
+            BackupRunStatus.Succeeded => options.NotifyOnSuccess,
+            BackupRunStatus.PartiallySucceeded => options.NotifyOnPartialSuccess,
+            BackupRunStatus.Failed => options.NotifyOnFailure,
+            BackupRunStatus.Cancelled => false,
             _ => true
         };
     }
@@ -177,10 +177,10 @@ public sealed class WhatsAppBackupNotificationService : IBackupNotificationServi
     {
         var statusLabel = result.Status switch
         {
-            Shared.Backup.BackupRunStatus.Succeeded => "başarılı",
-            Shared.Backup.BackupRunStatus.PartiallySucceeded => "kısmi başarılı",
-            Shared.Backup.BackupRunStatus.Failed => "BAŞARISIZ",
-            Shared.Backup.BackupRunStatus.Cancelled => "iptal edildi",
+            BackupRunStatus.Succeeded => "başarılı",
+            BackupRunStatus.PartiallySucceeded => "kısmi başarılı",
+            BackupRunStatus.Failed => "BAŞARISIZ",
+            BackupRunStatus.Cancelled => "iptal edildi",
             _ => "tamamlandı"
         };
 

@@ -1,4 +1,3 @@
-using Calritix.Backup.Shared.Email;
 using Calritix.Platform.Common.Email;
 
 namespace Calritix.Backup.Application.Provisioning;

@@ -1,7 +1,5 @@
 using Calritix.Backup.Shared.Configuration;
 using Calritix.Backup.Shared.Databases;
-using Calritix.Backup.Shared.Encryption;
-using Calritix.Backup.Shared.Recovery;
 using Calritix.Backup.Shared.Storage;
 
 namespace Calritix.Backup.Application.Restore;

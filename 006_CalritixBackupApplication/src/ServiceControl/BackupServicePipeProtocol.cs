@@ -1,6 +1,5 @@
 using System.Text.Json;
 using Calritix.Backup.Shared.Configuration;
-using Calritix.Backup.Application.Operations;
 using Calritix.Backup.Application.Recovery;
 using Calritix.Backup.Application.Security;
 

@@ -6,7 +6,6 @@ using Calritix.Backup.Application.Recovery;
 using Calritix.Backup.Application.Scheduling;
 using Calritix.Backup.Application.Security;
 using Calritix.Backup.Shared.Notifications;
-using Calritix.Backup.Shared.Updates;
 using Microsoft.Extensions.Logging;
 
 namespace Calritix.Backup.Application.ServiceControl;

@@ -1,4 +1,3 @@
-using Calritix.Backup.Application.Service;
 using Calritix.Backup.Application.Scheduling;
 using Calritix.Backup.Application.Storage;
 using Calritix.Backup.Shared.Scheduling;

@@ -1,4 +1,3 @@
-using Calritix.Backup.Shared.Sms;
 using Calritix.Platform.Common.Sms;
 using Calritix.Backup.Application.Platform;
 

@@ -32,20 +32,20 @@ public sealed class DefaultStorageProviderCapabilityRegistry : IStorageProviderC
     private static readonly IReadOnlyDictionary<StorageProviderKind, StorageProviderCapability> Capabilities =
         new Dictionary<StorageProviderKind, StorageProviderCapability>
         {
-            [StorageProviderKind.Local] = new(StorageProviderKind.Local, "Yerel klasör"),
-            [StorageProviderKind.Network] = new(StorageProviderKind.Network, "Ağ paylaşımı"),
-            [StorageProviderKind.CalritixS3] = CreateS3(StorageProviderKind.CalritixS3, "Calritix Platform Yedekleme", true, true),
-            [StorageProviderKind.AmazonS3] = CreateS3(StorageProviderKind.AmazonS3, "AWS S3", true),
+            [StorageProviderKind.LocalFileSystem] = new(StorageProviderKind.LocalFileSystem, "Yerel klasör"),
+            [StorageProviderKind.NetworkShare] = new(StorageProviderKind.NetworkShare, "Ağ paylaşımı"),
+            [StorageProviderKind.CalritixMinio] = CreateS3(StorageProviderKind.CalritixMinio, "Calritix Platform Yedekleme", true, true),
+            [StorageProviderKind.AwsS3] = CreateS3(StorageProviderKind.AwsS3, "AWS S3", true),
             [StorageProviderKind.Wasabi] = CreateS3(StorageProviderKind.Wasabi, "Wasabi", true),
             [StorageProviderKind.BackblazeB2] = CreateS3(StorageProviderKind.BackblazeB2, "Backblaze B2", true),
             [StorageProviderKind.CloudflareR2] = CreateS3(StorageProviderKind.CloudflareR2, "Cloudflare R2", false, true),
             [StorageProviderKind.DigitalOceanSpaces] = CreateS3(StorageProviderKind.DigitalOceanSpaces, "DigitalOcean Spaces"),
-            [StorageProviderKind.GenericS3] = CreateS3(StorageProviderKind.GenericS3, "Özel S3 Uyumlu", false, true),
-            [StorageProviderKind.IbmCloud] = CreateS3(StorageProviderKind.IbmCloud, "IBM Cloud Object Storage", true),
-            [StorageProviderKind.OracleCloud] = CreateS3(StorageProviderKind.OracleCloud, "Oracle Cloud Object Storage", false, true),
-            [StorageProviderKind.GoogleCloud] = CreateS3(StorageProviderKind.GoogleCloud, "Google Cloud Storage", false, true),
-            [StorageProviderKind.AzureBlob] = new(
-                StorageProviderKind.AzureBlob,
+            [StorageProviderKind.GenericS3Compatible] = CreateS3(StorageProviderKind.GenericS3Compatible, "Özel S3 Uyumlu", false, true),
+            [StorageProviderKind.IbmCloudObjectStorage] = CreateS3(StorageProviderKind.IbmCloudObjectStorage, "IBM Cloud Object Storage", true),
+            [StorageProviderKind.OracleCloudObjectStorage] = CreateS3(StorageProviderKind.OracleCloudObjectStorage, "Oracle Cloud Object Storage", false, true),
+            [StorageProviderKind.GoogleCloudStorage] = CreateS3(StorageProviderKind.GoogleCloudStorage, "Google Cloud Storage", false, true),
+            [StorageProviderKind.AzureBlobStorage] = new(
+                StorageProviderKind.AzureBlobStorage,
                 "Azure Blob Storage",
                 SupportsParallelTransfer: true,
                 SupportsMultipartUpload: true,
@@ -55,13 +55,13 @@ public sealed class DefaultStorageProviderCapabilityRegistry : IStorageProviderC
                 "Google Drive",
                 SupportsParallelTransfer: true,
                 RequiresOAuth: true),
-            [StorageProviderKind.MicrosoftOneDriveBusiness] = new(
-                StorageProviderKind.MicrosoftOneDriveBusiness,
+            [StorageProviderKind.OneDriveBusiness] = new(
+                StorageProviderKind.OneDriveBusiness,
                 "OneDrive (Kurumsal)",
                 SupportsParallelTransfer: true,
                 RequiresOAuth: true),
-            [StorageProviderKind.MicrosoftOneDrivePersonal] = new(
-                StorageProviderKind.MicrosoftOneDrivePersonal,
+            [StorageProviderKind.OneDrivePersonal] = new(
+                StorageProviderKind.OneDrivePersonal,
                 "OneDrive (Kişisel)",
                 SupportsParallelTransfer: true,
                 RequiresOAuth: true)

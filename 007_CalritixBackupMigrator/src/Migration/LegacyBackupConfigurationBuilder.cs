@@ -54,7 +54,7 @@ public static class LegacyBackupConfigurationBuilder
             Name = CloudStorageTargetName,
             IsEnabled = true,
             IsPlatformManaged = true,
-            Provider = StorageProviderKind.S3Compatible,
+            Provider = StorageProviderKind.CalritixMinio,
             S3Compatible = new S3CompatibleStorageOptions
             {
                 ServiceUrl = cloudDestination.Endpoint,

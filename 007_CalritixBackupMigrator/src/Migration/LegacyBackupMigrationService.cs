@@ -25,7 +25,7 @@ public sealed class LegacyBackupMigrationService
     // Uygulamadaki varsayilan tasima ayarlariyla ayni kaynak (StorageTargetDefaultsOptions).
     private static readonly TransferOptions DefaultTransfer =
         new StorageTargetDefaultsOptions()
-            .GetTransferDefaults(StorageProviderKind.S3Compatible);
+            .GetTransferDefaults(StorageProviderKind.CalritixMinio);
 
     /// <summary>
     /// These purpose values are part of the encryption input for stored records, so they are
@@ -51,7 +51,7 @@ public sealed class LegacyBackupMigrationService
         {
             Name = name,
             IsEnabled = true,
-            Provider = StorageProviderKind.S3Compatible,
+            Provider = StorageProviderKind.CalritixMinio,
             S3Compatible = new S3CompatibleStorageOptions
             {
                 ServiceUrl = connection.Endpoint,
@@ -80,7 +80,7 @@ public sealed class LegacyBackupMigrationService
         string prefix,
         CancellationToken cancellationToken)
     {
-        IStorageProvider provider = storageProviderResolver.Resolve(StorageProviderKind.S3Compatible);
+        IStorageProvider provider = storageProviderResolver.Resolve(StorageProviderKind.CalritixMinio);
         StorageTargetOptions options = BuildTarget("Kaynak (eski)", source);
 
         return provider.ListAsync(new StorageListRequest(options, prefix), cancellationToken);
@@ -92,7 +92,7 @@ public sealed class LegacyBackupMigrationService
         string objectKey,
         CancellationToken cancellationToken)
     {
-        IStorageProvider provider = storageProviderResolver.Resolve(StorageProviderKind.S3Compatible);
+        IStorageProvider provider = storageProviderResolver.Resolve(StorageProviderKind.CalritixMinio);
         StorageTargetOptions target = BuildTarget("Kaynak (eski)", source);
         // A fresh GUID per call keeps concurrent reads from sharing a temp file.
         string tempFilePath = Path.Combine(Path.GetTempPath(), $"calritix-migrator-scan-{Guid.NewGuid():N}.tmp");
@@ -130,7 +130,7 @@ public sealed class LegacyBackupMigrationService
     /// </summary>
     public bool CanUseServerSideCopy(MigrationTargetConnection source, MigrationTargetConnection destination)
     {
-        IStorageProvider provider = storageProviderResolver.Resolve(StorageProviderKind.S3Compatible);
+        IStorageProvider provider = storageProviderResolver.Resolve(StorageProviderKind.CalritixMinio);
         if (provider is not IServerSideCopyStorageProvider copyProvider)
         {
             return false;
@@ -148,7 +148,7 @@ public sealed class LegacyBackupMigrationService
         Func<int, int, string, LegacyMigrationItemOutcome, Task> onProgress,
         CancellationToken cancellationToken)
     {
-        IStorageProvider provider = storageProviderResolver.Resolve(StorageProviderKind.S3Compatible);
+        IStorageProvider provider = storageProviderResolver.Resolve(StorageProviderKind.CalritixMinio);
         StorageTargetOptions destinationTarget = BuildTarget("Hedef (Chrono Backup)", destination);
         StorageTargetOptions sourceTarget = BuildTarget("Kaynak (eski)", source);
 
@@ -297,7 +297,7 @@ public sealed class LegacyBackupMigrationService
         string clientApiKey,
         CancellationToken cancellationToken)
     {
-        IStorageProvider provider = storageProviderResolver.Resolve(StorageProviderKind.S3Compatible);
+        IStorageProvider provider = storageProviderResolver.Resolve(StorageProviderKind.CalritixMinio);
         StorageTargetOptions destinationTarget = BuildTarget("Hedef (Chrono Backup)", destination);
 
         // Her RunId grubu icin tek bir gecmis kaydi; gruptaki her obje ayri bir hedef kaydi olur.
@@ -323,7 +323,7 @@ public sealed class LegacyBackupMigrationService
                 List<BackupTargetHistoryItem> targets = [.. groupItems.Select(i => new BackupTargetHistoryItem(
                     "legacy-migration",
                     "Eski Yedekleme Araci",
-                    StorageProviderKind.S3Compatible,
+                    StorageProviderKind.CalritixMinio,
                     BackupTargetStatus.Uploaded,
                     "Calritix.Backup.Migrator ile tasindi.",
                     i.NewObjectKey,
@@ -401,7 +401,7 @@ public sealed class LegacyBackupMigrationService
         string clientApiKey,
         CancellationToken cancellationToken)
     {
-        IStorageProvider provider = storageProviderResolver.Resolve(StorageProviderKind.S3Compatible);
+        IStorageProvider provider = storageProviderResolver.Resolve(StorageProviderKind.CalritixMinio);
         StorageTargetOptions destinationTarget = BuildTarget("Hedef (Chrono Backup)", destination);
 
         byte[] json = JsonSerializer.SerializeToUtf8Bytes(configuration, SerializerOptions);

@@ -3,7 +3,6 @@ using Calritix.Backup.Application.History;
 using Calritix.Backup.Application.Scheduling;
 using Calritix.Backup.Application.ServiceControl;
 using Calritix.Backup.Shared.Scheduling;
-using Calritix.Backup.Shared.Serilog;
 using Microsoft.Extensions.Logging;
 
 namespace Calritix.Backup.Application.Backup.Jobs;

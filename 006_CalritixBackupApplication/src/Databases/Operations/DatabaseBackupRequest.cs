@@ -11,7 +11,7 @@ public sealed record DatabaseBackupRequest(
     bool CompressNativeBackup = false,
     string? EncryptionPassword = null,
     /// <summary>Encryption format to use when EncryptionPassword is provided.</summary>
-    BackupEncryptionFormat EncryptionFormat = BackupEncryptionFormat.AesGcmV1)
+    BackupEncryptionFormat EncryptionFormat = BackupEncryptionFormat.Pbes2Aes)
 {
     /// <summary>
     /// Replaces the member list that the record's ToString prints, so any property added to this

@@ -8,7 +8,7 @@ public interface IStorageProviderClient
     /// <summary>
     /// Identifies which provider type this implementation serves.
     /// </summary>
-    StorageProviderType ProviderType { get; }
+    StorageProviderKind ProviderType { get; }
 
     Task<StorageAuthenticationResult> AuthenticateAsync(
         StorageTargetOptions target,

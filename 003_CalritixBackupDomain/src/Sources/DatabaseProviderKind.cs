@@ -6,7 +6,7 @@ namespace Calritix.Backup.Domain.Sources;
 /// Database engines a backup source can use; the numbers are explicit, so keep existing values
 /// unchanged.
 /// </summary>
-public enum DatabaseProvider
+public enum DatabaseProviderKind
 {
     [Display(Name = "Microsoft SQL Server")]
     SqlServer = 0,
