@@ -181,7 +181,7 @@ public sealed class FileResumableUploadStateStoreOptions
 {
 	public string DirectoryPath { get; set; } =
 		Path.Combine(
-			Platform.Common.Paths.CalritixAppPaths.GetServicePersistentDataRoot(
+			global::Calritix.Platform.Common.Paths.CalritixAppPaths.GetServicePersistentDataRoot(
 				"Backup"),
 			"resumable-uploads");
 }
