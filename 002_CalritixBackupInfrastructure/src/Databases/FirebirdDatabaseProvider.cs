@@ -92,7 +92,8 @@ public sealed class FirebirdDatabaseProvider : IDatabaseProvider
         var backup = new FbBackup
         {
             ConnectionString = BuildConnectionString(request.Source, databaseName),
-            Verbose = false
+            // ExecuteAsync waits for the server's service task only while it reads verbose output.
+            Verbose = true
         };
         backup.BackupFiles.Add(new FbBackupFile(backupFilePath, null));
 
@@ -160,7 +161,7 @@ public sealed class FirebirdDatabaseProvider : IDatabaseProvider
         var restore = new FbRestore
         {
             ConnectionString = BuildConnectionString(source, scratchDatabasePath),
-            Verbose = false,
+            Verbose = true,
             Options = FbRestoreFlags.Create | FbRestoreFlags.Replace
         };
         restore.BackupFiles.Add(new FbBackupFile(backupFilePath, null));

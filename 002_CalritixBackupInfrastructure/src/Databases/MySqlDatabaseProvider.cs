@@ -5,7 +5,6 @@ using System.Text;
 using Calritix.Backup.Application.Databases;
 using Calritix.Backup.Application.Databases.Operations;
 using Calritix.Backup.Shared.Databases;
-using Calritix.Backup.Shared.Encryption;
 using MySqlConnector;
 
 namespace Calritix.Backup.Infrastructure.Databases;

@@ -106,7 +106,7 @@ public sealed class OracleDatabaseProvider : IDatabaseProvider
             new DatabaseBackupResult(
                 FilePath: $"{expdpDirectory}:{dumpFileName}.dmp (Oracle sunucusunda, doğrudan erişilemeyebilir)",
                 SizeBytes: 0,
-                CompletedAtUtc: DateTimeOffset.UtcNow,
+                CreatedAt: DateTimeOffset.UtcNow,
                 Provider: Provider.ToString(),
                 DatabaseName: serviceName)
         ];
