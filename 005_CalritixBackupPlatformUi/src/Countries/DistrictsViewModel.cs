@@ -122,7 +122,7 @@ public sealed class DistrictsViewModel : ViewModelBase
         try
         {
             var districts = await countryDirectoryService
-                .ListDistrictsAsync(ProvinceId, includeInactive: false, cancellationToken)
+                .ListDistrictsAsync(ProvinceId, onlyActive: true, cancellationToken)
                 .ConfigureAwait(true);
 
             // Keep the Id before Clear, because clearing can reset the bound selection.

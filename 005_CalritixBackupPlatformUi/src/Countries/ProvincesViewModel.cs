@@ -114,7 +114,7 @@ public sealed class ProvincesViewModel : ViewModelBase
         {
             // Only active provinces are requested, so a province just made inactive drops out of
             // the list on refresh.
-            IReadOnlyList<ProvinceRow> provinceRows = await countryDirectoryService.ListProvincesAsync(CountryId, includeInactive: false, cancellationToken).ConfigureAwait(true);
+            IReadOnlyList<ProvinceRow> provinceRows = await countryDirectoryService.ListProvincesAsync(CountryId, onlyActive: true, cancellationToken).ConfigureAwait(true);
             // The id is captured before Clear, since clearing the collection can make the grid
             // reset the selection.
             string? previouslySelectedId = SelectedProvince?.ProvinceId;

@@ -22,9 +22,9 @@ public sealed class PlatformUserRow
     public string StatusText => this.IsActive ? "Aktif" : "Pasif";
 
     /// <summary>
-    /// Checks only the PlatformAdministrator role; other roles do not count.
+    /// Checks only the Admin role; other roles do not count.
     /// </summary>
-    public bool IsAdministrator => this.Roles.Contains(PlatformUserRole.PlatformAdministrator);
+    public bool IsAdministrator => this.Roles.Contains(PlatformUserRole.Admin);
 
     /// <summary>
     /// Recomputed on each read; an empty role list shows "Rol yok".

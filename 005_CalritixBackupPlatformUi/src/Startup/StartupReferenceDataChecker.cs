@@ -50,9 +50,9 @@ public sealed class StartupReferenceDataChecker
         {
             // Paralel cagirilir; toplam sure artik yalnizca en yavas check kadar.
             System.Threading.Tasks.Task<IReadOnlyList<Calritix.Backup.Platform.Ui.Models.CountryRow>> countriesTask =
-                countryDirectoryService.ListAsync(includePassive: false, cancellationToken);
+                countryDirectoryService.ListAsync(onlyActive: true, cancellationToken);
             System.Threading.Tasks.Task<IReadOnlyList<Calritix.Backup.Platform.Ui.Models.CurrencyRow>> currenciesTask =
-                currencyDirectoryService.ListAsync(includePassive: false, cancellationToken);
+                currencyDirectoryService.ListAsync(onlyActive: true, cancellationToken);
 
             // The two lookups run at the same time; .Result below is only read after WhenAll has
             // finished, so it does not block.

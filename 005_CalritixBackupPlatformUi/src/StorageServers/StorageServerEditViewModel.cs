@@ -331,7 +331,7 @@ public sealed class StorageServerEditViewModel : ViewModelBase
         {
             // Countries load before the dialog opens; on failure it is never shown.
             // ConfigureAwait(true) keeps later view-model updates and ShowDialog on the UI thread.
-            var countries = await countryDirectoryService.ListAsync(activeOnly: true, cancellationToken)
+            var countries = await countryDirectoryService.ListAsync(onlyActive: true, cancellationToken)
                 .ConfigureAwait(true);
             viewModel.CountryOptions = new List<CountryOption>(countries.Select(c => new CountryOption(Guid.Parse(c.CountryId), c.Name)));
         }

@@ -702,7 +702,7 @@ public sealed partial class SubscriptionAddViewModel : ViewModelBase
 
         try
         {
-            IReadOnlyList<RegionRow> regions = await regionDirectoryService.ListAsync(includeInactive: true, cancellationToken).ConfigureAwait(true);
+            IReadOnlyList<RegionRow> regions = await regionDirectoryService.ListAsync(onlyActive: false, cancellationToken).ConfigureAwait(true);
             dialogViewModel.RegionOptions = regions.Select(r => new RegionOption(Guid.Parse(r.RegionId), r.Name)).ToList();
         }
         catch (InvalidOperationException)

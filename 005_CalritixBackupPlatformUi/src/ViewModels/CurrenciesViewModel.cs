@@ -115,7 +115,7 @@ public sealed class CurrenciesViewModel : ViewModelBase
             // ConfigureAwait(true) resumes on the UI thread, which the bound collection and
             // properties below need. Only active currencies are requested, so a currency switched
             // to inactive drops out of the list on the next refresh.
-            var currencies = await currencyDirectoryService.ListAsync(includeInactive: false, cancellationToken)
+            var currencies = await currencyDirectoryService.ListAsync(onlyActive: true, cancellationToken)
                 .ConfigureAwait(true);
 
             // The cache is replaced as a whole rather than merged, so currencies removed on the

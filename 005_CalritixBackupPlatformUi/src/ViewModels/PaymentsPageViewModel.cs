@@ -442,7 +442,7 @@ public sealed class PaymentsPageViewModel : ViewModelBase
 
         try
         {
-            dialogViewModel.CurrencyOptions = await currencyDirectoryService.ListAsync(activeOnly: true, cancellationToken).ConfigureAwait(true);
+            dialogViewModel.CurrencyOptions = await currencyDirectoryService.ListAsync(onlyActive: true, cancellationToken).ConfigureAwait(true);
         }
         catch (InvalidOperationException)
         {
@@ -516,7 +516,7 @@ public sealed class PaymentsPageViewModel : ViewModelBase
         var dialogViewModel = (PaymentEditViewModel)dialog.DataContext;
         try
         {
-            dialogViewModel.CurrencyOptions = await currencyDirectoryService.ListAsync(activeOnly: true, cancellationToken).ConfigureAwait(true);
+            dialogViewModel.CurrencyOptions = await currencyDirectoryService.ListAsync(onlyActive: true, cancellationToken).ConfigureAwait(true);
         }
         catch (InvalidOperationException)
         {

@@ -222,7 +222,7 @@ public sealed class SubscriptionsViewModel : ViewModelBase
                 t => SuggestStorageServerId(t.RegionId, activeServersForSuggestion));
 
             var currencies = await currencyDirectoryService
-                .ListAsync(activeOnly: true, cancellationToken)
+                .ListAsync(onlyActive: true, cancellationToken)
                 .ConfigureAwait(true);
             // The no-override entry always comes first, so currency pickers offer it even when no
             // active currencies are returned.
