@@ -1,7 +1,6 @@
 using Calritix.Backup.Platform.Ui.Authentication;
 using Calritix.Backup.Platform.Ui.Shell;
 using Calritix.Backup.Platform.Ui.ViewModels;
-using Calritix.Platform.Common.Authorization;
 using Microsoft.Extensions.DependencyInjection;
 using Syncfusion.Windows.Shared;
 using System.Windows;

@@ -1,7 +1,5 @@
 using Calritix.Backup.Platform.Ui.ViewModels;
 using Calritix.Backup.Platform.Ui.Shell;
-using Calritix.Platform.Common.Authorization;
-using Calritix.Platform.Common.Session;
 using System.Windows.Controls;
 namespace Calritix.Backup.Platform.Ui.Views;
 

@@ -1,7 +1,6 @@
 using Calritix.Backup.Platform.Ui.Shell;
 using Calritix.Backup.Platform.Ui.ViewModels;
 using Syncfusion.UI.Xaml.TreeGrid;
-using Calritix.Platform.Common.Authorization;
 using Syncfusion.Windows.Shared;
 using System.Windows;
 using System.Windows.Controls;
