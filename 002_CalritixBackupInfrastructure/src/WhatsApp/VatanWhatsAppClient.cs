@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Encodings.Web;
@@ -45,7 +46,7 @@ public sealed class VatanWhatsAppClient(HttpClient httpClient) : IWhatsAppSender
         // The send date uses the local clock with its UTC offset. For example, 14:05 at +03:00
         // gives "2024-05-01T14:05:00+03:00".
         var request = new VatanWhatsAppRequest(
-            SendDate: DateTimeOffset.Now.ToString("yyyy-MM-ddTHH:mm:sszzz"),
+            SendDate: DateTimeOffset.Now.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture),
             Messages: phoneNumbers
                 .Select(phone => new VatanWhatsAppMessage(
                     RegId: regId,

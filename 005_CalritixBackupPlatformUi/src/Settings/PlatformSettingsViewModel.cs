@@ -1563,7 +1563,7 @@ public sealed class PlatformSettingsViewModel : ViewModelBase
                 SecurityMode = !emailFile.UseSsl ? EmailSecurityMode.None :
                     emailFile.SmtpPort == 465 ? EmailSecurityMode.SslOnConnect :
                     EmailSecurityMode.StartTlsWhenAvailable,
-                AuthenticationMode = EmailAuthenticationMode.UserName,
+                AuthenticationMode = EmailAuthenticationMode.UsernamePassword,
                 UserName = emailFile.Username,
                 Password = emailFile.Password
             }
@@ -1602,7 +1602,7 @@ public sealed class PlatformSettingsViewModel : ViewModelBase
                 Host = OtpSmtpHost.Trim(),
                 Port = OtpSmtpPort,
                 SecurityMode = OtpSmtpUseSsl ? EmailSecurityMode.Auto : EmailSecurityMode.None,
-                AuthenticationMode = EmailAuthenticationMode.UserName,
+                AuthenticationMode = EmailAuthenticationMode.UsernamePassword,
                 UserName = OtpSmtpUserName.Trim(),
                 Password = OtpSmtpPassword
             }
