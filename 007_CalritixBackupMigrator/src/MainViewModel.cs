@@ -214,6 +214,10 @@ public sealed class MainViewModel : ViewModelBase
             if (!this.suppressTenantResetOnReselect || previousTenantId is null
                 || !string.Equals(previousTenantId, value?.TenantId, StringComparison.OrdinalIgnoreCase))
             {
+                // A plan from a raw bucket scan has no history path to clear, so it is dropped here.
+                this.legacyDetails = Array.Empty<LegacyBackupDetail>();
+                this.MigrationPlanSummary = string.Empty;
+                this.StartMigrationCommand.RaiseCanExecuteChanged();
                 this.BackupHistoryDbPath = null;
                 this.PreviewSummary = string.Empty;
                 this.StatusMessage = "Hazir.";
@@ -1223,9 +1227,9 @@ public sealed class MainViewModel : ViewModelBase
 
             lines.Add(string.Empty);
             lines.Add("backup_details detayi:");
-            lines.Add($"  Basarili: {details.Count(d => d["Success"].AsBoolean)}");
-            lines.Add($"  Basarisiz: {details.Count(d => !d["Success"].AsBoolean)}");
-            lines.Add($"  Silinmis isaretli (IsDeleted): {details.Count(d => d["IsDeleted"].AsBoolean)}");
+            lines.Add($"  Basarili: {details.Count(d => d["Success"] == true)}");
+            lines.Add($"  Basarisiz: {details.Count(d => d["Success"] != true)}");
+            lines.Add($"  Silinmis isaretli (IsDeleted): {details.Count(d => d["IsDeleted"] == true)}");
 
             var databaseNames = details
                 .Select(d => d["DatabaseName"].AsString)
@@ -1240,8 +1244,13 @@ public sealed class MainViewModel : ViewModelBase
             {
                 var totalBytes = details.Sum(d => d["SizeBytes"].AsInt64);
                 lines.Add($"  Toplam boyut: {totalBytes:N0} bayt (~{totalBytes / 1024.0 / 1024.0 / 1024.0:N1} GB)");
-                lines.Add($"  En eski: {details.Min(d => d["StartedAt"].AsDateTime):dd.MM.yyyy HH:mm}");
-                lines.Add($"  En yeni: {details.Max(d => d["StartedAt"].AsDateTime):dd.MM.yyyy HH:mm}");
+            }
+
+            var startTimes = details.Where(d => d["StartedAt"].IsDateTime).Select(d => d["StartedAt"].AsDateTime).ToList();
+            if (startTimes.Count > 0)
+            {
+                lines.Add($"  En eski: {startTimes.Min():dd.MM.yyyy HH:mm}");
+                lines.Add($"  En yeni: {startTimes.Max():dd.MM.yyyy HH:mm}");
             }
         }
 

@@ -36,7 +36,13 @@ public static class LegacyBackupHistoryReader
         {
             // Only successful, not deleted uploads are kept; a missing field reads as false here,
             // so such a record is skipped.
-            if (!doc["Success"].AsBoolean || doc["IsDeleted"].AsBoolean)
+            if (doc["Success"] != true || doc["IsDeleted"] == true)
+            {
+                continue;
+            }
+
+            // A record without a start time cannot be placed in a dated key, so it is skipped too.
+            if (!doc["StartedAt"].IsDateTime)
             {
                 continue;
             }

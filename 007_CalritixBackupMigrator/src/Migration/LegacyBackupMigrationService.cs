@@ -335,18 +335,14 @@ public sealed class LegacyBackupMigrationService
                 // and 250 bytes give 350.
                 BackupRunHistoryItem run = new(
                     RunId: group.Key,
-                    Status: BackupRunStatus.Success,
+                    Status: BackupRunStatus.Succeeded,
                     StartedAt: first.StartedAt,
                     FinishedAt: groupItems.Max(i => i.Source.FinishedAt ?? i.Source.StartedAt),
                     Message: "Eski yedekleme aracindan tasindi (Calritix.Backup.Migrator).",
-                    BackupName: first.DatabaseName,
-                    Duration: null,
-                    Size: groupItems.Sum(i => i.Source.SizeBytes),
-                    Targets: targets,
-                    ErrorType: null,
-                    LogPath: null,
-                    NotificationSent: false,
-                    Warnings: null);
+                    DatabaseName: first.DatabaseName,
+                    BackupFilePath: null,
+                    BackupSizeBytes: groupItems.Sum(i => i.Source.SizeBytes),
+                    TargetResults: targets);
 
                 byte[] snapshot = JsonSerializer.SerializeToUtf8Bytes(run, SerializerOptions);
                 // The purpose string, API key and tenant id all feed the envelope. Changing

@@ -140,6 +140,7 @@ public static class LegacyCustomerCatalog
                 'Ö' => 'O',
                 'Ş' => 'S',
                 'Ü' => 'U',
+                'İ' => 'I',
                 _ => ch
             };
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Calritix.Backup.Infrastructure.Legacy;
 
 namespace Calritix.Backup.Migrator.Migration;
 

@@ -13,7 +13,7 @@ public static class LegacyObjectKeyBuilder
         string subscriptionId,
         string clientId,
         LegacyBackupDetail detail) =>
-        $"tenants/{tenantId}/subscriptions/{subscriptionId}/{BuildClientSegment(clientId)}apps/{ApplicationSegment}/{DatabaseSourceCategory}/{detail.DatabaseName}/{detail.StartedAt:yyyy-MM-dd}_{detail.RunId}/{detail.FileName}";
+        $"tenants/{tenantId}/subscriptions/{subscriptionId}/{BuildClientSegment(clientId)}apps/{ApplicationSegment}/{DatabaseSourceCategory}/{detail.DatabaseName}/{detail.StartedAt.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)}_{detail.RunId}/{detail.FileName}";
 
     public static string BuildCatalogObjectKey(
         string tenantId,
