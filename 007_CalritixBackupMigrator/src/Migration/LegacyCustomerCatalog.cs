@@ -141,6 +141,7 @@ public static class LegacyCustomerCatalog
                 'Ş' => 'S',
                 'Ü' => 'U',
                 'İ' => 'I',
+                'ı' => 'I',
                 _ => ch
             };
 

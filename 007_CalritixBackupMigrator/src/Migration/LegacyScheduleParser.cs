@@ -115,6 +115,7 @@ public static class LegacyScheduleParser
                 'Ş' => 'S',
                 'Ü' => 'U',
                 'İ' => 'I',
+                'ı' => 'I',
                 _ => ch
             });
         }
