@@ -1,7 +1,6 @@
 using Calritix.Backup.Application.Configuration;
 using Calritix.Backup.Shared.Configuration;
 using Calritix.Backup.Shared.Storage;
-using Calritix.Backup.Infrastructure.Security;
 using Calritix.Platform.Common.Paths;
 using Calritix.Platform.Common.Security;
 using Microsoft.Extensions.Logging;

@@ -50,7 +50,9 @@ public sealed class PlatformHealthClient : IPlatformHealthClient
             return new PlatformHealthStatus(false, $"Platform API sağlıklı cevap vermedi: {(int)response.StatusCode}");
         }
 
-        var healthResponse = await response.Content.ReadFromJsonAsync<PlatformHealthResponse>(
+        var healthResponse = response.Content.Headers.ContentLength == 0
+            ? null
+            : await response.Content.ReadFromJsonAsync<PlatformHealthResponse>(
                 JsonOptions,
                 timeoutCancellation.Token)
             .ConfigureAwait(false);
