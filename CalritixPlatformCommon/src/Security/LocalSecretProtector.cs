@@ -97,23 +97,18 @@ public static class LocalSecretProtector
             return ReadKey(keyFilePath);
         }
 
-        var ownerOnly = location == ServiceSecretKeyLocation.SecureDirectory && !OperatingSystem.IsWindows();
-        if (ownerOnly)
-        {
-            Directory.CreateDirectory(keyDirectory, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-        }
-        else
-        {
-            Directory.CreateDirectory(keyDirectory);
-        }
-
         // The key is written to a temp file and moved into place, so a second process starting at
         // the same moment never reads a half-written key; whichever move comes first wins.
         var temporaryPath = keyFilePath + "." + Guid.NewGuid().ToString("N") + ".tmp";
         var fileOptions = new FileStreamOptions { Mode = FileMode.CreateNew, Access = FileAccess.Write };
-        if (ownerOnly)
+        if (location == ServiceSecretKeyLocation.SecureDirectory && !OperatingSystem.IsWindows())
         {
+            Directory.CreateDirectory(keyDirectory, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
             fileOptions.UnixCreateMode = UnixFileMode.UserRead | UnixFileMode.UserWrite;
+        }
+        else
+        {
+            Directory.CreateDirectory(keyDirectory);
         }
 
         using (var stream = new FileStream(temporaryPath, fileOptions))
