@@ -6,15 +6,15 @@ using Calritix.Backup.Application.Platform;
 namespace Calritix.Backup.Infrastructure.Platform;
 
 /// <summary>
-/// Turns a refused platform API response into the text shown to the user: the server's Message,
-/// else its Detail, else the status line.
+/// Turns a refused platform API response into the message shown to the user: the body's Message,
+/// else its Detail, else the status code with its reason phrase.
 /// </summary>
 public static class PlatformApiErrorReader
 {
     public static async Task<string> ReadErrorMessageAsync(
         HttpResponseMessage response,
         JsonSerializerOptions jsonOptions,
-        CancellationToken cancellationToken)
+        CancellationToken cancellationToken = default)
     {
         var (_, message) = await ReadErrorAsync(response, jsonOptions, cancellationToken).ConfigureAwait(false);
         return message;
@@ -42,9 +42,7 @@ public static class PlatformApiErrorReader
         PlatformErrorResponse? error;
         try
         {
-            error = await response.Content.ReadFromJsonAsync<PlatformErrorResponse>(
-                    jsonOptions,
-                    cancellationToken)
+            error = await response.Content.ReadFromJsonAsync<PlatformErrorResponse>(jsonOptions, cancellationToken)
                 .ConfigureAwait(false);
         }
         catch (JsonException)
