@@ -418,7 +418,7 @@ public sealed class AzureBlobStorageProvider : IStorageProvider
 
         try
         {
-            await foreach (var item in containerClient.GetBlobsAsync(prefix: prefix, cancellationToken: cancellationToken)
+            await foreach (var item in containerClient.GetBlobsAsync(traits: BlobTraits.None, states: BlobStates.None, prefix: prefix, cancellationToken: cancellationToken)
                                .ConfigureAwait(false))
             {
                 descriptors.Add(new StorageObjectDescriptor(

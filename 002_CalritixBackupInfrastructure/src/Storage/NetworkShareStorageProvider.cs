@@ -162,7 +162,7 @@ public sealed class NetworkShareStorageProvider(IResumableUploadState resumableU
         var files = Directory.EnumerateFiles(rootDirectoryPath, "*", SearchOption.AllDirectories)
             .Where(path => !path.EndsWith(".part", StringComparison.OrdinalIgnoreCase))
             .Select(path => CreateDescriptor(rootDirectoryPath, path))
-            .Where(file => file.ObjectKey.StartsWith(request.Prefix, StringComparison.OrdinalIgnoreCase))
+            .Where(file => file.ObjectKey.StartsWith(request.Prefix ?? string.Empty, StringComparison.OrdinalIgnoreCase))
             .ToArray();
 
         return Task.FromResult<IReadOnlyCollection<StorageObjectDescriptor>>(files);

@@ -107,10 +107,11 @@ public sealed class OneDriveStorageProvider : IStorageProvider, IInteractiveStor
         {
             var cloudDrive = target.CloudDrive;
             var app = BuildPublicClientApplication(cloudDrive);
+            var tokenCache = new TokenCacheSnapshot(app.UserTokenCache, null);
             var result = await app.AcquireTokenInteractive(Scopes).ExecuteAsync(cancellationToken).ConfigureAwait(false);
             // The whole token cache, not only a refresh token, is serialized and stored as Base64.
             // AcquireAccessTokenAsync later rebuilds the cache from it for silent renewal.
-            var serializedCache = app.UserTokenCache.SerializeMsalV3();
+            var serializedCache = tokenCache.SerializeMsalV3();
             var tokenCacheBase64 = Convert.ToBase64String(serializedCache);
             var accountLabel = result.Account?.Username;
 
@@ -648,7 +649,7 @@ public sealed class OneDriveStorageProvider : IStorageProvider, IInteractiveStor
             throw new InvalidOperationException("The stored OneDrive session could not be decrypted. Please reconnect the account.", exception);
         }
 
-        app.UserTokenCache.DeserializeMsalV3(tokenCacheBytes);
+        var tokenCache = new TokenCacheSnapshot(app.UserTokenCache, tokenCacheBytes);
 
         // Only the first cached account is used. The cache holds the account from a single
         // interactive sign-in.
@@ -663,7 +664,7 @@ public sealed class OneDriveStorageProvider : IStorageProvider, IInteractiveStor
         {
             var result = await app.AcquireTokenSilent(Scopes, account).ExecuteAsync(cancellationToken).ConfigureAwait(false);
 
-            var updatedBytes = app.UserTokenCache.SerializeMsalV3();
+            var updatedBytes = tokenCache.SerializeMsalV3();
             cloudDrive.RefreshToken = Convert.ToBase64String(updatedBytes);
             cloudDrive.AccessToken = result.AccessToken;
             cloudDrive.TokenExpiresAtUtc = result.ExpiresOn;
@@ -732,6 +733,37 @@ public sealed class OneDriveStorageProvider : IStorageProvider, IInteractiveStor
         {
             return null;
         }
+    }
+
+    /// <summary>
+    /// MSAL reads and writes its token cache only inside the cache access callbacks. This holds the
+    /// serialized cache between them: it is loaded before each access and replaced after any access
+    /// that changed it, so SerializeMsalV3 returns the cache as MSAL last left it.
+    /// </summary>
+    private sealed class TokenCacheSnapshot
+    {
+        private byte[] serializedCache;
+
+        public TokenCacheSnapshot(ITokenCache tokenCache, byte[]? initialCache)
+        {
+            serializedCache = initialCache ?? [];
+            tokenCache.SetBeforeAccess(args =>
+            {
+                if (serializedCache.Length > 0)
+                {
+                    args.TokenCache.DeserializeMsalV3(serializedCache, shouldClearExistingCache: true);
+                }
+            });
+            tokenCache.SetAfterAccess(args =>
+            {
+                if (args.HasStateChanged)
+                {
+                    serializedCache = args.TokenCache.SerializeMsalV3();
+                }
+            });
+        }
+
+        public byte[] SerializeMsalV3() => serializedCache;
     }
 
     private sealed class OneDriveChildrenResponse
