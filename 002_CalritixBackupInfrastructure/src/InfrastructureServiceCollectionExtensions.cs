@@ -159,27 +159,27 @@ public static class InfrastructureServiceCollectionExtensions
         // of them share the single IResumableUploadState singleton, so upload resume state for
         // every kind lives in one store.
         services.AddSingleton<IStorageProvider>(sp => new S3CompatibleStorageProvider(
-            StorageProviderKind.SftpServer,
+            StorageProviderKind.AwsS3,
             sp.GetRequiredService<IProvisioningSettingsReader>(),
             sp.GetRequiredService<IResumableUploadState>()));
         services.AddSingleton<IStorageProvider>(sp => new S3CompatibleStorageProvider(
-            StorageProviderKind.WebDavCompatibleCloud,
+            StorageProviderKind.Wasabi,
             sp.GetRequiredService<IProvisioningSettingsReader>(),
             sp.GetRequiredService<IResumableUploadState>()));
         services.AddSingleton<IStorageProvider>(sp => new S3CompatibleStorageProvider(
-            StorageProviderKind.FtpServer,
+            StorageProviderKind.CloudflareR2,
             sp.GetRequiredService<IProvisioningSettingsReader>(),
             sp.GetRequiredService<IResumableUploadState>()));
         services.AddSingleton<IStorageProvider>(sp => new S3CompatibleStorageProvider(
-            StorageProviderKind.FtpsServer,
+            StorageProviderKind.DigitalOceanSpaces,
             sp.GetRequiredService<IProvisioningSettingsReader>(),
             sp.GetRequiredService<IResumableUploadState>()));
         services.AddSingleton<IStorageProvider>(sp => new S3CompatibleStorageProvider(
-            StorageProviderKind.RcloneRemote,
+            StorageProviderKind.GenericS3Compatible,
             sp.GetRequiredService<IProvisioningSettingsReader>(),
             sp.GetRequiredService<IResumableUploadState>()));
         services.AddSingleton<IStorageProvider>(sp => new S3CompatibleStorageProvider(
-            StorageProviderKind.MegaCloudPrivate,
+            StorageProviderKind.IbmCloudObjectStorage,
             sp.GetRequiredService<IProvisioningSettingsReader>(),
             sp.GetRequiredService<IResumableUploadState>()));
         services.AddSingleton<IStorageProvider>(sp => new S3CompatibleStorageProvider(
@@ -190,15 +190,23 @@ public static class InfrastructureServiceCollectionExtensions
             StorageProviderKind.CalritixMinio,
             sp.GetRequiredService<IProvisioningSettingsReader>(),
             sp.GetRequiredService<IResumableUploadState>()));
+        services.AddSingleton<IStorageProvider>(sp => new S3CompatibleStorageProvider(
+            StorageProviderKind.OracleCloudObjectStorage,
+            sp.GetRequiredService<IProvisioningSettingsReader>(),
+            sp.GetRequiredService<IResumableUploadState>()));
+        services.AddSingleton<IStorageProvider>(sp => new S3CompatibleStorageProvider(
+            StorageProviderKind.GoogleCloudStorage,
+            sp.GetRequiredService<IProvisioningSettingsReader>(),
+            sp.GetRequiredService<IResumableUploadState>()));
         services.AddSingleton<IStorageProvider, AzureBlobStorageProvider>();
         services.AddSingleton<IStorageProvider, GoogleDriveStorageProvider>();
-        // OneDrive for Business and SharePoint Online share one provider type, told apart only by
+        // OneDrive for Business and OneDrive Personal share one provider type, told apart only by
         // the kind passed in.
         services.AddSingleton<IStorageProvider>(sp => new OneDriveStorageProvider(
             StorageProviderKind.OneDriveBusiness,
             sp.GetRequiredService<IResumableUploadState>()));
         services.AddSingleton<IStorageProvider>(sp => new OneDriveStorageProvider(
-            StorageProviderKind.SharePointOnline,
+            StorageProviderKind.OneDrivePersonal,
             sp.GetRequiredService<IResumableUploadState>()));
         services.AddSingleton<IStorageProviderResolver, StorageProviderResolver>();
         // Registered by concrete type so the job can be resolved from the container when a trigger
