@@ -64,7 +64,7 @@ public sealed class AzureBlobStorageProvider : IStorageProvider
                 // Baglanti testi bunu basari saymalidir.
             }
         }
-        catch (RequestFailedException exception)
+        catch (Exception exception) when (exception is RequestFailedException or AggregateException)
         {
             throw new InvalidOperationException(
                 $"Azure Blob Storage connection test failed: {exception.Message}",
@@ -114,7 +114,7 @@ public sealed class AzureBlobStorageProvider : IStorageProvider
                 : await UploadWithStagedBlocksAsync(request, blockBlobClient, blobName, cancellationToken)
                     .ConfigureAwait(false);
         }
-        catch (RequestFailedException exception)
+        catch (Exception exception) when (exception is RequestFailedException or AggregateException)
         {
             return StorageOperationResult.Failure(
                 $"Azure Blob upload failed: {exception.Message}",
@@ -372,7 +372,7 @@ public sealed class AzureBlobStorageProvider : IStorageProvider
                 blobName,
                 fileInfo.Length);
         }
-        catch (RequestFailedException exception)
+        catch (Exception exception) when (exception is RequestFailedException or AggregateException)
         {
             return StorageOperationResult.Failure(
                 $"Azure Blob download failed: {exception.Message}",
@@ -397,7 +397,7 @@ public sealed class AzureBlobStorageProvider : IStorageProvider
                 $"Blob deleted successfully: {blobName}",
                 blobName);
         }
-        catch (RequestFailedException exception)
+        catch (Exception exception) when (exception is RequestFailedException or AggregateException)
         {
             return StorageOperationResult.Failure(
                 $"Azure Blob delete failed: {exception.Message}",
@@ -428,7 +428,7 @@ public sealed class AzureBlobStorageProvider : IStorageProvider
                     item.Properties.ETag?.ToString()));
             }
         }
-        catch (RequestFailedException exception)
+        catch (Exception exception) when (exception is RequestFailedException or AggregateException)
         {
             throw new InvalidOperationException(
                 $"Azure Blob list operation failed: {exception.Message}",

@@ -162,7 +162,8 @@ public sealed class S3CompatibleStorageProvider : IStorageProvider, IServerSideC
         {
             BucketName = connection.BucketName,
             Key = objectKey,
-            FilePath = fileInfo.FullName
+            FilePath = fileInfo.FullName,
+            UseChunkEncoding = false
         };
         if (lockMode is not null)
         {
@@ -298,7 +299,8 @@ public sealed class S3CompatibleStorageProvider : IStorageProvider, IServerSideC
                         PartNumber = partNumber,
                         FilePath = fileInfo.FullName,
                         FilePosition = partOffset,
-                        PartSize = partLength
+                        PartSize = partLength,
+                        UseChunkEncoding = false
                     };
                     if (lockMode is not null)
                     {
@@ -490,8 +492,8 @@ public sealed class S3CompatibleStorageProvider : IStorageProvider, IServerSideC
             return false;
         }
 
-        var sourceConnection = ResolveConnection(source);
-        var destinationConnection = ResolveConnection(destination);
+        var sourceConnection = ResolveConnection(source, anyS3Kind: true);
+        var destinationConnection = ResolveConnection(destination, anyS3Kind: true);
         return string.Equals(
                    sourceConnection.ServiceUrl?.TrimEnd('/'),
                    destinationConnection.ServiceUrl?.TrimEnd('/'),
@@ -504,8 +506,8 @@ public sealed class S3CompatibleStorageProvider : IStorageProvider, IServerSideC
         CancellationToken cancellationToken = default)
     {
         ArgumentNullException.ThrowIfNull(request);
-        var sourceConnection = ResolveConnection(request.Source);
-        var destinationConnection = ResolveConnection(request.Destination);
+        var sourceConnection = ResolveConnection(request.Source, anyS3Kind: true);
+        var destinationConnection = ResolveConnection(request.Destination, anyS3Kind: true);
         var sourceKey = ResolveObjectKey(sourceConnection, request.SourceObjectKey);
         var destinationKey = ResolveObjectKey(destinationConnection, request.DestinationObjectKey);
 
@@ -514,6 +516,17 @@ public sealed class S3CompatibleStorageProvider : IStorageProvider, IServerSideC
             // The copy runs with the destination's credentials, which must be able to read the
             // source object.
             using var client = CreateClient(destinationConnection, request.Destination.Transfer);
+            // The SDK escapes every '/' of x-amz-copy-source; S3 also takes the documented form
+            // with plain slashes between bucket and key segments, which servers that decode the
+            // header piecewise need. The header is changed before the request is signed.
+            client.BeforeRequestEvent += (_, args) =>
+            {
+                if (args is WebServiceRequestEventArgs { Headers: { } headers } &&
+                    headers.TryGetValue("x-amz-copy-source", out var copySource))
+                {
+                    headers["x-amz-copy-source"] = copySource.Replace("%2F", "/", StringComparison.OrdinalIgnoreCase);
+                }
+            };
             var copyRequest = new CopyObjectRequest
             {
                 SourceBucket = sourceConnection.BucketName,
@@ -541,11 +554,12 @@ public sealed class S3CompatibleStorageProvider : IStorageProvider, IServerSideC
     /// <summary>
     /// Builds the connection for a target. Platform- and provisioning-managed targets use the
     /// provisioning storage endpoint, keys, SSL flag and chunk settings when that file provides
-    /// enabled settings; the target's own bucket wins over the provisioning bucket when set.
+    /// enabled settings; the target's own bucket wins over the provisioning bucket when set. A copy
+    /// may name targets of any S3-style kind; every other operation needs this instance's kind.
     /// </summary>
-    private S3Connection ResolveConnection(StorageTargetOptions target)
+    private S3Connection ResolveConnection(StorageTargetOptions target, bool anyS3Kind = false)
     {
-        if (target.Provider != Provider)
+        if (anyS3Kind ? !IsS3Kind(target.Provider) : target.Provider != Provider)
         {
             throw new InvalidOperationException(
                 $"Storage target provider mismatch. Expected {Provider} but received {target.Provider}.");
@@ -575,11 +589,11 @@ public sealed class S3CompatibleStorageProvider : IStorageProvider, IServerSideC
         else
         {
             var serviceUrl = string.IsNullOrWhiteSpace(options.ServiceUrl)
-                ? DefaultServiceUrl(Provider, options.Region.Trim(), options.UseSsl)
+                ? DefaultServiceUrl(target.Provider, options.Region.Trim(), options.UseSsl)
                 : BuildServiceUrl(options.ServiceUrl, options.UseSsl);
-            if (serviceUrl is null && Provider != StorageProviderKind.AwsS3)
+            if (serviceUrl is null && target.Provider != StorageProviderKind.AwsS3)
             {
-                throw new InvalidOperationException($"S3 uyumlu depolama için uç nokta (endpoint) adresi gereklidir: {Provider}.");
+                throw new InvalidOperationException($"S3 uyumlu depolama için uç nokta (endpoint) adresi gereklidir: {target.Provider}.");
             }
 
             if (serviceUrl is null && string.IsNullOrWhiteSpace(options.Region))
@@ -647,6 +661,10 @@ public sealed class S3CompatibleStorageProvider : IStorageProvider, IServerSideC
             : (useSsl ? "https://" : "http://") + trimmed;
     }
 
+    /// <summary>
+    /// Uploads are sent as plain signed bodies, not aws-chunked streams, which not every
+    /// S3-compatible server decodes.
+    /// </summary>
     private static AmazonS3Client CreateClient(S3Connection connection, TransferOptions? transfer)
     {
         var config = new AmazonS3Config
@@ -756,7 +774,7 @@ public sealed class S3CompatibleStorageProvider : IStorageProvider, IServerSideC
     /// cancellation still propagates.
     /// </summary>
     private static bool IsTransferFailure(Exception exception, CancellationToken cancellationToken)
-        => exception is AmazonClientException or HttpRequestException or IOException ||
+        => exception is AmazonServiceException or AmazonClientException or HttpRequestException or IOException ||
            (exception is OperationCanceledException && !cancellationToken.IsCancellationRequested);
 
     private static bool IsS3Kind(StorageProviderKind provider)
