@@ -7,7 +7,22 @@ namespace Calritix.Backup.Platform.Ui.TenantMachines;
 /// </summary>
 public sealed class TenantMachineDeleteViewModel : ViewModelBase
 {
-    public string MachineName { get; set; } = string.Empty;
+    private string machineName = string.Empty;
+
+    /// <summary>
+    /// Set by the caller after the dialog is built, so the header is re-announced with it.
+    /// </summary>
+    public string MachineName
+    {
+        get => machineName;
+        set
+        {
+            if (SetProperty(ref machineName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     public string HeaderText => $"'{MachineName}' makinesini KALICI olarak silmek üzeresiniz";
 }

@@ -12,7 +12,22 @@ public sealed record TenantMachineStatusReasonOption(string Value, string Label)
 
 public sealed class TenantMachineSuspendViewModel : ViewModelBase
 {
-    public string MachineName { get; set; } = string.Empty;
+    private string machineName = string.Empty;
+
+    /// <summary>
+    /// Set by the caller after the dialog is built, so the header is re-announced with it.
+    /// </summary>
+    public string MachineName
+    {
+        get => machineName;
+        set
+        {
+            if (SetProperty(ref machineName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     public IReadOnlyList<TenantMachineStatusReasonOption> ReasonOptions { get; } =
     [

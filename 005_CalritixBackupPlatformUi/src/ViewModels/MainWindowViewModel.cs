@@ -497,7 +497,7 @@ public sealed class MainWindowViewModel : ViewModelBase
         SetPage(activation, "Aktivasyon", "Bekleyen talepler ve aktivasyon üretimi");
         // Opening the page from the menu asks for premium plan defaults when a new record is
         // created.
-        await activation.RefreshAsync(applyPremiumPlanDefaultsWhenCreating: true).ConfigureAwait(true);
+        await activation.RefreshAsync().ConfigureAwait(true);
     }
 
     private async Task NavigateValidationReportAsync()
