@@ -473,6 +473,9 @@ public sealed class ActivationImportPreviewViewModel : ViewModelBase
         BillingDistrictName = submission.BillingDistrictName;
         BillingPostalCode = submission.BillingPostalCode;
         BillingAddressLine = submission.BillingAddressLine;
+        // The caller fills the snapshot after the dialog has bound it; an empty name re-reads
+        // every binding, including the computed flags and texts that have no notice of their own.
+        OnPropertyChanged(string.Empty);
 
         _ = LoadPreviewAsync(submission);
     }

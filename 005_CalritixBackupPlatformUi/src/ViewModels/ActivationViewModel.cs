@@ -171,7 +171,7 @@ public sealed class ActivationViewModel : ViewModelBase
 
         ApprovalDialog dialog = _approveDialogFactory();
         _themeManager.ApplyCurrent(dialog);
-        dialog.Owner = Application.Current?.MainWindow;
+        dialog.Owner = System.Windows.Application.Current?.MainWindow;
 
         // ShowDialog returns null or false when the window is closed without confirming, so
         // anything other than true counts as cancelled.
@@ -310,7 +310,7 @@ public sealed class ActivationViewModel : ViewModelBase
         // previewed is the one submitted.
         var previewDialog = _importPreviewDialogFactory();
         _themeManager.ApplyCurrent(previewDialog);
-        previewDialog.Owner = Application.Current?.MainWindow;
+        previewDialog.Owner = System.Windows.Application.Current?.MainWindow;
         var previewViewModel = (Activation.ActivationImportPreviewViewModel)previewDialog.DataContext;
         previewViewModel.Initialize(submission);
 
