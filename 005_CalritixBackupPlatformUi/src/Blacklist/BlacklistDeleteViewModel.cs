@@ -11,7 +11,22 @@ public sealed class BlacklistDeleteViewModel : ViewModelBase
     private bool isValid;
     private string reason = string.Empty;
 
-    public string EntryDisplay { get; set; } = string.Empty;
+    private string entryDisplay = string.Empty;
+
+    /// <summary>
+    /// Set by the caller after the dialog is built, so the header is re-announced with it.
+    /// </summary>
+    public string EntryDisplay
+    {
+        get => entryDisplay;
+        set
+        {
+            if (SetProperty(ref entryDisplay, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     public string HeaderText => $"'{EntryDisplay}' kaydını kara listeden KALICI olarak silmek üzeresiniz";
 
