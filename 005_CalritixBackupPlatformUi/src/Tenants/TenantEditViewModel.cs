@@ -80,7 +80,16 @@ public sealed class TenantEditViewModel : ViewModelBase
     /// <summary>Opens the region subdialog and selects the created region in this tenant's <see cref="RegionOptions"/>.</summary>
     public AsyncRelayCommand AddRegionCommand { get; }
 
-    public string DialogTitle { get; set; } = "Yeni Kiracı";
+    private string dialogTitle = "Yeni Kiracı";
+
+    /// <summary>
+    /// Set by the caller after the dialog is built, so it raises a change notice.
+    /// </summary>
+    public string DialogTitle
+    {
+        get => dialogTitle;
+        set => SetProperty(ref dialogTitle, value);
+    }
 
     public IReadOnlyList<TenantContactMethodOption> ContactMethodOptions { get; } = new[]
     {

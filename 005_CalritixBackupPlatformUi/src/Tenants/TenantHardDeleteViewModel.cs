@@ -4,7 +4,24 @@ namespace Calritix.Backup.Platform.Ui.Tenants;
 
 public sealed class TenantHardDeleteViewModel : ViewModelBase
 {
-    public string Title { get; set; } = string.Empty;
+    private string title = string.Empty;
+
+    /// <summary>
+    /// Set by the caller after the dialog is built, so the header and the match are re-announced.
+    /// </summary>
+    public string Title
+    {
+        get => title;
+        set
+        {
+            if (SetProperty(ref title, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+                OnPropertyChanged(nameof(IsConfirmed));
+            }
+        }
+    }
+
     public string HeaderText => $"'{Title}' kiracısını KALICI olarak silmek üzeresiniz";
 
     private string? confirmationText;
