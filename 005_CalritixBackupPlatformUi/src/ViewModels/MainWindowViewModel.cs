@@ -495,8 +495,6 @@ public sealed class MainWindowViewModel : ViewModelBase
     private async Task NavigateActivationAsync()
     {
         SetPage(activation, "Aktivasyon", "Bekleyen talepler ve aktivasyon üretimi");
-        // Opening the page from the menu asks for premium plan defaults when a new record is
-        // created.
         await activation.RefreshAsync().ConfigureAwait(true);
     }
 
