@@ -4,10 +4,22 @@ namespace Calritix.Backup.Platform.Ui.Categories;
 
 public sealed class ProductCategoryDeleteViewModel : ViewModelBase
 {
-    public string CategoryName { get; set; } = string.Empty;
+    private string categoryName = string.Empty;
+
+    public string CategoryName
+    {
+        get => categoryName;
+        set
+        {
+            if (SetProperty(ref categoryName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     /// <summary>
-    /// Recomputed on each read; no change notification is raised when CategoryName changes.
+    /// Recomputed on each read; the CategoryName setter raises its change notification.
     /// </summary>
     public string HeaderText => $"'{CategoryName}' kategorisini KALICI olarak silmek üzeresiniz";
 }

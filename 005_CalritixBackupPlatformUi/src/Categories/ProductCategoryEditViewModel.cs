@@ -12,7 +12,13 @@ public sealed class ProductCategoryEditViewModel : ViewModelBase
     private bool isValid;
     private bool currentIsActive;
 
-    public string DialogTitle { get; set; } = "Yeni Kategori";
+    private string dialogTitle = "Yeni Kategori";
+
+    public string DialogTitle
+    {
+        get => dialogTitle;
+        set => SetProperty(ref dialogTitle, value);
+    }
 
     /// <summary>
     /// Validating here makes a new dialog start invalid, with the required-name message already
@@ -23,10 +29,16 @@ public sealed class ProductCategoryEditViewModel : ViewModelBase
         Revalidate();
     }
 
+    private bool isEditMode;
+
     /// <summary>
-    /// LoadFrom sets this to true; it raises no change notification.
+    /// LoadFrom sets this to true.
     /// </summary>
-    public bool IsEditMode { get; set; }
+    public bool IsEditMode
+    {
+        get => isEditMode;
+        set => SetProperty(ref isEditMode, value);
+    }
 
     public string Name
     {

@@ -27,7 +27,19 @@ public sealed class ProductCategoryStatusViewModel : ViewModelBase
     private string? _validationMessage;
     private bool _targetIsActive;
 
-    public string CategoryName { get; set; } = string.Empty;
+    private string _categoryName = string.Empty;
+
+    public string CategoryName
+    {
+        get => _categoryName;
+        set
+        {
+            if (SetProperty(ref _categoryName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     public IReadOnlyList<ProductCategoryStatusReasonOption> ReasonOptions { get; } =
     [
@@ -65,8 +77,7 @@ public sealed class ProductCategoryStatusViewModel : ViewModelBase
 
     public string WindowTitle => TargetIsActive ? "Kategoriyi Aktif Et" : "Kategoriyi Pasif Et";
     /// <summary>
-    /// CategoryName raises no change notification, so set it before TargetIsActive for the header
-    /// that is refreshed then to include it.
+    /// Re-announced when CategoryName or TargetIsActive changes.
     /// </summary>
     public string HeaderText => TargetIsActive
         ? $"'{CategoryName}' kategorisini aktif yapmak üzeresiniz"

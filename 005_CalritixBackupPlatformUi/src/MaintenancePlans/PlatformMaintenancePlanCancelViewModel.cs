@@ -4,10 +4,22 @@ namespace Calritix.Backup.Platform.Ui.MaintenancePlans;
 
 public sealed class PlatformMaintenancePlanCancelViewModel : ViewModelBase
 {
-    public string Title { get; set; } = string.Empty;
+    private string title = string.Empty;
+
+    public string Title
+    {
+        get => title;
+        set
+        {
+            if (SetProperty(ref title, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     /// <summary>
-    /// HeaderText is not re-announced when Title changes, so set Title before the dialog is shown.
+    /// Re-announced when Title changes.
     /// </summary>
     public string HeaderText => $"'{Title}' bakım planını iptal etmek üzeresiniz";
 }

@@ -13,6 +13,12 @@ public partial class PlatformMaintenancePlanEditDialog : ChromelessWindow
 
     private void OnConfirmClick(object sender, RoutedEventArgs e)
     {
+        // An invalid form keeps the dialog open with its message, as the sibling dialogs do.
+        if (DataContext is PlatformMaintenancePlanEditViewModel { IsValid: false })
+        {
+            return;
+        }
+
         // Setting DialogResult closes the window and makes ShowDialog return true.
         DialogResult = true;
     }

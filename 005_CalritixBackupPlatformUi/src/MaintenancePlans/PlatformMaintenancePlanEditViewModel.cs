@@ -17,7 +17,27 @@ public sealed class PlatformMaintenancePlanEditViewModel : ViewModelBase
     private int minimumNotificationLeadDays = 3;
     private string? validationMessage;
 
-    public Guid? PlanId { get; set; }
+    /// <summary>
+    /// Runs the checks once so an empty dialog starts invalid and cannot be confirmed.
+    /// </summary>
+    public PlatformMaintenancePlanEditViewModel()
+    {
+        Revalidate();
+    }
+
+    private Guid? planId;
+
+    public Guid? PlanId
+    {
+        get => planId;
+        set
+        {
+            if (SetProperty(ref planId, value))
+            {
+                OnPropertyChanged(nameof(DialogTitle));
+            }
+        }
+    }
 
     public string DialogTitle => PlanId is null ? "Yeni Bakım Planla" : "Bakım Planını Düzenle";
 

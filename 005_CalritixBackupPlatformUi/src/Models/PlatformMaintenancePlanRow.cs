@@ -44,4 +44,10 @@ public sealed class PlatformMaintenancePlanRow
     /// Cancelling stays allowed after the notification is sent, unlike CanEdit.
     /// </summary>
     public bool CanCancel => !this.IsCancelled;
+
+    /// <summary>
+    /// "Bildirimi şimdi gönder": a live plan can always send (already notified users are skipped);
+    /// a cancelled plan only sends its cancellation notice to tenants that were notified before.
+    /// </summary>
+    public bool CanSendNotification => !this.IsCancelled || this.NotificationSentAtUtc.HasValue;
 }

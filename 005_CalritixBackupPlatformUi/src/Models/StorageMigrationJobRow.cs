@@ -70,4 +70,11 @@ public sealed class StorageMigrationJobRow
     /// cannot be cancelled.
     /// </summary>
     public bool CanCancel => Status == "Scheduled";
+
+    /// <summary>
+    /// A scheduled job can notify now (already notified users are skipped); a cancelled job only
+    /// sends its cancellation notice when a notification went out before.
+    /// </summary>
+    public bool CanSendNotification =>
+        Status == "Scheduled" || (Status == "Cancelled" && NotificationSentAtUtc.HasValue);
 }

@@ -1,18 +1,37 @@
 using System.Collections.Generic;
 using System.Linq;
 using Calritix.Backup.Platform.Ui.Models;
+using Calritix.Platform.Common.Mvvm;
 
 namespace Calritix.Backup.Platform.Ui.Notifications;
 
-public sealed class NotificationHistoryViewModel
+public sealed class NotificationHistoryViewModel : ViewModelBase
 {
-    public string DialogTitle { get; set; } = "Bildirim Geçmişi";
+    private string dialogTitle = "Bildirim Geçmişi";
+    private IReadOnlyList<NotificationHistoryRow> rows = [];
 
-    public IReadOnlyList<NotificationHistoryRow> Rows { get; set; } = [];
+    public string DialogTitle
+    {
+        get => dialogTitle;
+        set => SetProperty(ref dialogTitle, value);
+    }
+
+    public IReadOnlyList<NotificationHistoryRow> Rows
+    {
+        get => rows;
+        set
+        {
+            if (SetProperty(ref rows, value))
+            {
+                OnPropertyChanged(nameof(HasItems));
+                OnPropertyChanged(nameof(SummaryText));
+            }
+        }
+    }
 
     /// <summary>
-    /// Rows can be replaced wholesale but no change notification is raised, so set Rows before
-    /// binding.
+    /// Rows is replaced wholesale by the caller after the dialog is built; its setter re-announces
+    /// this and the summary.
     /// </summary>
     public bool HasItems => Rows.Count > 0;
 

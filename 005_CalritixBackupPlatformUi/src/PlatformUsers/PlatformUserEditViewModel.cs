@@ -30,11 +30,29 @@ public sealed class PlatformUserEditViewModel : ViewModelBase
         Revalidate();
     }
 
-    public string DialogTitle { get; set; } = "Yeni Platform Kullanıcısı";
+    private string dialogTitle = "Yeni Platform Kullanıcısı";
 
-    public bool IsEmailEditable { get; set; } = true;
+    public string DialogTitle
+    {
+        get => dialogTitle;
+        set => SetProperty(ref dialogTitle, value);
+    }
 
-    public bool IsPasswordVisible { get; set; } = true;
+    private bool isEmailEditable = true;
+
+    public bool IsEmailEditable
+    {
+        get => isEmailEditable;
+        set => SetProperty(ref isEmailEditable, value);
+    }
+
+    private bool isPasswordVisible = true;
+
+    public bool IsPasswordVisible
+    {
+        get => isPasswordVisible;
+        set => SetProperty(ref isPasswordVisible, value);
+    }
 
     /// <summary>
     /// None and User never appear as choices; every other enum value becomes one checkbox, in enum

@@ -17,14 +17,33 @@ using Calritix.Platform.Common.Mvvm;
 /// </summary>
 public sealed class ProductEditViewModel : ViewModelBase
 {
+    private string dialogTitle = "Yeni Uygulama";
+
     /// <summary>
-    /// DialogTitle and IsCodeEditable raise no change notification, so set them before the dialog
-    /// is shown. Revalidate reads IsCodeEditable, so set it before LoadFrom too.
+    /// DialogTitle and IsCodeEditable raise change notification, so the open dialog shows what the
+    /// caller set after construction. Revalidate reads IsCodeEditable, so set it before LoadFrom too.
     /// </summary>
-    public string DialogTitle { get; set; } = "Yeni Uygulama";
+    public string DialogTitle
+    {
+        get => this.dialogTitle;
+        set => this.SetProperty(ref this.dialogTitle, value);
+    }
+
+    private bool isCodeEditable = true;
 
     /// <summary>When true, the Code field is enabled; when false, the field is read-only.</summary>
-    public bool IsCodeEditable { get; set; } = true;
+    public bool IsCodeEditable
+    {
+        get => this.isCodeEditable;
+        set
+        {
+            if (this.SetProperty(ref this.isCodeEditable, value))
+            {
+                this.OnPropertyChanged(nameof(this.IsEditMode));
+                this.OnPropertyChanged(nameof(this.IsAddMode));
+            }
+        }
+    }
 
     private readonly IProductDirectoryService productDirectoryService;
     private readonly Func<ProductCategoryEditDialog> categoryEditDialogFactory;

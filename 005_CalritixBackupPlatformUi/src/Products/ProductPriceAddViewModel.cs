@@ -32,7 +32,19 @@ public sealed class ProductPriceAddViewModel : ViewModelBase
         new("Yearly", "Yıllık"),
     ];
 
-    public string ProductName { get; set; } = string.Empty;
+    private string productName = string.Empty;
+
+    public string ProductName
+    {
+        get => this.productName;
+        set
+        {
+            if (this.SetProperty(ref this.productName, value))
+            {
+                this.OnPropertyChanged(nameof(this.HeaderText));
+            }
+        }
+    }
 
     /// <summary>
     /// Neither ProductName nor HeaderText raises change notification, so set ProductName before the
@@ -50,10 +62,12 @@ public sealed class ProductPriceAddViewModel : ViewModelBase
         get => this.pricingBasis;
         set
         {
-            // No change notification is raised for PricingBasis, IsStorageBased or IsUserBased, so
-            // set it before binding. Each assignment resets the billing cycle to the basis
-            // default, overwriting any earlier choice.
+            // PricingBasis, IsStorageBased and IsUserBased are announced together. Each assignment
+            // resets the billing cycle to the basis default, overwriting any earlier choice.
             this.pricingBasis = value;
+            this.OnPropertyChanged();
+            this.OnPropertyChanged(nameof(this.IsStorageBased));
+            this.OnPropertyChanged(nameof(this.IsUserBased));
             this.SelectedBillingCycle = this.DefaultBillingCycleFor(this.pricingBasis);
         }
     }

@@ -8,11 +8,22 @@ using Calritix.Platform.Common.Mvvm;
 /// </summary>
 public sealed class ProductPriceDeleteViewModel : ViewModelBase
 {
+    private string amountDisplay = string.Empty;
+
     /// <summary>
-    /// Neither this nor HeaderText raises change notification, so set it before the dialog is
-    /// shown.
+    /// Raises HeaderText too, so the caller may set it after the dialog is built.
     /// </summary>
-    public string AmountDisplay { get; set; } = string.Empty;
+    public string AmountDisplay
+    {
+        get => amountDisplay;
+        set
+        {
+            if (SetProperty(ref amountDisplay, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     public string HeaderText => $"'{AmountDisplay}' fiyatını KALICI olarak silmek üzeresiniz";
 }

@@ -33,12 +33,37 @@ public sealed class ProductPriceEditViewModel : ViewModelBase
         new ProductPriceBillingCycleOption("Yearly", "Yıllık"),
     ];
 
-    public string ProductName { get; set; } = string.Empty;
+    private string productName = string.Empty;
+
+    public string ProductName
+    {
+        get => productName;
+        set
+        {
+            if (SetProperty(ref productName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
+
+    private string pricingBasis = "StorageBased";
 
     /// <summary>
     /// Enclosing product's pricing basis — drives which optional fields are required.
     /// </summary>
-    public string PricingBasis { get; set; } = "StorageBased";
+    public string PricingBasis
+    {
+        get => pricingBasis;
+        set
+        {
+            if (SetProperty(ref pricingBasis, value))
+            {
+                OnPropertyChanged(nameof(IsStorageBased));
+                OnPropertyChanged(nameof(IsUserBased));
+            }
+        }
+    }
 
     public ProductPriceEditViewModel()
     {
@@ -51,8 +76,7 @@ public sealed class ProductPriceEditViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// This is only computed on read and raises no change notification, so ProductName has to be
-    /// set before the view binds to it.
+    /// Computed on read; the ProductName setter raises its change notification.
     /// </summary>
     public string HeaderText => $"'{ProductName}' fiyatını düzelt";
 

@@ -34,7 +34,19 @@ public sealed class ProductPricesViewModel : ViewModelBase
     private bool hasPrices;
     private string statusMessage = string.Empty;
 
-    public string ProductName { get; set; } = string.Empty;
+    private string productName = string.Empty;
+
+    public string ProductName
+    {
+        get => productName;
+        set
+        {
+            if (SetProperty(ref productName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
     public Guid ProductId { get; set; }
 
     /// <summary>

@@ -4,9 +4,21 @@ namespace Calritix.Backup.Platform.Ui.Products;
 
 public sealed class ProductSaveConfirmationViewModel : ViewModelBase
 {
+    private string headerText = "Kaydetmeyi Onayla";
+
     /// <summary>
     /// Generic header used when a caller does not supply its own.
     /// </summary>
-    public string HeaderText { get; set; } = "Kaydetmeyi Onayla";
-    public string Message { get; set; } = string.Empty;
+    public string HeaderText
+    {
+        get => headerText;
+        set => SetProperty(ref headerText, value);
+    }
+    private string message = string.Empty;
+
+    public string Message
+    {
+        get => message;
+        set => SetProperty(ref message, value);
+    }
 }

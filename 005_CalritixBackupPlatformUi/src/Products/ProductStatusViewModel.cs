@@ -6,7 +6,19 @@ public sealed class ProductStatusViewModel : ViewModelBase
 {
     private bool targetIsActive;
 
-    public string ProductName { get; set; } = string.Empty;
+    private string productName = string.Empty;
+
+    public string ProductName
+    {
+        get => productName;
+        set
+        {
+            if (SetProperty(ref productName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     /// <summary>
     /// HeaderText, WindowTitle and ActionButtonLabel are all derived from this flag, so a change

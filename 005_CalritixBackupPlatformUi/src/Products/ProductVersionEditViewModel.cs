@@ -18,8 +18,20 @@ public sealed class ProductVersionEditViewModel : ViewModelBase
         Revalidate();
     }
 
+    private string productName = string.Empty;
+
     /// <summary>Uygulamanin (urunun) adi; baslikta gosterilir.</summary>
-    public string ProductName { get; set; } = string.Empty;
+    public string ProductName
+    {
+        get => productName;
+        set
+        {
+            if (SetProperty(ref productName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     /// <summary>Diyalog penceresinin basligi ("'<u>' versiyonunu duzelt").</summary>
     public string HeaderText => $"'{ProductName}' versiyonunu düzelt";

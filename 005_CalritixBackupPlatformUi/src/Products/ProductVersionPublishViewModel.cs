@@ -17,8 +17,20 @@ public sealed class ProductVersionPublishViewModel : ViewModelBase
         Revalidate();
     }
 
+    private string productName = string.Empty;
+
     /// <summary>Uygulamanin (urunun) adi; baslikta gosterilir.</summary>
-    public string ProductName { get; set; } = string.Empty;
+    public string ProductName
+    {
+        get => productName;
+        set
+        {
+            if (SetProperty(ref productName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     /// <summary>Diyalog penceresinin basligi ("'<u>' icin yeni versiyon yayinla").</summary>
     public string HeaderText => $"'{ProductName}' için yeni versiyon yayınla";

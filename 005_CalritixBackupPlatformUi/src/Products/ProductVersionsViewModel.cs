@@ -59,8 +59,20 @@ public sealed class ProductVersionsViewModel : ViewModelBase
     /// <summary>Versiyonlari listelenen urunun uuid'si; <see cref="RefreshAsync"/> icin zorunludur.</summary>
     public Guid ProductId { get; set; }
 
+    private string productName = string.Empty;
+
     /// <summary>Uygulamanin (urunun) adi; baslikta gosterilir.</summary>
-    public string ProductName { get; set; } = string.Empty;
+    public string ProductName
+    {
+        get => productName;
+        set
+        {
+            if (SetProperty(ref productName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     /// <summary>Diyalog penceresinin basligi ("'<u>' uygulamasinin versiyonlari").</summary>
     public string HeaderText => $"'{ProductName}' uygulamasının versiyonları";

@@ -4,13 +4,36 @@ namespace Calritix.Backup.Platform.Ui.StorageMigrations;
 
 public sealed class StorageMigrationCancelViewModel : ViewModelBase
 {
-    public string TenantTitle { get; set; } = string.Empty;
+    private string tenantTitle = string.Empty;
 
-    public string ProductName { get; set; } = string.Empty;
+    public string TenantTitle
+    {
+        get => tenantTitle;
+        set
+        {
+            if (SetProperty(ref tenantTitle, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
+
+    private string productName = string.Empty;
+
+    public string ProductName
+    {
+        get => productName;
+        set
+        {
+            if (SetProperty(ref productName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     /// <summary>
-    /// Computed when read and never raises a change notification, so both titles must be set before
-    /// the dialog is shown.
+    /// Computed when read; re-announced when either title changes.
     /// </summary>
     public string HeaderText =>
         $"'{TenantTitle} - {ProductName}' taşıma işini iptal etmek üzeresiniz";

@@ -14,7 +14,12 @@ public partial class StorageMigrationScheduleDialog : ChromelessWindow
 
     private void OnConfirmClick(object sender, RoutedEventArgs e)
     {
-        // Confirming does not revalidate here; the caller should check IsValid first.
+        // An invalid form keeps the dialog open with its message, as the sibling dialogs do.
+        if (DataContext is StorageMigrationScheduleViewModel { IsValid: false })
+        {
+            return;
+        }
+
         DialogResult = true;
     }
 }

@@ -14,6 +14,14 @@ public sealed class StorageMigrationScheduleViewModel : ViewModelBase
     private DateTime? scheduledDate;
     private string? validationMessage;
 
+    /// <summary>
+    /// Runs the checks once so an empty dialog starts invalid and cannot be confirmed.
+    /// </summary>
+    public StorageMigrationScheduleViewModel()
+    {
+        Revalidate();
+    }
+
     public IReadOnlyList<StorageMigrationSubscriptionOption> SubscriptionOptions
     {
         get => subscriptionOptions;
@@ -79,8 +87,7 @@ public sealed class StorageMigrationScheduleViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Until one of the three inputs changes, the message stays null and IsValid is true even with
-    /// nothing selected.
+    /// The constructor runs the checks, so a fresh dialog already carries the first failing rule.
     /// </summary>
     public bool HasValidationMessage => !string.IsNullOrEmpty(ValidationMessage);
 

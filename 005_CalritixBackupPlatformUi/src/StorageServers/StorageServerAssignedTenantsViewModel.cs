@@ -5,14 +5,39 @@ namespace Calritix.Backup.Platform.Ui.StorageServers;
 
 public sealed class StorageServerAssignedTenantsViewModel : ViewModelBase
 {
-    public string ServerName { get; set; } = string.Empty;
+    private string serverName = string.Empty;
+
+    public string ServerName
+    {
+        get => serverName;
+        set
+        {
+            if (SetProperty(ref serverName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     public string HeaderText => $"'{ServerName}' depolama sunucusuna atanmış kiracılar";
 
-    public IReadOnlyList<StorageServerAssignedTenantRow> Tenants { get; set; } = Array.Empty<StorageServerAssignedTenantRow>();
+    private IReadOnlyList<StorageServerAssignedTenantRow> tenants = Array.Empty<StorageServerAssignedTenantRow>();
+
+    public IReadOnlyList<StorageServerAssignedTenantRow> Tenants
+    {
+        get => tenants;
+        set
+        {
+            if (SetProperty(ref tenants, value))
+            {
+                OnPropertyChanged(nameof(HasTenants));
+                OnPropertyChanged(nameof(HasNoTenants));
+            }
+        }
+    }
 
     /// <summary>
-    /// Tenants raises no change notice, so set it before the view binds.
+    /// Re-announced when Tenants is replaced.
     /// </summary>
     public bool HasTenants => Tenants.Count > 0;
 

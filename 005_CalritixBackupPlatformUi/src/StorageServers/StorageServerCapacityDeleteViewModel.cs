@@ -4,9 +4,27 @@ namespace Calritix.Backup.Platform.Ui.StorageServers;
 
 public sealed class StorageServerCapacityDeleteViewModel : ViewModelBase
 {
-    public string ServerName { get; set; } = string.Empty;
+    private string serverName = string.Empty;
 
-    public string PreviousCapacityDisplay { get; set; } = string.Empty;
+    public string ServerName
+    {
+        get => serverName;
+        set
+        {
+            if (SetProperty(ref serverName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
+
+    private string previousCapacityDisplay = string.Empty;
+
+    public string PreviousCapacityDisplay
+    {
+        get => previousCapacityDisplay;
+        set => SetProperty(ref previousCapacityDisplay, value);
+    }
 
     /// <summary>
     /// Only the most recent increase can be undone.

@@ -9,7 +9,19 @@ public sealed class StorageServerCapacityEditViewModel : ViewModelBase
     private string? note;
     private string? validationMessage;
 
-    public string ServerName { get; set; } = string.Empty;
+    private string serverName = string.Empty;
+
+    public string ServerName
+    {
+        get => serverName;
+        set
+        {
+            if (SetProperty(ref serverName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     public double PreviousCapacityGb { get; set; }
 

@@ -49,7 +49,19 @@ public sealed class StorageServerCapacityHistoryViewModel : ViewModelBase
 
     public Guid StorageServerId { get; set; }
 
-    public string ServerName { get; set; } = string.Empty;
+    private string serverName = string.Empty;
+
+    public string ServerName
+    {
+        get => serverName;
+        set
+        {
+            if (SetProperty(ref serverName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     /// <summary>Detay ekranından açıldığındaki mevcut ham kapasite; varsayılanı (manuel yol için) yüklenen listenin en güncel kaydından alınır.</summary>
     public double CurrentCapacityGb { get; set; }

@@ -11,10 +11,34 @@ public sealed class StorageServerCapacityIncreaseViewModel : ViewModelBase
     private string? note;
     private string? validationMessage;
 
-    public string ServerName { get; set; } = string.Empty;
+    private string serverName = string.Empty;
+
+    public string ServerName
+    {
+        get => serverName;
+        set
+        {
+            if (SetProperty(ref serverName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
+
+    private double currentCapacityGb;
 
     /// <summary>Detay ekranından açıldıysa gösterilecek mevcut ham kapasite.</summary>
-    public double CurrentCapacityGb { get; set; }
+    public double CurrentCapacityGb
+    {
+        get => currentCapacityGb;
+        set
+        {
+            if (SetProperty(ref currentCapacityGb, value))
+            {
+                OnPropertyChanged(nameof(CurrentCapacityDisplay));
+            }
+        }
+    }
 
     public string CurrentCapacityDisplay => $"{CurrentCapacityGb:N0} GB";
     public string HeaderText => $"'{ServerName}' depolama sunucusunun kapasitesini artırmak üzeresiniz";

@@ -7,7 +7,19 @@ namespace Calritix.Backup.Platform.Ui.StorageServers;
 /// </summary>
 public sealed class StorageServerDeleteViewModel : ViewModelBase
 {
-    public string ServerName { get; set; } = string.Empty;
+    private string serverName = string.Empty;
+
+    public string ServerName
+    {
+        get => serverName;
+        set
+        {
+            if (SetProperty(ref serverName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     public string HeaderText => $"'{ServerName}' depolama sunucusunu KALICI olarak silmek üzeresiniz";
 }

@@ -24,11 +24,35 @@ public sealed class StorageServerEditViewModel : ViewModelBase
     private readonly WindowThemeManager themeManager;
     private readonly IPlatformSessionStore sessionStore;
 
-    public string DialogTitle { get; set; } = "Yeni Depolama Sunucusu";
+    private string dialogTitle = "Yeni Depolama Sunucusu";
 
-    public bool IsCapacityEditable { get; set; } = true;
+    public string DialogTitle
+    {
+        get => dialogTitle;
+        set => SetProperty(ref dialogTitle, value);
+    }
 
-    public string DerivedBucketName { get; set; } = string.Empty;
+    private bool isCapacityEditable = true;
+
+    public bool IsCapacityEditable
+    {
+        get => isCapacityEditable;
+        set
+        {
+            if (SetProperty(ref isCapacityEditable, value))
+            {
+                OnPropertyChanged(nameof(IsEditMode));
+            }
+        }
+    }
+
+    private string derivedBucketName = string.Empty;
+
+    public string DerivedBucketName
+    {
+        get => derivedBucketName;
+        set => SetProperty(ref derivedBucketName, value);
+    }
 
     public StorageServerEditViewModel(
         IRegionDirectoryService regionDirectoryService,

@@ -7,8 +7,20 @@ namespace Calritix.Backup.Platform.Ui.StorageServers;
 /// </summary>
 public sealed class StorageServerMaintenanceViewModel : ViewModelBase
 {
+    private string serverName = string.Empty;
+
     /// <summary>Hangi sunucu için planlandığını göstermek üzere pencereye atanır.</summary>
-    public string ServerName { get; set; } = string.Empty;
+    public string ServerName
+    {
+        get => serverName;
+        set
+        {
+            if (SetProperty(ref serverName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     public string WindowTitle => "Bakım Planla";
 
@@ -26,6 +38,11 @@ public sealed class StorageServerMaintenanceViewModel : ViewModelBase
             }
         }
     }
+
+    /// <summary>
+    /// True while a date is chosen; the clear button is shown only then.
+    /// </summary>
+    public bool HasScheduledDate => ScheduledDate is not null;
 
     public void LoadFrom(DateTimeOffset? scheduledMaintenanceAtUtc)
     {

@@ -14,11 +14,23 @@ public sealed class StorageServerStatusViewModel : ViewModelBase
     }
 
     private StorageServerStatusReasonOption selectedReason;
-    private string note;
-    private string validationMessage;
+    private string note = string.Empty;
+    private string? validationMessage;
     private bool targetIsActive;
 
-    public string ServerName { get; set; } = string.Empty;
+    private string serverName = string.Empty;
+
+    public string ServerName
+    {
+        get => serverName;
+        set
+        {
+            if (SetProperty(ref serverName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     public IReadOnlyList<StorageServerStatusReasonOption> ReasonOptions { get; } =
     [
@@ -53,8 +65,7 @@ public sealed class StorageServerStatusViewModel : ViewModelBase
     public string WindowTitle => TargetIsActive ? "Sunucuyu Aktif Et" : "Sunucuyu Pasif Et";
 
     /// <summary>
-    /// Built from ServerName when read, so ServerName should be set before TargetIsActive raises
-    /// the change notification.
+    /// Built from ServerName when read; re-announced when ServerName or TargetIsActive changes.
     /// </summary>
     public string HeaderText =>
         TargetIsActive

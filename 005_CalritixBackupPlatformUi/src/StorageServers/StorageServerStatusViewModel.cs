@@ -3,14 +3,6 @@ using Calritix.Platform.Common.Mvvm;
 namespace Calritix.Backup.Platform.Ui.StorageServers;
 
 /// <summary>
-/// ToString returns Label, so a list without a display path shows the label; Value is never shown.
-/// </summary>
-public sealed record StorageServerStatusReasonOption(string Value, string Label)
-{
-    public override string ToString() => Label;
-}
-
-/// <summary>
 /// Bir depolama sunucusunu aktiflik duruma geçirme penceresinin ViewModel'i.
 /// Pasife alınırken açıklama, devreden çıkma nedenini kapsar.
 /// </summary>
