@@ -99,7 +99,7 @@ public sealed class ProductPricesViewModel : ViewModelBase
         themeManager.ApplyCurrent(dialog);
         // Falls back to the main window when no host has been set, so the dialog still has an
         // owner.
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
 
         var dialogViewModel = (ProductSaveConfirmationViewModel)dialog.DataContext;
         dialogViewModel.HeaderText = headerText;
@@ -187,7 +187,7 @@ public sealed class ProductPricesViewModel : ViewModelBase
     {
         var dialog = addDialogFactory();
         themeManager.ApplyCurrent(dialog);
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
 
         var dialogViewModel = (ProductPriceAddViewModel)dialog.DataContext;
         dialogViewModel.ProductName = ProductName;
@@ -274,7 +274,7 @@ public sealed class ProductPricesViewModel : ViewModelBase
 
         var dialog = editDialogFactory();
         themeManager.ApplyCurrent(dialog);
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
 
         var dialogViewModel = (ProductPriceEditViewModel)dialog.DataContext;
         dialogViewModel.ProductName = ProductName;
@@ -346,7 +346,7 @@ public sealed class ProductPricesViewModel : ViewModelBase
 
         var dialog = deleteDialogFactory();
         themeManager.ApplyCurrent(dialog);
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
 
         var dialogViewModel = (ProductPriceDeleteViewModel)dialog.DataContext;
         dialogViewModel.AmountDisplay = price.AmountDisplay;

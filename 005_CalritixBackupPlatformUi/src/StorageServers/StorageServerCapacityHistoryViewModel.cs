@@ -171,7 +171,7 @@ public sealed class StorageServerCapacityHistoryViewModel : ViewModelBase
     {
         var dialog = increaseDialogFactory();
         themeManager.ApplyCurrent(dialog);
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
 
         var viewModel = (StorageServerCapacityIncreaseViewModel)dialog.DataContext;
         viewModel.ServerName = ServerName;
@@ -219,7 +219,7 @@ public sealed class StorageServerCapacityHistoryViewModel : ViewModelBase
 
         var dialog = editDialogFactory();
         themeManager.ApplyCurrent(dialog);
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
         var viewModel = (StorageServerCapacityEditViewModel)dialog.DataContext;
         viewModel.ServerName = ServerName;
         viewModel.LoadFrom(selected);
@@ -261,7 +261,7 @@ public sealed class StorageServerCapacityHistoryViewModel : ViewModelBase
 
         var dialog = deleteDialogFactory();
         themeManager.ApplyCurrent(dialog);
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
         var viewModel = (StorageServerCapacityDeleteViewModel)dialog.DataContext;
         viewModel.ServerName = ServerName;
         // The delete dialog shows the previous capacity because undoing the latest increase brings
