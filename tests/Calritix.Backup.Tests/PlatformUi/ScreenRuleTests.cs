@@ -1,0 +1,90 @@
+using Calritix.Backup.Platform.Ui.MaintenancePlans;
+using Calritix.Backup.Platform.Ui.Models;
+using Calritix.Backup.Platform.Ui.StorageMigrations;
+
+namespace Calritix.Backup.Tests.PlatformUi;
+
+/// <summary>
+/// Plain C# rules of the console's migration and maintenance-plan screens (the files are linked in,
+/// nothing of WPF is compiled here).
+/// </summary>
+public sealed class ScreenRuleTests
+{
+    private static readonly DateTimeOffset T0 = new(2025, 3, 1, 9, 0, 0, TimeSpan.Zero);
+
+    [Theory]
+    [InlineData(false, false, true)]
+    [InlineData(false, true, true)]
+    [InlineData(true, true, true)]
+    [InlineData(true, false, false)]
+    public void MaintenancePlan_send_notification_is_offered_unless_cancelled_before_any_notice(bool cancelled, bool notified, bool expected)
+    {
+        var row = new PlatformMaintenancePlanRow
+        {
+            PlanId = Guid.NewGuid().ToString(),
+            Title = "Bakım",
+            ScheduledAtUtc = T0,
+            IsCancelled = cancelled,
+            NotificationSentAtUtc = notified ? T0 : null,
+        };
+
+        Assert.Equal(expected, row.CanSendNotification);
+    }
+
+    [Theory]
+    [InlineData("Scheduled", false, true)]
+    [InlineData("Cancelled", true, true)]
+    [InlineData("Cancelled", false, false)]
+    [InlineData("Completed", true, false)]
+    public void Migration_send_notification_is_offered_for_scheduled_or_notified_cancelled_jobs(string status, bool notified, bool expected)
+    {
+        var row = new StorageMigrationJobRow
+        {
+            JobId = Guid.NewGuid().ToString(),
+            TenantTitle = "Kiracı",
+            ProductName = "Uygulama",
+            SubscriptionId = Guid.NewGuid().ToString(),
+            SourceStorageServerName = "A",
+            DestinationStorageServerName = "B",
+            ScheduledStartAtUtc = T0,
+            Status = status,
+            NotificationSentAtUtc = notified ? T0 : null,
+        };
+
+        Assert.Equal(expected, row.CanSendNotification);
+    }
+
+    [Fact]
+    public void Migration_schedule_form_starts_invalid_and_rejects_the_current_server()
+    {
+        var source = Guid.NewGuid();
+        var vm = new StorageMigrationScheduleViewModel();
+        Assert.False(vm.IsValid);
+        Assert.Equal("Bir abonelik seçin.", vm.ValidationMessage);
+
+        vm.SelectedSubscription = new StorageMigrationSubscriptionOption(Guid.NewGuid(), Guid.NewGuid(), "Kiracı", "Uygulama", source, "A");
+        vm.SelectedDestinationStorageServer = new StorageServerOption(source, "A");
+        vm.ScheduledDate = DateTime.Today.AddDays(2);
+        Assert.False(vm.IsValid);
+
+        vm.SelectedDestinationStorageServer = new StorageServerOption(Guid.NewGuid(), "B");
+        Assert.True(vm.IsValid);
+    }
+
+    [Fact]
+    public void Maintenance_plan_form_starts_invalid_and_needs_lead_days_plus_one()
+    {
+        var vm = new PlatformMaintenancePlanEditViewModel();
+        // Setting the default lead time again changes nothing; the form must still be invalid.
+        vm.MinimumNotificationLeadDays = 3;
+        Assert.False(vm.IsValid);
+
+        vm.Title = "Planlı bakım";
+        vm.ScheduledDate = DateTime.Today.AddDays(3);
+        Assert.False(vm.IsValid);
+
+        vm.ScheduledDate = DateTime.Today.AddDays(4);
+        Assert.True(vm.IsValid);
+        Assert.Equal("Yeni Bakım Planla", vm.DialogTitle);
+    }
+}
