@@ -33,6 +33,7 @@ using Calritix.Backup.Shared.Storage;
 using Calritix.Platform.ActivationClient;
 using Calritix.Platform.Common.Email;
 using Microsoft.Extensions.DependencyInjection;
+using Quartz;
 
 namespace Calritix.Backup.Infrastructure;
 
@@ -204,6 +205,9 @@ public static class InfrastructureServiceCollectionExtensions
         // Registered by concrete type so the job can be resolved from the container when a trigger
         // fires.
         services.AddTransient<QuartzBackupJob>();
+        // The Quartz scheduler factory; its default job factory builds each fired job from this
+        // container.
+        services.AddQuartz();
         services.AddSingleton<ICronExpressionValidator, QuartzCronExpressionValidator>();
         services.AddSingleton<IBackupJobScheduler, QuartzBackupJobScheduler>();
         services.AddOptions<FileServiceActivationInfoStoreOptions>();

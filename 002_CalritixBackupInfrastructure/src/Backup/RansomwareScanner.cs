@@ -50,8 +50,10 @@ public sealed class RansomwareScanner : IRansomwareScanner
             static file => file.FullName,
             static file => new RansomwareManifestEntry(file.Length, new DateTimeOffset(file.LastWriteTimeUtc)),
             StringComparer.Ordinal);
+        // The file store answers null when there is no earlier manifest.
         IReadOnlyDictionary<string, RansomwareManifestEntry> previousManifest =
-            await manifestStore.LoadAsync(source.Id, cancellationToken).ConfigureAwait(false);
+            (IReadOnlyDictionary<string, RansomwareManifestEntry>?)await manifestStore.LoadAsync(source.Id, cancellationToken).ConfigureAwait(false)
+            ?? new Dictionary<string, RansomwareManifestEntry>();
 
         if (options.ChangeRateAnomalyEnabled)
         {
