@@ -1,42 +1,50 @@
+using System.Security.Cryptography;
 using System.Text.Json;
 using Calritix.Backup.Application.Configuration;
 using Calritix.Backup.Application.History;
+using Calritix.Backup.Application.Provisioning;
 using Calritix.Backup.Application.Storage;
 using Calritix.Backup.Application.Storage.Operations;
 using Calritix.Backup.Shared.History;
 using Calritix.Backup.Shared.Storage;
+using Calritix.Platform.Common.Activation;
 using Microsoft.Extensions.Logging;
 
 namespace Calritix.Backup.Infrastructure.History;
 
 /// <summary>
-/// Keeps a copy of every run record on the platform-managed target, one JSON object per run under
-/// the tenant's "_catalog" folder (the layout the migrator writes), so a reinstalled service can
-/// get its history back.
+/// Keeps a copy of every run record on the platform-managed target, one object per run under the
+/// tenant's "_catalog" folder, the layout and sealing the migrator writes: web-style JSON sealed
+/// with TenantScopedCloudEnvelope under the provisioned client API key and the tenant id, so a
+/// reinstalled service of the same tenant can get its history back.
 /// </summary>
 public sealed class PlatformStorageBackupRunHistoryCloudSync : IBackupRunHistoryCloudSync
 {
     private const string CatalogSegment = "_catalog";
+    private const string CatalogPurpose = "BackupRunHistoryCatalog.v1";
 
     private static readonly JsonSerializerOptions SerializerOptions = new(JsonSerializerDefaults.Web);
 
     private readonly IBackupConfigurationStore configurationStore;
     private readonly IStorageProviderResolver storageProviderResolver;
+    private readonly IProvisioningSettingsReader provisioningReader;
     private readonly ILogger<PlatformStorageBackupRunHistoryCloudSync> logger;
 
     public PlatformStorageBackupRunHistoryCloudSync(
         IBackupConfigurationStore configurationStore,
         IStorageProviderResolver storageProviderResolver,
+        IProvisioningSettingsReader provisioningReader,
         ILogger<PlatformStorageBackupRunHistoryCloudSync> logger)
     {
         this.configurationStore = configurationStore;
         this.storageProviderResolver = storageProviderResolver;
+        this.provisioningReader = provisioningReader;
         this.logger = logger;
     }
 
     /// <summary>
-    /// Best-effort: with no platform target nothing is sent, and any failure is logged, never
-    /// thrown.
+    /// Best-effort: with no platform target or no client API key nothing is sent, and any failure
+    /// is logged, never thrown.
     /// </summary>
     public async Task TryUploadAsync(BackupRunHistoryItem item, CancellationToken cancellationToken = default)
     {
@@ -46,13 +54,14 @@ public sealed class PlatformStorageBackupRunHistoryCloudSync : IBackupRunHistory
         try
         {
             var target = await ResolveTargetAsync(null, cancellationToken).ConfigureAwait(false);
-            if (target is null)
+            if (target is null || !TryResolveScope(target, out var tenantId, out var clientApiKey))
             {
                 return;
             }
 
+            var envelope = TenantScopedCloudEnvelope.Encrypt(CatalogPurpose, clientApiKey, tenantId, JsonSerializer.SerializeToUtf8Bytes(item, SerializerOptions));
             temporaryFilePath = Path.Combine(Path.GetTempPath(), $"calritix-history-{Guid.NewGuid():N}.json");
-            await File.WriteAllBytesAsync(temporaryFilePath, JsonSerializer.SerializeToUtf8Bytes(item, SerializerOptions), cancellationToken).ConfigureAwait(false);
+            await File.WriteAllBytesAsync(temporaryFilePath, envelope, cancellationToken).ConfigureAwait(false);
 
             var result = await storageProviderResolver.Resolve(target.Provider).UploadAsync(
                 new StorageUploadRequest(target, temporaryFilePath, BuildCatalogPrefix(target) + SanitizeRunId(item.RunId) + ".json", Overwrite: true),
@@ -85,13 +94,13 @@ public sealed class PlatformStorageBackupRunHistoryCloudSync : IBackupRunHistory
     }
 
     /// <summary>
-    /// Objects that cannot be downloaded or read as a run record are skipped, so one bad object
-    /// does not hide the rest of the catalog.
+    /// Objects that cannot be downloaded, opened with this machine's client API key and tenant, or
+    /// read as a run record are skipped, so one bad object does not hide the rest of the catalog.
     /// </summary>
     public async Task<IReadOnlyCollection<BackupRunHistoryItem>> DownloadCatalogAsync(StorageTargetOptions? target = null, CancellationToken cancellationToken = default)
     {
         var resolvedTarget = await ResolveTargetAsync(target, cancellationToken).ConfigureAwait(false);
-        if (resolvedTarget is null)
+        if (resolvedTarget is null || !TryResolveScope(resolvedTarget, out var tenantId, out var clientApiKey))
         {
             return Array.Empty<BackupRunHistoryItem>();
         }
@@ -113,15 +122,16 @@ public sealed class PlatformStorageBackupRunHistoryCloudSync : IBackupRunHistory
                     continue;
                 }
 
+                var envelope = await File.ReadAllBytesAsync(temporaryFilePath, cancellationToken).ConfigureAwait(false);
                 var item = JsonSerializer.Deserialize<BackupRunHistoryItem>(
-                    await File.ReadAllBytesAsync(temporaryFilePath, cancellationToken).ConfigureAwait(false),
+                    TenantScopedCloudEnvelope.Decrypt(CatalogPurpose, clientApiKey, tenantId, envelope),
                     SerializerOptions);
                 if (item is not null && !string.IsNullOrWhiteSpace(item.RunId))
                 {
                     items.Add(item);
                 }
             }
-            catch (JsonException ex)
+            catch (Exception ex) when (ex is JsonException or CryptographicException)
             {
                 logger.LogWarning(ex, "Cloud history record {ObjectKey} is not a readable run record.", storageObject.ObjectKey);
             }
@@ -168,6 +178,21 @@ public sealed class PlatformStorageBackupRunHistoryCloudSync : IBackupRunHistory
         }
 
         return platformTarget;
+    }
+
+    /// <summary>
+    /// The envelope is bound to the tenant id (a GUID) and the provisioned client API key.
+    /// </summary>
+    private bool TryResolveScope(StorageTargetOptions target, out Guid tenantId, out string clientApiKey)
+    {
+        clientApiKey = provisioningReader.TryReadGeneralSettings()?.PlatformApiKey ?? string.Empty;
+        if (!Guid.TryParse(target.ObjectKey.TenantId, out tenantId) || string.IsNullOrWhiteSpace(clientApiKey))
+        {
+            logger.LogWarning("History catalog of target {TargetName} skipped: no tenant id or no client API key.", target.Name);
+            return false;
+        }
+
+        return true;
     }
 
     /// <summary>

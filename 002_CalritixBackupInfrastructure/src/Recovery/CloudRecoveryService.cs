@@ -11,7 +11,8 @@ namespace Calritix.Backup.Infrastructure.Recovery;
 /// <summary>
 /// Offers to bring back, from the platform-managed target, the settings snapshot and the history
 /// catalog of an earlier installation, and applies what the user accepts. Only what is missing
-/// locally is offered: settings when no job is configured, history when none is recorded.
+/// locally is offered: settings with jobs when no job is configured, history when none is
+/// recorded.
 /// </summary>
 public sealed class CloudRecoveryService : ICloudRecoveryService
 {
@@ -68,7 +69,10 @@ public sealed class CloudRecoveryService : ICloudRecoveryService
         {
             try
             {
-                hasSettingsOffer = await configurationCloudSync.HasCloudSnapshotAsync(target, cancellationToken).ConfigureAwait(false);
+                // Saving the platform target alone also writes a snapshot, so only one that brings
+                // jobs is worth offering.
+                hasSettingsOffer = await configurationCloudSync.HasCloudSnapshotAsync(target, cancellationToken).ConfigureAwait(false)
+                    && await configurationCloudSync.DownloadSnapshotAsync(target, cancellationToken).ConfigureAwait(false) is { Jobs.Count: > 0 };
             }
             catch (Exception ex) when (ex is not OperationCanceledException)
             {
