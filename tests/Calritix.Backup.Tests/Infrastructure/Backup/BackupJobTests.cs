@@ -9,6 +9,7 @@ using Calritix.Backup.Application.Explorer;
 using Calritix.Backup.Application.History;
 using Calritix.Backup.Application.Recovery;
 using Calritix.Backup.Application.Scheduling;
+using Calritix.Backup.Application.Security;
 using Calritix.Backup.Application.ServiceControl;
 using Calritix.Backup.Application.Storage;
 using Calritix.Backup.Application.Storage.Operations;
@@ -198,7 +199,7 @@ public sealed class BackupJobTests
         // Nothing listens on port 1, so the upload waits between retries until it is cancelled.
         var unreachable = S3Target("kova", "http://127.0.0.1:1");
         unreachable.Transfer = new TransferOptions { RetryCount = 3, RetryDelaySeconds = 60 };
-        var (_, job) = await SaveJobAsync(host, [Files(folder, "Belgeler", ("a.txt", "bir"))], [unreachable]);
+        var (configuration, job) = await SaveJobAsync(host, [Files(folder, "Belgeler", ("a.txt", "bir"))], [unreachable]);
         var handler = host.Get<IBackupServiceCommandHandler>();
 
         await handler.RunNowAsync(new BackupServiceRunNowCommand(job.Id, "test"));
@@ -210,6 +211,25 @@ public sealed class BackupJobTests
         Assert.Equal(BackupServiceCommandStatus.Accepted, cancel.Status);
         Assert.Equal((waiting.RunId, BackupRunStatus.Cancelled, true), (run.RunId, run.Status, run.HasResumableCheckpoint));
         Assert.Equal(BackupServiceCommandStatus.JobNotFound, (await handler.CancelAsync(new BackupServiceCancelCommand(run.RunId, "test"))).Status);
+
+        // Resuming carries on the same run from its checkpoint (here failing at once, no retries).
+        configuration.StorageTargets[0].Transfer.RetryCount = 0;
+        await host.Get<IBackupConfigurationStore>().SaveAsync(configuration);
+        var resumed = await host.Get<IBackupRunCoordinator>().RunJobAsync(new BackupJobRunRequest(job.Id, ResumeIfAvailable: true));
+        Assert.Equal((run.RunId, BackupRunStatus.Failed), (resumed.RunId, resumed.Status));
+    }
+
+    [Fact]
+    public async Task Defender_exclusion_attempt_is_recorded_and_off_Windows_as_not_succeeded()
+    {
+        using var folder = new TempFolder();
+        await using var host = BackupInfrastructureHost.Create(folder);
+
+        var result = await host.Get<IBackupServiceCommandHandler>().EnsureDefenderExclusionsAsync(new EnsureDefenderExclusionsCommand(folder.Path));
+
+        Assert.True(result.Accepted);
+        var state = host.Get<IDefenderExclusionStateStore>().TryRead();
+        Assert.Equal((folder.Path, OperatingSystem.IsWindows()), (state!.LastKnownDownloadFolderPath, state.LastAttemptAllSucceeded));
     }
 
     [Fact]

@@ -59,4 +59,26 @@ public sealed class RansomwareScannerTests
         Assert.False((await scanner.ScanAsync(source, lenient)).IsSuspicious);
         Assert.False((await scanner.ScanAsync(source, changeOnly)).IsSuspicious);
     }
+
+    [Fact]
+    public async Task Downloaded_file_is_judged_by_its_entropy_or_for_a_zip_by_its_entry_extensions()
+    {
+        using var folder = new TempFolder();
+        var random = folder.File("indirilen.bak");
+        await File.WriteAllBytesAsync(random, RandomNumberGenerator.GetBytes(8192));
+        var text = folder.File("indirilen.sql", string.Concat(Enumerable.Repeat("INSERT INTO t VALUES (1);\n", 200)));
+        var zip = folder.File("indirilen.zip");
+        using (var archive = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Create))
+        {
+            archive.CreateEntry("belgeler/rapor.docx.locked");
+        }
+
+        var scanner = new DownloadedFileRansomwareScanner();
+        var options = new RansomwareProtectionOptions { EntropyAnomalyEnabled = true, ExtensionBlacklistEnabled = true, BlacklistedExtensions = [".locked"] };
+
+        Assert.True((await scanner.ScanAsync(random, options)).IsSuspicious);
+        Assert.False((await scanner.ScanAsync(text, options)).IsSuspicious);
+        Assert.Contains(".locked (1 dosya)", Assert.Single((await scanner.ScanAsync(zip, options)).Reasons));
+        Assert.False((await scanner.ScanAsync(folder.File("bos.bin", ""), options)).IsSuspicious);
+    }
 }
