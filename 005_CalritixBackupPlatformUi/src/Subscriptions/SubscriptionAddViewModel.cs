@@ -441,6 +441,9 @@ public sealed partial class SubscriptionAddViewModel : ViewModelBase
         };
     }
 
+    // Whether the price box holds an amount; zero counts, an empty box does not.
+    private bool HasPriceAmount => PriceAmountValue is not null;
+
     // Whether a currency with a non-empty code has been picked.
     private bool HasPriceCurrency => SelectedPriceCurrency is not null && !string.IsNullOrEmpty(SelectedPriceCurrency.Code);
 

@@ -262,6 +262,11 @@ public sealed partial class SubscriptionEditViewModel : ViewModelBase
             AssignedStorageServerId = SelectedStorageServer?.StorageServerId
         };
 
+    /// <summary>
+    /// An amount counts as entered once the price box is not empty; zero is a price like any other.
+    /// </summary>
+    private bool HasPriceAmount => PriceAmountValue != null;
+
     private bool HasPriceCurrency =>
         SelectedPriceCurrency != null && !string.IsNullOrEmpty(SelectedPriceCurrency.Code);
 
