@@ -15,6 +15,7 @@ public sealed partial class SubscriptionAddViewModel : ViewModelBase
     private readonly ITenantDirectoryService tenantDirectoryService;
     private readonly IProductDirectoryService productDirectoryService;
     private readonly IRegionDirectoryService regionDirectoryService;
+    private readonly ICountryDirectoryService countryDirectoryService;
     private readonly Func<TenantEditDialog> tenantEditDialogFactory;
     private readonly Func<ProductEditDialog> productEditDialogFactory;
     private readonly WindowThemeManager themeManager;
@@ -51,6 +52,7 @@ public sealed partial class SubscriptionAddViewModel : ViewModelBase
         ITenantDirectoryService tenantDirectoryService,
         IProductDirectoryService productDirectoryService,
         IRegionDirectoryService regionDirectoryService,
+        ICountryDirectoryService countryDirectoryService,
         Func<TenantEditDialog> tenantEditDialogFactory,
         Func<ProductEditDialog> productEditDialogFactory,
         WindowThemeManager themeManager,
@@ -59,6 +61,7 @@ public sealed partial class SubscriptionAddViewModel : ViewModelBase
         this.tenantDirectoryService = tenantDirectoryService;
         this.productDirectoryService = productDirectoryService;
         this.regionDirectoryService = regionDirectoryService;
+        this.countryDirectoryService = countryDirectoryService;
         this.tenantEditDialogFactory = tenantEditDialogFactory;
         this.productEditDialogFactory = productEditDialogFactory;
         this.themeManager = themeManager;
@@ -711,6 +714,17 @@ public sealed partial class SubscriptionAddViewModel : ViewModelBase
         catch (InvalidOperationException)
         {
             // Bölge listesi alınamazsa RegionOptions başlangıç değerinde kalır.
+        }
+
+        try
+        {
+            // The tenant's country (and through it province and district) is picked from these.
+            IReadOnlyList<CountryRow> countries = await countryDirectoryService.ListAsync(onlyActive: true, cancellationToken).ConfigureAwait(true);
+            dialogViewModel.CountryOptions = countries.Select(c => new CountryOption(Guid.Parse(c.CountryId), c.Name)).ToList();
+        }
+        catch (InvalidOperationException)
+        {
+            // Ülke listesi alınamazsa CountryOptions başlangıç değerinde kalır.
         }
 
         if (!dialog.ShowDialog().GetValueOrDefault())
