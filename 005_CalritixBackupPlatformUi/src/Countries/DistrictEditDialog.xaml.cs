@@ -15,6 +15,8 @@ public partial class DistrictEditDialog : ChromelessWindow
         this.viewModel = viewModel;
         InitializeComponent();
         DataContext = viewModel;
+        // The caller sets DialogTitle after construction, so the title is taken when the window opens.
+        Loaded += (_, _) => Title = viewModel.DialogTitle;
     }
 
     /// <summary>

@@ -112,7 +112,7 @@ public sealed class DistrictsViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Loads only active districts, so an item that is deactivated disappears from the list. Only
+    /// Loads active and inactive districts, so a deactivated one can be activated again. Only
     /// InvalidOperationException is caught and shown in the status line; other exceptions propagate
     /// to the caller.
     /// </summary>
@@ -122,7 +122,7 @@ public sealed class DistrictsViewModel : ViewModelBase
         try
         {
             var districts = await countryDirectoryService
-                .ListDistrictsAsync(ProvinceId, onlyActive: true, cancellationToken)
+                .ListDistrictsAsync(ProvinceId, onlyActive: false, cancellationToken)
                 .ConfigureAwait(true);
 
             // Keep the Id before Clear, because clearing can reset the bound selection.

@@ -112,9 +112,9 @@ public sealed class ProvincesViewModel : ViewModelBase
         StatusMessage = "Şehirler/İller yükleniyor...";
         try
         {
-            // Only active provinces are requested, so a province just made inactive drops out of
-            // the list on refresh.
-            IReadOnlyList<ProvinceRow> provinceRows = await countryDirectoryService.ListProvincesAsync(CountryId, onlyActive: true, cancellationToken).ConfigureAwait(true);
+            // Inactive provinces are listed too (as on the countries page), so one made inactive
+            // can be activated again.
+            IReadOnlyList<ProvinceRow> provinceRows = await countryDirectoryService.ListProvincesAsync(CountryId, onlyActive: false, cancellationToken).ConfigureAwait(true);
             // The id is captured before Clear, since clearing the collection can make the grid
             // reset the selection.
             string? previouslySelectedId = SelectedProvince?.ProvinceId;
@@ -141,7 +141,7 @@ public sealed class ProvincesViewModel : ViewModelBase
     {
         ProvinceEditDialog dialog = provinceEditDialogFactory();
         themeManager.ApplyCurrent(dialog);
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
 
         // Assumes the dialog's DataContext is a ProvinceEditViewModel; otherwise the cast throws.
         ProvinceEditViewModel viewModel = (ProvinceEditViewModel)dialog.DataContext;
@@ -179,7 +179,7 @@ public sealed class ProvincesViewModel : ViewModelBase
 
         ProvinceEditDialog dialog = provinceEditDialogFactory();
         themeManager.ApplyCurrent(dialog);
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
 
         ProvinceEditViewModel viewModel = (ProvinceEditViewModel)dialog.DataContext;
         viewModel.DialogTitle = "Şehri/İli Düzelt";
@@ -246,7 +246,7 @@ public sealed class ProvincesViewModel : ViewModelBase
 
         ProvinceDeleteDialog dialog = provinceDeleteDialogFactory();
         themeManager.ApplyCurrent(dialog);
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
 
         ProvinceDeleteViewModel viewModel = (ProvinceDeleteViewModel)dialog.DataContext;
         viewModel.ProvinceName = original.Name;
@@ -281,7 +281,7 @@ public sealed class ProvincesViewModel : ViewModelBase
 
         DistrictsDialog dialog = districtsDialogFactory();
         themeManager.ApplyCurrent(dialog);
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
 
         DistrictsViewModel viewModel = (DistrictsViewModel)dialog.DataContext;
         viewModel.ProvinceId = Guid.Parse(original.ProvinceId);

@@ -12,6 +12,8 @@ public partial class CurrencyEditDialog : ChromelessWindow
         this.viewModel = viewModel;
         InitializeComponent();
         DataContext = viewModel;
+        // The caller sets DialogTitle after construction, so the title is taken when the window opens.
+        Loaded += (_, _) => Title = viewModel.DialogTitle;
     }
 
     private void OnConfirmClick(object sender, RoutedEventArgs e)

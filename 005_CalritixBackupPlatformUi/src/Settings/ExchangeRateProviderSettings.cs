@@ -17,5 +17,5 @@ public sealed record ExchangeRateProviderSettings
 
     public string ForeksApiUrl { get; init; } = string.Empty;
 
-    public TcmbRateType TcmbRateType { get; init; } = TcmbRateType.Bills;
+    public TcmbRateType TcmbRateType { get; init; } = TcmbRateType.ForexSelling;
 }

@@ -1430,51 +1430,51 @@ public sealed class PlatformSettingsViewModel : ViewModelBase
             BackupRetentionHoldDays = BackupRetentionHoldDays,
             SubscriptionDataRetentionDays = SubscriptionDataRetentionDays,
             SubscriptionDataDeletionReminderIntervalDays = SubscriptionDataDeletionReminderIntervalDays,
-            SubscriptionDataDeletionMode = SubscriptionDataDeletionMode
-        };
-        // The nested sections are replaced with new objects rather than changed in place. This
-        // keeps the previous loadedPreferences instance from sharing and mutating the same section
-        // objects.
-        updated.Notifications = new NotificationProviderSettings
-        {
-            EmailEnabled = EmailNotificationsEnabled,
-            SmsEnabled = SmsNotificationsEnabled,
-            SmsProviderName = SmsProviderName,
-            SmsApiKey = SmsApiKey,
-            WhatsAppEnabled = WhatsAppNotificationsEnabled,
-            WhatsAppProviderName = WhatsAppProviderName,
-            WhatsAppApiKey = WhatsAppApiKey
-        };
-        updated.ExchangeRateProviders = new ExchangeRateProviderSettings
-        {
-            EnableTcmbSync = EnableTcmbExchangeRateSync,
-            EnableForeksSync = EnableForeksExchangeRateSync,
-            ForeksUsername = ForeksUsername,
-            ForeksPassword = ForeksPassword,
-            TcmbApiUrl = string.IsNullOrWhiteSpace(TcmbApiUrl) ? null : TcmbApiUrl.Trim(),
-            ForeksApiUrl = string.IsNullOrWhiteSpace(ForeksApiUrl) ? null : ForeksApiUrl.Trim(),
-            TcmbRateType = TcmbRateType
-        };
-        updated.DefaultCountryId = SelectedDefaultCountry?.CountryId;
-        updated.DefaultVelopackUpdateFeedUrl = string.IsNullOrWhiteSpace(DefaultVelopackUpdateFeedUrl) ? null : DefaultVelopackUpdateFeedUrl.Trim();
-        updated.TenantUserInviteDownloadUrl = string.IsNullOrWhiteSpace(TenantUserInviteDownloadUrl) ? null : TenantUserInviteDownloadUrl.Trim();
-        // The currency id is stored as a string in CurrencyRow but as a Guid in the preferences,
-        // so it is parsed on the way out, just as it is on load.
-        updated.DefaultCurrencyId = SelectedDefaultCurrency is { } c ? Guid.Parse(c.CurrencyId) : null;
-        updated.AnnualPricingFreeMonths = AnnualPricingFreeMonths;
-        updated.DefaultPricingStorageGb = DefaultPricingStorageGb;
-        updated.MinimumSellableStorageGb = MinimumSellableStorageGb;
-        updated.VatRatePercent = VatRatePercent;
-        updated.ClientApiKey = ClientApiKey;
-        updated.OtpEmail = new PlatformOtpEmailSettings
-        {
-            Enabled = OtpEmailEnabled,
-            SmtpHost = OtpSmtpHost,
-            SmtpPort = OtpSmtpPort,
-            UseSsl = OtpSmtpUseSsl,
-            UserName = OtpSmtpUserName,
-            Password = OtpSmtpPassword,
-            FromAddress = OtpFromAddress
+            SubscriptionDataDeletionMode = SubscriptionDataDeletionMode,
+            // The nested sections are replaced with new objects rather than changed in place. This
+            // keeps the previous loadedPreferences instance from sharing and mutating the same section
+            // objects.
+            Notifications = new NotificationProviderSettings
+            {
+                EmailEnabled = EmailNotificationsEnabled,
+                SmsEnabled = SmsNotificationsEnabled,
+                SmsProviderName = SmsProviderName,
+                SmsApiKey = SmsApiKey,
+                WhatsAppEnabled = WhatsAppNotificationsEnabled,
+                WhatsAppProviderName = WhatsAppProviderName,
+                WhatsAppApiKey = WhatsAppApiKey
+            },
+            ExchangeRateProviders = new ExchangeRateProviderSettings
+            {
+                EnableTcmbSync = EnableTcmbExchangeRateSync,
+                EnableForeksSync = EnableForeksExchangeRateSync,
+                ForeksUsername = ForeksUsername,
+                ForeksPassword = ForeksPassword,
+                TcmbApiUrl = string.IsNullOrWhiteSpace(TcmbApiUrl) ? null : TcmbApiUrl.Trim(),
+                ForeksApiUrl = string.IsNullOrWhiteSpace(ForeksApiUrl) ? null : ForeksApiUrl.Trim(),
+                TcmbRateType = TcmbRateType
+            },
+            DefaultCountryId = SelectedDefaultCountry?.CountryId,
+            DefaultVelopackUpdateFeedUrl = string.IsNullOrWhiteSpace(DefaultVelopackUpdateFeedUrl) ? null : DefaultVelopackUpdateFeedUrl.Trim(),
+            TenantUserInviteDownloadUrl = string.IsNullOrWhiteSpace(TenantUserInviteDownloadUrl) ? null : TenantUserInviteDownloadUrl.Trim(),
+            // The currency id is stored as a string in CurrencyRow but as a Guid in the preferences,
+            // so it is parsed on the way out, just as it is on load.
+            DefaultCurrencyId = SelectedDefaultCurrency is { } c ? Guid.Parse(c.CurrencyId) : null,
+            AnnualPricingFreeMonths = AnnualPricingFreeMonths,
+            DefaultPricingStorageGb = DefaultPricingStorageGb,
+            MinimumSellableStorageGb = MinimumSellableStorageGb,
+            VatRatePercent = VatRatePercent,
+            ClientApiKey = ClientApiKey,
+            OtpEmail = new PlatformOtpEmailSettings
+            {
+                Enabled = OtpEmailEnabled,
+                SmtpHost = OtpSmtpHost,
+                SmtpPort = OtpSmtpPort,
+                UseSsl = OtpSmtpUseSsl,
+                UserName = OtpSmtpUserName,
+                Password = OtpSmtpPassword,
+                FromAddress = OtpFromAddress
+            }
         };
         PlatformPreferences persisted = updated;
         // The new object becomes the baseline before the save completes. A later save then builds
@@ -1885,7 +1885,7 @@ public sealed class PlatformSettingsViewModel : ViewModelBase
             }
 
             ProvisioningFileSettings file = BuildProvisioningFileSettings();
-            provisioningStore.SaveAsync(file);
+            await provisioningStore.SaveAsync(file).ConfigureAwait(true);
             // The encrypted content is built from the same settings object that was just saved, so
             // the local settings and the returned file hold the same values.
             string content = ProvisioningEncrypterService.CreateEncFileContent(file);

@@ -113,9 +113,9 @@ public sealed class CurrenciesViewModel : ViewModelBase
         try
         {
             // ConfigureAwait(true) resumes on the UI thread, which the bound collection and
-            // properties below need. Only active currencies are requested, so a currency switched
-            // to inactive drops out of the list on the next refresh.
-            var currencies = await currencyDirectoryService.ListAsync(onlyActive: true, cancellationToken)
+            // properties below need. Inactive currencies are listed too, so one switched to
+            // inactive can be activated again.
+            var currencies = await currencyDirectoryService.ListAsync(onlyActive: false, cancellationToken)
                 .ConfigureAwait(true);
 
             // The cache is replaced as a whole rather than merged, so currencies removed on the

@@ -1,4 +1,3 @@
-using Calritix.Backup.Infrastructure.Shell;
 using Calritix.Backup.Platform.Ui.Shell;
 using Calritix.Backup.Platform.Ui.ViewModels;
 using Syncfusion.UI.Xaml.TreeGrid;

@@ -1,4 +1,3 @@
-using Calritix.Backup.Platform.Ui.Dialogs;
 using Calritix.Backup.Platform.Ui.Settings;
 using Microsoft.Win32;
 using System.IO;

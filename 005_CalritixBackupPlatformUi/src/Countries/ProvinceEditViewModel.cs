@@ -1,8 +1,3 @@
-using System.Windows;
-using Calritix.Backup.Platform.Ui.Shell;
-using Microsoft.Extensions.DependencyInjection;
-using Syncfusion.Windows.Shared;
-
 namespace Calritix.Backup.Platform.Ui.Countries;
 
 /// <summary>
@@ -12,7 +7,7 @@ namespace Calritix.Backup.Platform.Ui.Countries;
 public sealed class ProvinceEditViewModel : Calritix.Platform.Common.Mvvm.ViewModelBase
 {
     private string name = string.Empty;
-    private string code;
+    private string code = string.Empty;
     private string? validationMessage;
     private bool isValid;
 
