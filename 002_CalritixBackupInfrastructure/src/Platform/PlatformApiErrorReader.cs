@@ -16,12 +16,27 @@ public static class PlatformApiErrorReader
         JsonSerializerOptions jsonOptions,
         CancellationToken cancellationToken = default)
     {
+        var (_, message) = await ReadErrorAsync(response, jsonOptions, cancellationToken).ConfigureAwait(false);
+        return message;
+    }
+
+    /// <summary>
+    /// Reads the body once and returns the parsed error (null when the body is empty or not JSON)
+    /// together with the message, for callers that also look at the error code.
+    /// </summary>
+    internal static async Task<(PlatformErrorResponse? Error, string Message)> ReadErrorAsync(
+        HttpResponseMessage response,
+        JsonSerializerOptions jsonOptions,
+        CancellationToken cancellationToken)
+    {
+        ArgumentNullException.ThrowIfNull(response);
+
         var fallbackMessage = $"Platform API isteği reddetti: {(int)response.StatusCode} {response.ReasonPhrase}";
         // Skips parsing only when the length is known to be zero; an unknown length (null) still
         // attempts to read JSON.
         if (response.Content.Headers.ContentLength == 0)
         {
-            return fallbackMessage;
+            return (null, fallbackMessage);
         }
 
         PlatformErrorResponse? error;
@@ -32,17 +47,15 @@ public static class PlatformApiErrorReader
         }
         catch (JsonException)
         {
-            return fallbackMessage;
+            return (null, fallbackMessage);
         }
 
         // Message is preferred over Detail; blank values of either count as absent.
         if (!string.IsNullOrWhiteSpace(error?.Message))
         {
-            return error.Message;
+            return (error, error.Message);
         }
 
-        return string.IsNullOrWhiteSpace(error?.Detail)
-            ? fallbackMessage
-            : error.Detail;
+        return (error, string.IsNullOrWhiteSpace(error?.Detail) ? fallbackMessage : error.Detail);
     }
 }
