@@ -126,7 +126,7 @@ public sealed class ProtectedConfigurationTests
         if (!File.Exists(filePath))
         {
             File.WriteAllText(filePath, ProvisioningEncrypterService.CreateEncFileContent(
-                new ProvisioningFileSettings { General = { PlatformApiKey = "client-api-key" } }, masterKey));
+                new ProvisioningFileSettings { General = new ProvisioningGeneralSettings { PlatformApiKey = "client-api-key" } }, masterKey));
         }
 
         return new ProvisioningSettingsReader(Options.Create(new ProvisioningSettingsReaderOptions { FilePath = filePath, MasterKey = masterKey }));
