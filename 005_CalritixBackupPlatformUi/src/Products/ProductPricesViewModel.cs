@@ -34,7 +34,19 @@ public sealed class ProductPricesViewModel : ViewModelBase
     private bool hasPrices;
     private string statusMessage = string.Empty;
 
-    public string ProductName { get; set; } = string.Empty;
+    private string productName = string.Empty;
+
+    public string ProductName
+    {
+        get => productName;
+        set
+        {
+            if (SetProperty(ref productName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
     public Guid ProductId { get; set; }
 
     /// <summary>
@@ -87,7 +99,7 @@ public sealed class ProductPricesViewModel : ViewModelBase
         themeManager.ApplyCurrent(dialog);
         // Falls back to the main window when no host has been set, so the dialog still has an
         // owner.
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
 
         var dialogViewModel = (ProductSaveConfirmationViewModel)dialog.DataContext;
         dialogViewModel.HeaderText = headerText;
@@ -175,7 +187,7 @@ public sealed class ProductPricesViewModel : ViewModelBase
     {
         var dialog = addDialogFactory();
         themeManager.ApplyCurrent(dialog);
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
 
         var dialogViewModel = (ProductPriceAddViewModel)dialog.DataContext;
         dialogViewModel.ProductName = ProductName;
@@ -262,7 +274,7 @@ public sealed class ProductPricesViewModel : ViewModelBase
 
         var dialog = editDialogFactory();
         themeManager.ApplyCurrent(dialog);
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
 
         var dialogViewModel = (ProductPriceEditViewModel)dialog.DataContext;
         dialogViewModel.ProductName = ProductName;
@@ -334,7 +346,7 @@ public sealed class ProductPricesViewModel : ViewModelBase
 
         var dialog = deleteDialogFactory();
         themeManager.ApplyCurrent(dialog);
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
 
         var dialogViewModel = (ProductPriceDeleteViewModel)dialog.DataContext;
         dialogViewModel.AmountDisplay = price.AmountDisplay;
