@@ -47,6 +47,31 @@ namespace Calritix.Backup.Platform.Ui;
 public partial class App : System.Windows.Application
 {
     /// <summary>
+    /// Stays null until Build succeeds in Application_Startup. OnExit relies on that to decide whether to
+    /// stop and dispose it.
+    /// </summary>
+    private IHost? host;
+
+    /// <summary>
+    /// WPF requires the thread that creates windows to be single-threaded apartment, so Main must
+    /// keep this attribute.
+    /// </summary>
+    [STAThread]
+    private static void Main(string[] args)
+    {
+        // Velopack must run before the App object or any window exists. When the process was
+        // started by the installer or updater, its hooks run here and may end the process before
+        // any UI is created, so nothing should be moved above this call.
+        VelopackApp.Build().Run();
+
+        // InitializeComponent loads the resources and settings declared in App.xaml before Run
+        // starts the message loop and raises Startup.
+        var app = new App();
+        app.InitializeComponent();
+        app.Run();
+    }
+
+    /// <summary>
     /// Builds the text shown when startup fails. It reports both the innermost cause and the
     /// outermost exception, because a dependency-injection or host failure often wraps the real
     /// cause several levels deep. For example, if an InvalidOperationException wraps an
@@ -116,6 +141,10 @@ public partial class App : System.Windows.Application
                     // Shared infrastructure services are registered before the console's own
                     // services.
                     services.AddCalritixBackupInfrastructure();
+                    // The provisioning reader decrypts the settings file only once the host gives
+                    // it the product's master key, the same one the settings screen encrypts with.
+                    services.Configure<Calritix.Backup.Infrastructure.Provisioning.ProvisioningSettingsReaderOptions>(
+                        options => options.MasterKey = MasterKeyProvider.Value);
                     // The persisted options store is registered once as a concrete singleton. The
                     // next two registrations then forward to that same instance.
                     services.AddSingleton<PersistedPlatformApiOptionsStore>();
@@ -574,6 +603,20 @@ public partial class App : System.Windows.Application
             // Shutdown must be called explicitly here, because the shutdown mode may still be
             // OnExplicitShutdown.
             Shutdown();
+        }
+    }
+
+    protected async void OnExit(object sender, System.Windows.ExitEventArgs e)
+    {
+        // Null when startup failed before the host was built, and nothing needs stopping then.
+        if (host != null)
+        {
+            // Gives hosted services up to five seconds to stop before the host is disposed.
+            // Because of ConfigureAwait(false), Dispose may run on a thread pool thread rather
+            // than the UI thread.
+            await host.StopAsync(TimeSpan.FromSeconds(5))
+                .ConfigureAwait(false);
+            host.Dispose();
         }
     }
 }

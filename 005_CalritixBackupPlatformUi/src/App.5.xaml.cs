@@ -1,7 +1,4 @@
-using Calritix.Backup.Infrastructure.Authentication;
 using Calritix.Backup.Platform.Ui.ViewModels;
-using Calritix.Platform.Common.Theming;
-using Hardcodet.Wpf.TaskbarNotification;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Syncfusion.Licensing;
@@ -29,6 +26,6 @@ internal static class RenderModeBootstrap
 /// <summary>
 /// Application entry point for the Calritix Backup desktop UI.
 /// </summary>
-public partial class App : Application
+public partial class App : System.Windows.Application
 {
 }

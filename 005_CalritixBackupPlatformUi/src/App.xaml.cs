@@ -73,31 +73,6 @@ namespace Calritix.Backup.Platform.Ui;
 public partial class App
 {
     /// <summary>
-    /// Stays null until Build succeeds in OnStartup. OnExit relies on that to decide whether to
-    /// stop and dispose it.
-    /// </summary>
-    private IHost? host;
-
-    /// <summary>
-    /// WPF requires the thread that creates windows to be single-threaded apartment, so Main must
-    /// keep this attribute.
-    /// </summary>
-    [STAThread]
-    private static void Main(string[] args)
-    {
-        // Velopack must run before the App object or any window exists. When the process was
-        // started by the installer or updater, its hooks run here and may end the process before
-        // any UI is created, so nothing should be moved above this call.
-        VelopackApp.Build().Run();
-
-        // InitializeComponent loads the resources and settings declared in App.xaml before Run
-        // starts the message loop and raises Startup.
-        var app = new App();
-        app.InitializeComponent();
-        app.Run();
-    }
-
-    /// <summary>
     /// Runs as an async void event handler, so the caller does not wait for the host to finish
     /// starting.
     /// </summary>
@@ -424,19 +399,5 @@ public partial class App
             + Environment.NewLine
             + Environment.NewLine
             + exception.StackTrace;
-    }
-
-    protected async void OnExit(object sender, ExitEventArgs e)
-    {
-        // Null when startup failed before the host was built, and nothing needs stopping then.
-        if (host != null)
-        {
-            // Gives hosted services up to five seconds to stop before the host is disposed.
-            // Because of ConfigureAwait(false), Dispose may run on a thread pool thread rather
-            // than the UI thread.
-            await host.StopAsync(TimeSpan.FromSeconds(5))
-                .ConfigureAwait(false);
-            host.Dispose();
-        }
     }
 }
