@@ -49,7 +49,19 @@ public sealed class StorageServerCapacityHistoryViewModel : ViewModelBase
 
     public Guid StorageServerId { get; set; }
 
-    public string ServerName { get; set; } = string.Empty;
+    private string serverName = string.Empty;
+
+    public string ServerName
+    {
+        get => serverName;
+        set
+        {
+            if (SetProperty(ref serverName, value))
+            {
+                OnPropertyChanged(nameof(HeaderText));
+            }
+        }
+    }
 
     /// <summary>Detay ekranından açıldığındaki mevcut ham kapasite; varsayılanı (manuel yol için) yüklenen listenin en güncel kaydından alınır.</summary>
     public double CurrentCapacityGb { get; set; }
@@ -159,7 +171,7 @@ public sealed class StorageServerCapacityHistoryViewModel : ViewModelBase
     {
         var dialog = increaseDialogFactory();
         themeManager.ApplyCurrent(dialog);
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
 
         var viewModel = (StorageServerCapacityIncreaseViewModel)dialog.DataContext;
         viewModel.ServerName = ServerName;
@@ -207,7 +219,7 @@ public sealed class StorageServerCapacityHistoryViewModel : ViewModelBase
 
         var dialog = editDialogFactory();
         themeManager.ApplyCurrent(dialog);
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
         var viewModel = (StorageServerCapacityEditViewModel)dialog.DataContext;
         viewModel.ServerName = ServerName;
         viewModel.LoadFrom(selected);
@@ -249,7 +261,7 @@ public sealed class StorageServerCapacityHistoryViewModel : ViewModelBase
 
         var dialog = deleteDialogFactory();
         themeManager.ApplyCurrent(dialog);
-        dialog.Owner = HostWindow ?? Application.Current?.MainWindow;
+        dialog.Owner = HostWindow ?? System.Windows.Application.Current?.MainWindow;
         var viewModel = (StorageServerCapacityDeleteViewModel)dialog.DataContext;
         viewModel.ServerName = ServerName;
         // The delete dialog shows the previous capacity because undoing the latest increase brings
