@@ -47,8 +47,8 @@ namespace Calritix.Backup.Platform.Ui;
 public partial class App : System.Windows.Application
 {
     /// <summary>
-    /// Stays null until Build succeeds in Application_Startup. OnExit relies on that to decide whether to
-    /// stop and dispose it.
+    /// Stays null until Build succeeds in Application_Startup. OnExit relies on that to decide
+    /// whether to stop and dispose it.
     /// </summary>
     private IHost? host;
 
