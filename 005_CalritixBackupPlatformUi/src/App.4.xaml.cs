@@ -122,6 +122,12 @@ public partial class App : System.Windows.Application
     private async void Application_Startup(object sender, System.Windows.StartupEventArgs e)
     {
         SyncfusionLicenseProvider.RegisterLicense("YOUR_SYNCFUSION_LICENSE_KEY");
+        // Bindings convert typed numbers and dates with the element's Language, which is en-US
+        // unless set; the user's culture reads "19,99" as 19.99 rather than 1999.
+        System.Windows.FrameworkElement.LanguageProperty.OverrideMetadata(
+            typeof(System.Windows.FrameworkElement),
+            new System.Windows.FrameworkPropertyMetadata(
+                System.Windows.Markup.XmlLanguage.GetLanguage(System.Globalization.CultureInfo.CurrentCulture.IetfLanguageTag)));
         // With the default shutdown mode, WPF ends the application when the last window closes.
         // The splash closes and the setup and sign-in dialogs appear one after another before the
         // main window exists, so any of those closings would end the process. Shutdown stays
