@@ -2,6 +2,7 @@ using Calritix.Backup.Application.Platform;
 using Calritix.Backup.Infrastructure;
 using Calritix.Backup.Migrator.Migration;
 using Calritix.Backup.Platform.Ui.Authentication;
+using Calritix.Backup.Platform.Ui.Provisioning;
 using Calritix.Backup.Platform.Ui.Services;
 using Calritix.Backup.Platform.Ui.Services.Http;
 using Calritix.Backup.Platform.Ui.Settings;
@@ -36,6 +37,9 @@ public partial class App : System.Windows.Application
                 .ConfigureServices((_, services) =>
                 {
                     services.AddCalritixBackupInfrastructure();
+                    // The provisioning reader opens the settings file with the product's master key, as in the console.
+                    services.Configure<Calritix.Backup.Infrastructure.Provisioning.ProvisioningSettingsReaderOptions>(
+                        options => options.MasterKey = MasterKeyProvider.Value);
                     // The API address is the one the platform console saved; both interfaces share
                     // the one store, as in the console.
                     services.AddSingleton<PersistedPlatformApiOptionsStore>();
