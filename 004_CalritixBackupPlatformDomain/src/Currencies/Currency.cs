@@ -44,8 +44,10 @@ public sealed class Currency : Entity<CurrencyId>
     /// </summary>
     public void UpdateDefinition(string name, string symbol, CurrencyRateSource rateSource)
     {
-        Name = Guard.NotEmpty(name, nameof(name));
-        Symbol = Guard.NotEmpty(symbol, nameof(symbol));
+        var validName = Guard.NotEmpty(name, nameof(name));
+        var validSymbol = Guard.NotEmpty(symbol, nameof(symbol));
+        Name = validName;
+        Symbol = validSymbol;
         RateSource = rateSource;
     }
 

@@ -44,9 +44,11 @@ public sealed class Country : Entity<CountryId>
     /// </summary>
     public void UpdateDefinition(string iso2Code, string? iso3Code, string name)
     {
-        Iso2Code = NormalizeIso2(iso2Code);
+        var validIso2 = NormalizeIso2(iso2Code);
+        var validName = Guard.NotEmpty(name, nameof(name));
+        Iso2Code = validIso2;
         Iso3Code = string.IsNullOrWhiteSpace(iso3Code) ? null : iso3Code.Trim().ToUpperInvariant();
-        Name = Guard.NotEmpty(name, nameof(name));
+        Name = validName;
     }
 
     /// <summary>

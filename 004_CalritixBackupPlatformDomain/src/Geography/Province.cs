@@ -33,9 +33,9 @@ public sealed class Province : Entity<ProvinceId>
 
     public void UpdateDefinition(string code, string name)
     {
+        Name = Guard.NotEmpty(name, nameof(name));
         // Same code rule as Register, so passing a blank code clears an existing one.
         Code = string.IsNullOrWhiteSpace(code) ? null : code.Trim();
-        Name = Guard.NotEmpty(name, nameof(name));
     }
 
     public void SetActive(bool isActive) => IsActive = isActive;

@@ -49,9 +49,11 @@ public sealed class PaymentGatewayProviderSetting : Entity<PaymentGatewayProvide
     /// </summary>
     public void Update(string displayName, bool isEnabled, IReadOnlyDictionary<string, string>? parameters)
     {
-        DisplayName = Guard.NotEmpty(displayName, nameof(displayName));
+        var validDisplayName = Guard.NotEmpty(displayName, nameof(displayName));
+        var validParameters = NormalizeParameters(parameters);
+        DisplayName = validDisplayName;
         IsEnabled = isEnabled;
-        this.parameters = NormalizeParameters(parameters);
+        this.parameters = validParameters;
     }
 
     /// <summary>

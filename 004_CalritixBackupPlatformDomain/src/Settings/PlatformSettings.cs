@@ -274,17 +274,34 @@ public sealed class PlatformSettings : Entity<PlatformSettingsId>
     /// </summary>
     public void Update(StorageQuotaPolicy defaultStorageQuotaPolicy, double defaultMaxOveragePercentage, double defaultStorageServerWarningThresholdPercentage, UserLimitPolicy defaultUserLimitPolicy, double defaultUserLimitOveragePercentage, KillSwitchPolicy killSwitchPolicy, int killSwitchMaxConsecutiveFailuresBeforeStop, TwoFactorMethod twoFactorMethod, int subscriptionExpiryGraceDays, long defaultSubscriptionStorageQuotaBytes, bool emailNotificationsEnabled, bool smsNotificationsEnabled, string smsProviderName, string smsApiKey, bool whatsAppNotificationsEnabled, string whatsAppProviderName, string whatsAppApiKey, string subscriptionExpiryReminderDaysCsv, string paymentDueReminderDaysCsv, int paymentGenerationLeadDays, int subscriptionRenewalReminderLeadDays, bool enableTcmbExchangeRateSync, bool enableForeksExchangeRateSync, string foreksUsername, string foreksPassword, CountryId? defaultCountryId, string? defaultVelopackUpdateFeedUrl, string? tcmbApiUrl, string? foreksApiUrl, CurrencyId? defaultCurrencyId, TcmbRateType tcmbRateType, int annualPricingFreeMonths, int defaultPricingStorageGb, int minimumSellableStorageGb, double vatRatePercent, string clientApiKey, bool otpEmailEnabled, string otpSmtpHost, int otpSmtpPort, bool otpSmtpUseSsl, string otpSmtpUserName, string otpSmtpPassword, string otpFromAddress, int storageMaintenanceLeadDays, int storageMigrationLeadDays, int subscriptionDataRetentionDays, int subscriptionDataDeletionReminderIntervalDays, SubscriptionDataDeletionMode subscriptionDataDeletionMode, string? tenantUserInviteDownloadUrl = null, int storageUsageReconciliationIntervalHours = 24, int maintenanceNotificationLeadDays = 3, int quotaWarningReminderIntervalDays = 7, int backupRetentionHoldDays = 30)
     {
-        DefaultStorageQuotaPolicy = defaultStorageQuotaPolicy;
+        // Every guard runs before any assignment, so a refused value leaves all settings as they were.
         // Percentages pass through Guard.NotNegative; no upper bound is checked here.
-        DefaultMaxOveragePercentage = Guard.NotNegative(defaultMaxOveragePercentage, nameof(defaultMaxOveragePercentage));
-        DefaultStorageServerWarningThresholdPercentage = Guard.NotNegative(defaultStorageServerWarningThresholdPercentage, nameof(defaultStorageServerWarningThresholdPercentage));
+        Guard.NotNegative(defaultMaxOveragePercentage, nameof(defaultMaxOveragePercentage));
+        Guard.NotNegative(defaultStorageServerWarningThresholdPercentage, nameof(defaultStorageServerWarningThresholdPercentage));
+        Guard.NotNegative(defaultUserLimitOveragePercentage, nameof(defaultUserLimitOveragePercentage));
+        Guard.NotNegative(defaultSubscriptionStorageQuotaBytes, nameof(defaultSubscriptionStorageQuotaBytes));
+        Guard.NotNegative(paymentGenerationLeadDays, nameof(paymentGenerationLeadDays));
+        Guard.NotNegative(subscriptionRenewalReminderLeadDays, nameof(subscriptionRenewalReminderLeadDays));
+        // Pricing inputs each pass Guard.NotNegative on their own; they are not compared with one
+        // another here.
+        Guard.NotNegative(annualPricingFreeMonths, nameof(annualPricingFreeMonths));
+        Guard.NotNegative(defaultPricingStorageGb, nameof(defaultPricingStorageGb));
+        Guard.NotNegative(minimumSellableStorageGb, nameof(minimumSellableStorageGb));
+        Guard.NotNegative(vatRatePercent, nameof(vatRatePercent));
+        Guard.NotNegative(storageMaintenanceLeadDays, nameof(storageMaintenanceLeadDays));
+        Guard.NotNegative(storageMigrationLeadDays, nameof(storageMigrationLeadDays));
+        Guard.NotNegative(subscriptionDataRetentionDays, nameof(subscriptionDataRetentionDays));
+        Guard.NotNegative(subscriptionDataDeletionReminderIntervalDays, nameof(subscriptionDataDeletionReminderIntervalDays));
+        DefaultStorageQuotaPolicy = defaultStorageQuotaPolicy;
+        DefaultMaxOveragePercentage = defaultMaxOveragePercentage;
+        DefaultStorageServerWarningThresholdPercentage = defaultStorageServerWarningThresholdPercentage;
         DefaultUserLimitPolicy = defaultUserLimitPolicy;
-        DefaultUserLimitOveragePercentage = Guard.NotNegative(defaultUserLimitOveragePercentage, nameof(defaultUserLimitOveragePercentage));
+        DefaultUserLimitOveragePercentage = defaultUserLimitOveragePercentage;
         KillSwitchPolicy = killSwitchPolicy;
         KillSwitchMaxConsecutiveFailuresBeforeStop = killSwitchMaxConsecutiveFailuresBeforeStop;
         TwoFactorMethod = twoFactorMethod;
         SubscriptionExpiryGraceDays = subscriptionExpiryGraceDays;
-        DefaultSubscriptionStorageQuotaBytes = Guard.NotNegative(defaultSubscriptionStorageQuotaBytes, nameof(defaultSubscriptionStorageQuotaBytes));
+        DefaultSubscriptionStorageQuotaBytes = defaultSubscriptionStorageQuotaBytes;
         EmailNotificationsEnabled = emailNotificationsEnabled;
         SmsNotificationsEnabled = smsNotificationsEnabled;
         // Null strings are coerced to empty, so after Update these properties never hold null.
@@ -297,8 +314,8 @@ public sealed class PlatformSettings : Entity<PlatformSettingsId>
         // these lists must handle its format.
         SubscriptionExpiryReminderDaysCsv = string.IsNullOrWhiteSpace(subscriptionExpiryReminderDaysCsv) ? "7,1" : subscriptionExpiryReminderDaysCsv;
         PaymentDueReminderDaysCsv = string.IsNullOrWhiteSpace(paymentDueReminderDaysCsv) ? "7,1" : paymentDueReminderDaysCsv;
-        PaymentGenerationLeadDays = Guard.NotNegative(paymentGenerationLeadDays, nameof(paymentGenerationLeadDays));
-        SubscriptionRenewalReminderLeadDays = Guard.NotNegative(subscriptionRenewalReminderLeadDays, nameof(subscriptionRenewalReminderLeadDays));
+        PaymentGenerationLeadDays = paymentGenerationLeadDays;
+        SubscriptionRenewalReminderLeadDays = subscriptionRenewalReminderLeadDays;
         EnableTcmbExchangeRateSync = enableTcmbExchangeRateSync;
         EnableForeksExchangeRateSync = enableForeksExchangeRateSync;
         ForeksUsername = foreksUsername ?? string.Empty;
@@ -310,12 +327,10 @@ public sealed class PlatformSettings : Entity<PlatformSettingsId>
         ForeksApiUrl = string.IsNullOrWhiteSpace(foreksApiUrl) ? null : foreksApiUrl.Trim();
         DefaultCurrencyId = defaultCurrencyId;
         TcmbRateType = tcmbRateType;
-        // Pricing inputs each pass Guard.NotNegative on their own; they are not compared with one
-        // another here.
-        AnnualPricingFreeMonths = Guard.NotNegative(annualPricingFreeMonths, nameof(annualPricingFreeMonths));
-        DefaultPricingStorageGb = Guard.NotNegative(defaultPricingStorageGb, nameof(defaultPricingStorageGb));
-        MinimumSellableStorageGb = Guard.NotNegative(minimumSellableStorageGb, nameof(minimumSellableStorageGb));
-        VatRatePercent = Guard.NotNegative(vatRatePercent, nameof(vatRatePercent));
+        AnnualPricingFreeMonths = annualPricingFreeMonths;
+        DefaultPricingStorageGb = defaultPricingStorageGb;
+        MinimumSellableStorageGb = minimumSellableStorageGb;
+        VatRatePercent = vatRatePercent;
         ClientApiKey = clientApiKey ?? string.Empty;
         OtpEmailEnabled = otpEmailEnabled;
         OtpSmtpHost = otpSmtpHost ?? string.Empty;
@@ -326,10 +341,10 @@ public sealed class PlatformSettings : Entity<PlatformSettingsId>
         OtpSmtpUserName = otpSmtpUserName ?? string.Empty;
         OtpSmtpPassword = otpSmtpPassword ?? string.Empty;
         OtpFromAddress = otpFromAddress ?? string.Empty;
-        StorageMaintenanceLeadDays = Guard.NotNegative(storageMaintenanceLeadDays, nameof(storageMaintenanceLeadDays));
-        StorageMigrationLeadDays = Guard.NotNegative(storageMigrationLeadDays, nameof(storageMigrationLeadDays));
-        SubscriptionDataRetentionDays = Guard.NotNegative(subscriptionDataRetentionDays, nameof(subscriptionDataRetentionDays));
-        SubscriptionDataDeletionReminderIntervalDays = Guard.NotNegative(subscriptionDataDeletionReminderIntervalDays, nameof(subscriptionDataDeletionReminderIntervalDays));
+        StorageMaintenanceLeadDays = storageMaintenanceLeadDays;
+        StorageMigrationLeadDays = storageMigrationLeadDays;
+        SubscriptionDataRetentionDays = subscriptionDataRetentionDays;
+        SubscriptionDataDeletionReminderIntervalDays = subscriptionDataDeletionReminderIntervalDays;
         SubscriptionDataDeletionMode = subscriptionDataDeletionMode;
         // Must match the constructor's normalization so both paths store the same value for the
         // same input.

@@ -98,11 +98,15 @@ public sealed class StorageServer : Entity<StorageServerId>
         string secretKey,
         bool useSsl)
     {
-        Name = Guard.NotEmpty(name, nameof(name));
-        Endpoint = Guard.NotEmpty(endpoint, nameof(endpoint));
+        var validName = Guard.NotEmpty(name, nameof(name));
+        var validEndpoint = Guard.NotEmpty(endpoint, nameof(endpoint));
+        var validAccessKey = Guard.NotEmpty(accessKey, nameof(accessKey));
+        var validSecretKey = Guard.NotEmpty(secretKey, nameof(secretKey));
+        Name = validName;
+        Endpoint = validEndpoint;
         Region = string.IsNullOrWhiteSpace(region) ? null : region.Trim();
-        AccessKey = Guard.NotEmpty(accessKey, nameof(accessKey));
-        SecretKey = Guard.NotEmpty(secretKey, nameof(secretKey));
+        AccessKey = validAccessKey;
+        SecretKey = validSecretKey;
         UseSsl = useSsl;
     }
 

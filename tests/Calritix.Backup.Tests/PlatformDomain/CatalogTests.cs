@@ -41,6 +41,14 @@ public sealed class CatalogTests
         var district = District.Register(ProvinceId.New(), "Kadıköy", T0);
         Assert.Throws<DomainException>(() => district.UpdateDefinition(" "));
         Assert.Equal("Kadıköy", district.Name);
+
+        var country = Country.Register("TR", "TUR", "Türkiye", T0);
+        Assert.Throws<DomainException>(() => country.UpdateDefinition("DE", "DEU", " "));
+        Assert.Equal(("TR", "TUR", "Türkiye"), (country.Iso2Code, country.Iso3Code, country.Name));
+
+        var province = Province.Register(country.Id, "34", "İstanbul", T0);
+        Assert.Throws<DomainException>(() => province.UpdateDefinition("06", " "));
+        Assert.Equal(("34", "İstanbul"), (province.Code, province.Name));
     }
 
     [Fact]
@@ -50,6 +58,8 @@ public sealed class CatalogTests
         Assert.Equal(("USD", "Dolar", "$", true), (currency.Code, currency.Name, currency.Symbol, currency.IsActive));
         Assert.Throws<DomainException>(() => Currency.Register("US", "Dolar", "$", CurrencyRateSource.Manual, T0));
         Assert.Throws<DomainException>(() => Currency.Register("EUR", "Avro", " ", CurrencyRateSource.Manual, T0));
+        Assert.Throws<DomainException>(() => currency.UpdateDefinition("Amerikan Doları", " ", CurrencyRateSource.Manual));
+        Assert.Equal(("Dolar", "$", CurrencyRateSource.Automatic), (currency.Name, currency.Symbol, currency.RateSource));
 
         Assert.Throws<DomainException>(() => CurrencyExchangeRate.Create(currency.Id, 0m, CurrencyRateSource.Manual, T0, T0));
         var rate = CurrencyExchangeRate.Create(currency.Id, 32.5m, CurrencyRateSource.Automatic, T0, T0);

@@ -101,6 +101,8 @@ public sealed class OperationsTests
         Assert.Null(settings.TcmbApiUrl);
 
         Assert.Throws<DomainException>(() => Update(settings, migrationLead: -1));
+        Assert.Equal(("7,1", 587, 1, 24), (settings.PaymentDueReminderDaysCsv, settings.OtpSmtpPort, settings.StorageMigrationLeadDays,
+            settings.StorageUsageReconciliationIntervalHours));
     }
 
     private static void Update(PlatformSettings settings, string csv = "7", int port = 25, int hours = 1, int lead = 1,

@@ -155,6 +155,15 @@ public sealed class PricingTests
         Assert.Equal("k", setting.Parameters["key"]);
     }
 
+    [Fact]
+    public void PaymentGatewayProviderSetting_Update_with_a_blank_key_changes_nothing()
+    {
+        var setting = PaymentGatewayProviderSetting.Create("iyzico", "Iyzico", true, new Dictionary<string, string> { ["mode"] = "live" });
+        Assert.Throws<DomainException>(() => setting.Update("Iyzico Test", false, new Dictionary<string, string> { [" "] = "x" }));
+        Assert.Equal(("Iyzico", true, "live"), (setting.DisplayName, setting.IsEnabled, setting.Parameters["mode"]));
+        Assert.Single(setting.Parameters);
+    }
+
     private static SubscriptionPayment NewPayment() =>
         SubscriptionPayment.Create(TenantApplicationSubscriptionId.New(), Fee, T0, T0.AddDays(30), T0.AddDays(7),
             PaymentMethod.BankTransfer, "REF-1");

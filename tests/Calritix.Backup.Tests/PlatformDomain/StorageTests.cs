@@ -110,6 +110,15 @@ public sealed class StorageTests
         Assert.Equal(0.8, server.WarningThresholdPercentageOverride);
     }
 
+    [Fact]
+    public void StorageServer_UpdateConnection_with_a_blank_secret_keeps_the_connection()
+    {
+        var server = NewServer();
+        Assert.Throws<DomainException>(() => server.UpdateConnection("S3-2", "https://s3-2.local", "ank", "access-2", " ", false));
+        Assert.Equal(("S3-1", "https://s3.local", (string?)null, "access", "secret", true),
+            (server.Name, server.Endpoint, server.Region, server.AccessKey, server.SecretKey, server.UseSsl));
+    }
+
     private static StorageServer NewServer() =>
         StorageServer.Register("S3-1", "https://s3.local", null, "access", "secret", true, 1000, T0);
 
