@@ -355,10 +355,12 @@ public sealed class LegacyBackupMigrationService
 
                 // A null machine id is passed through as null, so catalogs can be written for a
                 // subscription without a machine.
+                // A run's record is rebuilt from the same legacy rows on a re-run, so an object
+                // already there from an earlier run is replaced rather than reported as failed.
                 string objectKey = LegacyObjectKeyBuilder.BuildCatalogObjectKey(
                     tenantId.ToString(), subscriptionId.ToString(), tenantMachineId?.ToString(), group.Key);
                 StorageOperationResult upload = await provider.UploadAsync(
-                    new StorageUploadRequest(destinationTarget, tempFilePath, objectKey),
+                    new StorageUploadRequest(destinationTarget, tempFilePath, objectKey, Overwrite: true),
                     cancellationToken).ConfigureAwait(false);
                 if (!upload.Succeeded)
                 {

@@ -132,7 +132,8 @@ public static class LegacyCustomerCatalog
         bool lastWasSpace = false;
         foreach (var ch in upper)
         {
-            // This runs after upper-casing, so only capital Turkish letters need mapping.
+            // This runs after upper-casing, so only capital Turkish letters need mapping, and 'ı',
+            // which invariant upper-casing leaves as it is where globalization is invariant.
             var mapped = ch switch
             {
                 'Ç' => 'C',

@@ -31,7 +31,7 @@ public sealed class LegacyBucketMigrationTests
         client.PutObjectAsync(new PutObjectRequest { BucketName = bucket, Key = key, ContentBody = content, UseChunkEncoding = false });
 
     [Fact]
-    public async Task A_scanned_legacy_bucket_is_copied_into_the_tenant_layout_with_catalogs_and_a_second_run_skips_it()
+    public async Task A_scanned_legacy_bucket_is_copied_into_the_tenant_layout_with_catalogs_and_a_second_run_skips_it_without_failures()
     {
         using var client = Client();
         using var folder = new TempFolder();
@@ -86,8 +86,10 @@ public sealed class LegacyBucketMigrationTests
         }
 
         var second = await service.CopyObjectsAsync(items, source, destination, Report, CancellationToken.None);
+        var catalogAgain = await service.UploadCatalogAsync(items, destination, tenant, subscription, machine, "client-api-key", CancellationToken.None);
 
         Assert.Equal((0, 2, 0), (second.Copied, second.Skipped, second.Failed));
+        Assert.Equal((2, 2, 0), (catalogAgain.TotalRuns, catalogAgain.Uploaded, catalogAgain.Failed));
         Assert.Equal(
             [LegacyMigrationItemOutcome.ServerSideCopied, LegacyMigrationItemOutcome.ServerSideCopied, LegacyMigrationItemOutcome.Skipped, LegacyMigrationItemOutcome.Skipped],
             outcomes);
