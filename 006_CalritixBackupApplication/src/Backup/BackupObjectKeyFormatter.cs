@@ -30,7 +30,8 @@ public sealed class BackupObjectKeyFormatter : IBackupObjectKeyFormatter
             template = "tenants/{tenantId}/subscriptions/{subscriptionId}/clients/{clientId}/apps/{application}/{sourceCategory}/{sourceName}/{yyyy}-{MM}-{dd}_{runId}/{fileName}";
         }
 
-        // Placeholders match case-insensitively and the dates use StartedAt in its own offset.
+        // Placeholders match case-insensitively, except {MM} (month) and {mm} (minutes), which
+        // match exactly; the dates use StartedAt in its own offset.
         // NormalizeKey then cleans every segment again. An unknown "{foo}" becomes "foo", and a
         // blank tenant id turns "tenants//subscriptions" into "tenants/subscriptions".
         var key = NormalizeKey(template

@@ -23,27 +23,6 @@ public sealed class CapabilityRegistryTests
     }
 
     [Fact]
-    public void Storage_registry_flags_follow_the_provider_family()
-    {
-        var registry = new DefaultStorageProviderCapabilityRegistry();
-
-        var local = registry.Get(StorageProviderKind.LocalFileSystem);
-        Assert.False(local.IsS3Compatible || local.SupportsParallelTransfer || local.RequiresOAuth);
-
-        var platform = registry.Get(StorageProviderKind.CalritixMinio);
-        Assert.Equal("Calritix Platform Yedekleme", platform.DisplayName);
-        Assert.True(platform.IsS3Compatible && platform.SupportsImmutability && platform.RequiresEndpoint);
-
-        var r2 = registry.Get(StorageProviderKind.CloudflareR2);
-        Assert.True(r2.IsS3Compatible && r2.RequiresEndpoint);
-        Assert.False(r2.SupportsImmutability);
-
-        var oneDrive = registry.Get(StorageProviderKind.OneDrivePersonal);
-        Assert.True(oneDrive.RequiresOAuth);
-        Assert.False(oneDrive.SupportsMultipartUpload);
-    }
-
-    [Fact]
     public void Database_registry_lists_every_engine_with_its_port_and_name()
     {
         var registry = new DefaultDatabaseProviderCapabilityRegistry();

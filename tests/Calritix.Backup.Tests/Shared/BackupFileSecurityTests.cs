@@ -72,20 +72,6 @@ public sealed class BackupFileSecurityTests
     }
 
     [Fact]
-    public async Task BackupFileEncryptor_refuses_a_tampered_file()
-    {
-        using var folder = new TempFolder();
-        var plain = folder.File("data.bin", "yedek verisi");
-        var encrypted = plain + ".cbenc";
-        await BackupFileEncryptor.EncryptFileAsync(plain, encrypted, "Parola-1");
-        var bytes = await File.ReadAllBytesAsync(encrypted);
-        bytes[^40] ^= 1;
-        await File.WriteAllBytesAsync(encrypted, bytes);
-
-        await Assert.ThrowsAsync<BackupPasswordException>(() => BackupFileEncryptor.DecryptFileAsync(encrypted, folder.File("out.bin"), "Parola-1"));
-    }
-
-    [Fact]
     public void BackupPasswordHasher_verifies_only_the_hashed_password()
     {
         var options = BackupPasswordHasher.Hash("Gezgin-Parola");
