@@ -1,3 +1,4 @@
+using Calritix.Backup.Platform.Domain.Audit;
 using Calritix.Backup.Platform.Domain.Common;
 using Calritix.Backup.Platform.Domain.Currencies;
 using Calritix.Backup.Platform.Domain.Geography;
@@ -103,6 +104,17 @@ public sealed class OperationsTests
         Assert.Throws<DomainException>(() => Update(settings, migrationLead: -1));
         Assert.Equal(("7,1", 587, 1, 24), (settings.PaymentDueReminderDaysCsv, settings.OtpSmtpPort, settings.StorageMigrationLeadDays,
             settings.StorageUsageReconciliationIntervalHours));
+    }
+
+    [Fact]
+    public void AuditLogEntry_shortcut_sets_the_action_and_blank_json_becomes_null()
+    {
+        var entity = Guid.Parse("6f1c1f1e-0000-4000-8000-000000000006");
+        var entry = AuditLogEntry.ForStatusChange(" Tenant ", entity, Operator, T0, " ");
+        Assert.Equal(("Tenant", entity, AuditAction.StatusChanged, Operator, (string?)null, T0),
+            (entry.EntityName, entry.EntityId, entry.Action, entry.ChangedByPlatformUserId, entry.ChangesJson, entry.ChangedAtUtc));
+
+        Assert.Equal(" {\"a\":1}", AuditLogEntry.ForUpdate("Tenant", entity, Operator, T0, " {\"a\":1}").ChangesJson);
     }
 
     private static void Update(PlatformSettings settings, string csv = "7", int port = 25, int hours = 1, int lead = 1,

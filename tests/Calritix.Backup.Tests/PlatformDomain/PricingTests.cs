@@ -164,6 +164,43 @@ public sealed class PricingTests
         Assert.Single(setting.Parameters);
     }
 
+    [Fact]
+    public void Product_lower_cases_the_code_and_counts_provisioning_publishes()
+    {
+        var product = Product.Create(" CBK-Pro ", "Backup", " ", ProductCategoryId.New(), PricingBasis.UserBased, " https://feed.local ");
+        Assert.Equal(("cbk-pro", (string?)null, "https://feed.local", true), (product.Code, product.Description, product.VelopackUpdateFeedUrl, product.IsActive));
+
+        product.PublishProvisioning("enc-1", T0);
+        product.PublishProvisioning("enc-2", T0.AddDays(1));
+        Assert.Throws<DomainException>(() => product.PublishProvisioning(" ", T0.AddDays(2)));
+        Assert.Equal(("enc-2", 2, T0.AddDays(1)), (product.ProvisioningEncFileContent, product.ProvisioningFileVersion, product.ProvisioningPublishedAtUtc!.Value));
+    }
+
+    [Fact]
+    public void ProductVersion_starts_not_current_and_keeps_its_release_time()
+    {
+        var version = ProductVersion.Publish(ProductId.New(), "1.0.0", " ilk sürüm ", T0);
+        Assert.Equal((false, "ilk sürüm"), (version.IsCurrent, version.ReleaseNotes));
+
+        version.MarkAsCurrent();
+        version.UpdateVersionNumber("1.0.1");
+        Assert.Equal((true, "1.0.1", T0), (version.IsCurrent, version.VersionNumber, version.ReleasedAtUtc));
+        version.UnmarkAsCurrent();
+        Assert.False(version.IsCurrent);
+    }
+
+    [Fact]
+    public void PaymentDocument_uploads_and_only_its_type_can_be_reclassified()
+    {
+        var payment = SubscriptionPaymentId.New();
+        var uploader = Guid.Parse("6f1c1f1e-0000-4000-8000-000000000005");
+        var document = PaymentDocument.Upload(payment, PaymentDocumentType.Receipt, " docs/1.pdf ", "dekont.pdf", uploader, T0);
+        document.Reclassify(PaymentDocumentType.Invoice);
+
+        Assert.Equal((payment, PaymentDocumentType.Invoice, "docs/1.pdf", uploader, T0),
+            (document.SubscriptionPaymentId, document.DocumentType, document.StoragePath, document.UploadedByPlatformUserId, document.UploadedAtUtc));
+    }
+
     private static SubscriptionPayment NewPayment() =>
         SubscriptionPayment.Create(TenantApplicationSubscriptionId.New(), Fee, T0, T0.AddDays(30), T0.AddDays(7),
             PaymentMethod.BankTransfer, "REF-1");

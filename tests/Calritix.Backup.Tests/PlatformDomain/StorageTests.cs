@@ -119,6 +119,30 @@ public sealed class StorageTests
             (server.Name, server.Endpoint, server.Region, server.AccessKey, server.SecretKey, server.UseSsl));
     }
 
+    [Fact]
+    public void QuotaReservation_expires_exclusively_and_finishes_once()
+    {
+        var reservation = StorageQuotaReservation.Reserve(TenantApplicationSubscriptionId.New(), " run-1 ", 500, T0, TimeSpan.FromMinutes(30));
+        Assert.Equal(("run-1", T0.AddMinutes(30)), (reservation.RunId, reservation.ExpiresAtUtc));
+        Assert.True(reservation.IsActive(T0.AddMinutes(30).AddTicks(-1)));
+        Assert.False(reservation.IsActive(T0.AddMinutes(30)));
+
+        reservation.Finish(450, T0.AddHours(1));
+        Assert.Throws<DomainException>(() => reservation.Finish(10, T0.AddHours(2)));
+        Assert.Equal((450L, T0.AddHours(1)), (reservation.ActualBytesWritten!.Value, reservation.FinishedAtUtc!.Value));
+        Assert.False(reservation.IsActive(T0));
+    }
+
+    [Fact]
+    public void UsageSnapshot_reports_percentages_and_over_quota()
+    {
+        var snapshot = StorageUsageSnapshot.Measure(TenantApplicationSubscriptionId.New(), 200, 50, 100, 100, T0);
+        Assert.Equal((25d, 100d, false), (snapshot.SyncUsagePercentage, snapshot.BackupUsagePercentage, snapshot.IsOverQuota));
+
+        var zeroQuota = StorageUsageSnapshot.Measure(TenantApplicationSubscriptionId.New(), 0, 1, 0, 0, T0);
+        Assert.Equal((0d, true), (zeroQuota.SyncUsagePercentage, zeroQuota.IsOverQuota));
+    }
+
     private static StorageServer NewServer() =>
         StorageServer.Register("S3-1", "https://s3.local", null, "access", "secret", true, 1000, T0);
 

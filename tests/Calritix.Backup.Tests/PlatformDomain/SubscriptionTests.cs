@@ -123,6 +123,32 @@ public sealed class SubscriptionTests
         Assert.Null(subscription.ActivationKeyHash);
     }
 
+    [Fact]
+    public void AgreementVersion_starts_not_current_and_marking_touches_only_itself()
+    {
+        var product = ProductId.New();
+        var v1 = SubscriptionAgreementVersion.Publish(product, " v1 ", "Metin", T0);
+        var v2 = SubscriptionAgreementVersion.Publish(product, "v2", "Yeni metin", T0.AddDays(1));
+        v1.MarkAsCurrent();
+        v2.MarkAsCurrent();
+        Assert.Equal(("v1", true, true), (v1.VersionLabel, v1.IsCurrent, v2.IsCurrent));
+
+        v1.UnmarkAsCurrent();
+        Assert.Equal((false, true), (v1.IsCurrent, v2.IsCurrent));
+    }
+
+    [Fact]
+    public void Seat_starts_active_and_release_and_reinstate_are_repeatable()
+    {
+        var seat = TenantSubscriptionSeat.Assign(TenantUserId.New(), TenantApplicationSubscriptionId.New(), T0);
+        Assert.True(seat.IsActive);
+        seat.Release();
+        seat.Release();
+        Assert.False(seat.IsActive);
+        seat.Reinstate();
+        Assert.Equal((true, T0), (seat.IsActive, seat.AssignedAtUtc));
+    }
+
     private static TenantApplicationSubscription NewSubscription() =>
         TenantApplicationSubscription.Subscribe(TenantId.New(), ProductId.New(), null, 1000, T0);
 }
