@@ -44,8 +44,9 @@ public sealed class PlatformStorageBackupConfigurationCloudSync : IBackupConfigu
     }
 
     /// <summary>
-    /// Replaces the snapshot. A target without tenant scope, a missing client API key or a failed
-    /// upload is logged and skipped, never thrown.
+    /// Replaces the snapshot. A target without tenant scope, a missing client API key or an upload
+    /// the provider reports as failed is logged and skipped; an exception the provider throws
+    /// reaches the caller (the configuration store logs it).
     /// </summary>
     public async Task TryUploadAsync(StorageTargetOptions target, BackupConfiguration configuration, CancellationToken cancellationToken = default)
     {

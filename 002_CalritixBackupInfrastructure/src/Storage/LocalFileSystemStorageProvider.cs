@@ -91,7 +91,7 @@ public sealed class LocalFileSystemStorageProvider(IResumableUploadState resumab
             "File uploaded to local storage.",
             cancellationToken).ConfigureAwait(false);
 
-        // Protection is applied only after a successful upload; with mode None the file stays
+        // Protection is applied only after a successful upload; with mode Disabled the file stays
         // writable so it can be overwritten or deleted later.
         if (uploadResult.Succeeded && request.Target.LocalFileSystem.ImmutabilityMode != StorageImmutabilityMode.Disabled)
         {

@@ -62,10 +62,9 @@ public sealed class NetworkShareStorageProvider(IResumableUploadState resumableU
     public async Task<StorageOperationResult> UploadAsync(StorageUploadRequest request, CancellationToken cancellationToken = default)
     {
         ArgumentNullException.ThrowIfNull(request);
-        // TestAsync opens its own connection as well; ErrorAlreadyAssigned lets that second
-        // connect go through, and its Dispose cancels the connection while this one still lives.
-        using var connection = NetworkShareConnection.Connect(request.Target.NetworkShare);
+        // TestAsync opens and cancels its own connection, so it runs before this one is made.
         await TestAsync(request.Target, cancellationToken).ConfigureAwait(false);
+        using var connection = NetworkShareConnection.Connect(request.Target.NetworkShare);
 
         if (!File.Exists(request.SourceFilePath))
         {

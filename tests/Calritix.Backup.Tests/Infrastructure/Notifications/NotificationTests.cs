@@ -1,11 +1,14 @@
 using System.Globalization;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text.Json;
 using Calritix.Backup.Application.Backup;
 using Calritix.Backup.Application.Notifications;
 using Calritix.Backup.Application.Provisioning;
 using Calritix.Backup.Application.Sms;
 using Calritix.Backup.Application.WhatsApp;
+using Calritix.Backup.Infrastructure.Activation;
+using Calritix.Backup.Infrastructure.Provisioning;
 using Calritix.Backup.Infrastructure.Sms;
 using Calritix.Backup.Infrastructure.WhatsApp;
 using Calritix.Backup.Shared.Backup;
@@ -16,6 +19,7 @@ using Calritix.Platform.ActivationClient;
 using Calritix.Platform.Common.Email;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
 using MimeKit;
 
 namespace Calritix.Backup.Tests.Infrastructure.Notifications;
@@ -23,7 +27,8 @@ namespace Calritix.Backup.Tests.Infrastructure.Notifications;
 /// <summary>
 /// The notification services wired as 002's DI file wires them (lines 76-98 and 149), with the real
 /// MailKit sender against the SMTP sink on 127.0.0.1 and the Vatan clients answered by a stand-in
-/// gateway handler. Provisioning and activation come from small fakes until #5's reader is in.
+/// gateway handler. Provisioning comes from a provisioning file, the activated user from the
+/// activation record.
 /// </summary>
 public sealed class NotificationTests : IDisposable
 {
@@ -32,7 +37,6 @@ public sealed class NotificationTests : IDisposable
     private readonly TempFolder folder = new();
     private readonly Gateway gateway = new();
     private readonly LogSink logs = new();
-    private readonly FakeProvisioning provisioning = new();
     private readonly ServiceProvider services;
     private readonly string recipient = $"admin-{Guid.NewGuid():N}@calritix.test";
 
@@ -40,8 +44,16 @@ public sealed class NotificationTests : IDisposable
     {
         var collection = new ServiceCollection();
         collection.AddLogging(builder => builder.AddProvider(logs));
-        collection.AddSingleton<IProvisioningSettingsReader>(provisioning);
-        collection.AddSingleton<IServiceActivationInfoStore>(new FakeActivation(recipient));
+        var masterKey = Convert.ToBase64String(RandomNumberGenerator.GetBytes(32));
+        var provisioningFile = folder.File(ProvisioningFileFormat.FileName, ProvisioningFileFormat.Encrypt($$$"""
+            {"email":{"enabled":true,"smtpHost":"{{{TestServers.Host}}}","smtpPort":{{{TestServers.SmtpPort}}},"useSsl":false,"username":"","password":"","from":"backup@calritix.test"},
+             "sms":{"enabled":true,"apiKey":"sms-key","senderName":"CALRITIX"},
+             "whatsApp":{"enabled":true,"phone":"905550000000","regId":"reg-1"}}
+            """, masterKey));
+        collection.AddSingleton<IProvisioningSettingsReader>(new ProvisioningSettingsReader(
+            Options.Create(new ProvisioningSettingsReaderOptions { FilePath = provisioningFile, MasterKey = masterKey })));
+        collection.AddSingleton<IServiceActivationInfoStore>(new FileServiceActivationInfoStore(Options.Create(
+            new FileServiceActivationInfoStoreOptions { FilePath = folder.File("service-activation.json", $$"""{"activatedUserEmail":"{{recipient}}"}""") })));
         collection.AddTransient<EmailBackupNotificationService>();
         collection.AddTransient<SmsBackupNotificationService>();
         collection.AddTransient<WhatsAppBackupNotificationService>();
@@ -111,7 +123,8 @@ public sealed class NotificationTests : IDisposable
         Assert.Equal(text, sms.GetProperty("message").GetString());
 
         var whatsApp = gateway.Requests.Single(request => request.Uri == "https://api2.vatansms.net/bulk/wp/nton");
-        Assert.Equal("wp-key", whatsApp.ApiKeyHeader);
+        // WhatsApp goes through the SMS section's VatanSMS key.
+        Assert.Equal("sms-key", whatsApp.ApiKeyHeader);
         var entry = Assert.Single(whatsApp.Body.RootElement.GetProperty("messages").EnumerateArray());
         Assert.Equal(("reg-1", "+905551112233", text), (entry.GetProperty("reg_id").GetString(), entry.GetProperty("target").GetString(), entry.GetProperty("message").GetString()));
 
@@ -222,27 +235,6 @@ public sealed class NotificationTests : IDisposable
                 request.Headers.TryGetValues("X-Api-Key", out var keys) ? keys.Single() : null, JsonDocument.Parse(body)));
             return new HttpResponseMessage(Status) { Content = new StringContent("{\"status\":\"ok\"}") };
         }
-    }
-
-    private sealed class FakeProvisioning : IProvisioningSettingsReader
-    {
-        public ProvisioningEmailSettings? TryReadEmailSettings() =>
-            new(true, TestServers.Host, TestServers.SmtpPort, false, "", "", "backup@calritix.test");
-
-        public ProvisioningSmsSettings? TryReadSmsSettings() => new(true, "sms-key", "CALRITIX");
-
-        public ProvisioningWhatsAppSettings? TryReadWhatsAppSettings() => new(true, "wp-key", "905550000000", "reg-1");
-
-        public ProvisioningStorageSettings? TryReadStorageSettings() => null;
-
-        public ProvisioningGeneralSettings? TryReadGeneralSettings() => null;
-
-        public ProvisioningDiagnosticsResult Diagnose() => throw new NotSupportedException();
-    }
-
-    private sealed class FakeActivation(string email) : IServiceActivationInfoStore
-    {
-        public ServiceActivationInfo? TryRead() => new(email);
     }
 
     private sealed record LogEntry(string Message, Exception? Exception);

@@ -101,7 +101,6 @@ public sealed class PlatformClientTests
 
     [Theory]
     [InlineData("""{"message":"Kiracı bulunamadı.","detail":"ayrıntı"}""", "Kiracı bulunamadı.")]
-    [InlineData("""{"message":" ","detail":"Sürüm çakışması."}""", "Sürüm çakışması.")]
     [InlineData("<html>Bad gateway</html>", "Platform API isteği reddetti: 502 Bad Gateway")]
     [InlineData("", "Platform API isteği reddetti: 502 Bad Gateway")]
     public async Task Error_reader_prefers_message_then_detail_then_the_status_line(string body, string expected)

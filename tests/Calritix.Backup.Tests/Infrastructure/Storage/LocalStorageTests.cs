@@ -1,6 +1,7 @@
 using Calritix.Backup.Application.Storage;
 using Calritix.Backup.Application.Storage.Operations;
 using Calritix.Backup.Shared.Storage;
+using Calritix.Backup.Tests.Infrastructure.Backup;
 using Calritix.Backup.Tests.Shared;
 
 namespace Calritix.Backup.Tests.Infrastructure.Storage;
@@ -85,10 +86,11 @@ public sealed class LocalStorageTests
     }
 
     [Fact]
-    public void Resolver_gives_each_of_the_16_kinds_its_provider_and_throws_for_an_unknown_kind()
+    public async Task Resolver_gives_each_of_the_16_kinds_its_registered_provider_and_throws_for_an_unknown_kind()
     {
         using var folder = new TempFolder();
-        var resolver = new StorageTestKit(folder.Path).Resolver;
+        await using var host = BackupInfrastructureHost.Create(folder);
+        var resolver = host.Get<IStorageProviderResolver>();
 
         foreach (var kind in Enum.GetValues<StorageProviderKind>())
         {
