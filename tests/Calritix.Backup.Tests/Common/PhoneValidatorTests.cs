@@ -1,4 +1,4 @@
-using Calritix.Platform.Common.Phone;
+using Calritix.Backup.Platform.Ui.Blacklist;
 
 namespace Calritix.Backup.Tests.Common;
 
@@ -11,8 +11,16 @@ public sealed class PhoneValidatorTests
     [InlineData("0532 123 45", false)]
     [InlineData("+90 000 000 00 00", false)]
     [InlineData("telefon", false)]
-    public void PhoneNumberDeepValidator_checks_the_numbering_plan(string value, bool expected)
+    public void Blacklist_phone_entry_checks_the_numbering_plan(string value, bool expected)
     {
-        Assert.Equal(expected, PhoneNumberDeepValidator.IsValid(value));
+        var form = new BlacklistAddViewModel
+        {
+            SelectedKind = BlacklistAddViewModel.KindOptions.Single(option => option.Kind == "Phone"),
+            Reason = "Sahte başvuru",
+            Value = value,
+        };
+
+        Assert.Equal(expected, form.Validate());
+        Assert.Equal(expected ? null : "Geçerli bir telefon numarası girin.", form.ValidationMessage);
     }
 }
