@@ -47,8 +47,7 @@ public sealed class ProductPriceAddViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Neither ProductName nor HeaderText raises change notification, so set ProductName before the
-    /// dialog binds.
+    /// Re-announced when ProductName changes.
     /// </summary>
     public string HeaderText => $"'{ProductName}' için yeni fiyat ekle";
 
