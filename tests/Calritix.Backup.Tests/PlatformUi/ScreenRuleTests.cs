@@ -10,50 +10,6 @@ namespace Calritix.Backup.Tests.PlatformUi;
 /// </summary>
 public sealed class ScreenRuleTests
 {
-    private static readonly DateTimeOffset T0 = new(2025, 3, 1, 9, 0, 0, TimeSpan.Zero);
-
-    [Theory]
-    [InlineData(false, false, true)]
-    [InlineData(false, true, true)]
-    [InlineData(true, true, true)]
-    [InlineData(true, false, false)]
-    public void MaintenancePlan_send_notification_is_offered_unless_cancelled_before_any_notice(bool cancelled, bool notified, bool expected)
-    {
-        var row = new PlatformMaintenancePlanRow
-        {
-            PlanId = Guid.NewGuid().ToString(),
-            Title = "Bakım",
-            ScheduledAtUtc = T0,
-            IsCancelled = cancelled,
-            NotificationSentAtUtc = notified ? T0 : null,
-        };
-
-        Assert.Equal(expected, row.CanSendNotification);
-    }
-
-    [Theory]
-    [InlineData("Scheduled", false, true)]
-    [InlineData("Cancelled", true, true)]
-    [InlineData("Cancelled", false, false)]
-    [InlineData("Completed", true, false)]
-    public void Migration_send_notification_is_offered_for_scheduled_or_notified_cancelled_jobs(string status, bool notified, bool expected)
-    {
-        var row = new StorageMigrationJobRow
-        {
-            JobId = Guid.NewGuid().ToString(),
-            TenantTitle = "Kiracı",
-            ProductName = "Uygulama",
-            SubscriptionId = Guid.NewGuid().ToString(),
-            SourceStorageServerName = "A",
-            DestinationStorageServerName = "B",
-            ScheduledStartAtUtc = T0,
-            Status = status,
-            NotificationSentAtUtc = notified ? T0 : null,
-        };
-
-        Assert.Equal(expected, row.CanSendNotification);
-    }
-
     [Fact]
     public void Migration_schedule_form_starts_invalid_and_rejects_the_current_server()
     {

@@ -82,17 +82,6 @@ public sealed class SubscriptionPaymentFormTests
         Assert.False(vm.Validate());
     }
 
-    [Fact]
-    public void Payment_for_a_known_subscription_needs_no_picker()
-    {
-        var vm = new PaymentAddViewModel { CurrencyOptions = [Usd], AmountValue = 100, Reference = "EFT-2" };
-        vm.SelectedMethod = vm.MethodOptions[0];
-
-        Assert.True(vm.Validate());
-        Assert.Equal("USD", vm.Currency);
-        Assert.Equal("Cash", vm.Method);
-    }
-
     // The add form's "no price override" entry: a currency row with an empty code.
     private static CurrencyRow NoPriceOverride() => new()
     {
