@@ -3,4 +3,5 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 bash tests/servers.sh
-dotnet test CalritixBackup.sln
+dotnet build CalritixBackup.sln
+dotnet test CalritixBackup.sln --no-build
