@@ -202,6 +202,13 @@ public sealed class MainViewModel : ViewModelBase
         get => this.selectedTenant;
         set
         {
+            // While a refresh empties the list, WPF writes null back here; the refresh reselects
+            // the tenant itself, so that write is ignored and the preview kept.
+            if (value is null && this.suppressTenantResetOnReselect)
+            {
+                return;
+            }
+
             var previousTenantId = this.selectedTenant?.TenantId;
             if (!this.SetProperty(ref this.selectedTenant, value))
             {
@@ -429,7 +436,16 @@ public sealed class MainViewModel : ViewModelBase
                 subscriptions.Add(subscription);
             }
 
-            this.Tenants.Clear();
+            this.suppressTenantResetOnReselect = true;
+            try
+            {
+                this.Tenants.Clear();
+            }
+            finally
+            {
+                this.suppressTenantResetOnReselect = false;
+            }
+
             foreach (var tenant in allTenants
                 .Where(t => this.storageSubscriptionsByTenantId.ContainsKey(t.TenantId))
                 .OrderBy(t => t.Title, StringComparer.CurrentCultureIgnoreCase))
@@ -451,9 +467,9 @@ public sealed class MainViewModel : ViewModelBase
 
             if (stillExists is not null)
             {
-                // Set only around this assignment so the SelectedTenant setter sees a refresh
-                // reselect and keeps the loaded preview; the finally resets it even if the setter
-                // throws.
+                // Set around this assignment (as around the Clear above) so the SelectedTenant
+                // setter sees a refresh reselect and keeps the loaded preview; the finally resets it
+                // even if the setter throws.
                 this.suppressTenantResetOnReselect = true;
                 try
                 {

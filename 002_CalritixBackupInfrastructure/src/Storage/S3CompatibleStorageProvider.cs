@@ -492,8 +492,8 @@ public sealed class S3CompatibleStorageProvider : IStorageProvider, IServerSideC
             return false;
         }
 
-        var sourceConnection = ResolveConnection(source, anyS3Kind: true);
-        var destinationConnection = ResolveConnection(destination, anyS3Kind: true);
+        var sourceConnection = ResolveConnection(source, anyS3Kind: true, requireBucket: false);
+        var destinationConnection = ResolveConnection(destination, anyS3Kind: true, requireBucket: false);
         return string.Equals(
                    sourceConnection.ServiceUrl?.TrimEnd('/'),
                    destinationConnection.ServiceUrl?.TrimEnd('/'),
@@ -556,8 +556,9 @@ public sealed class S3CompatibleStorageProvider : IStorageProvider, IServerSideC
     /// provisioning storage endpoint, keys, SSL flag and chunk settings when that file provides
     /// enabled settings; the target's own bucket wins over the provisioning bucket when set. A copy
     /// may name targets of any S3-style kind; every other operation needs this instance's kind.
+    /// Comparing endpoints for a server-side copy needs no bucket.
     /// </summary>
-    private S3Connection ResolveConnection(StorageTargetOptions target, bool anyS3Kind = false)
+    private S3Connection ResolveConnection(StorageTargetOptions target, bool anyS3Kind = false, bool requireBucket = true)
     {
         if (anyS3Kind ? !IsS3Kind(target.Provider) : target.Provider != Provider)
         {
@@ -615,7 +616,7 @@ public sealed class S3CompatibleStorageProvider : IStorageProvider, IServerSideC
                 Parallelism: Math.Max(1, transfer.MaxParallelism));
         }
 
-        if (string.IsNullOrWhiteSpace(connection.BucketName))
+        if (requireBucket && string.IsNullOrWhiteSpace(connection.BucketName))
         {
             throw new InvalidOperationException("S3 bucket name must not be empty.");
         }

@@ -16,7 +16,7 @@ public static class StorageQuotaEvaluator
         // A negative percentage counts as 0, and the cast truncates. Example: a quota of 1000
         // bytes at 0.15 allows 150 extra, a ceiling of 1150, so 1151 bytes is blocked under any
         // policy.
-        var maxExtraSpace = (long)(quotaBytes * Math.Max(0, maxOveragePercentage));
+        var maxExtraSpace = (long)(quotaBytes * (decimal)Math.Max(0, maxOveragePercentage));
         var overageCeiling = quotaBytes + maxExtraSpace;
 
         if (usedBytes > overageCeiling)

@@ -15,7 +15,7 @@ public static class UserLimitEvaluator
 
         // The percentage is a fraction, and a negative one counts as 0. Example: 10 users at 0.25
         // gives floor(2.5) = 2 extra, a ceiling of 12, and 13 users is blocked under any policy.
-        var maxExtraUsers = (int)Math.Floor(maxUsers * Math.Max(0, maxOveragePercentage));
+        var maxExtraUsers = (int)Math.Floor(maxUsers * (decimal)Math.Max(0, maxOveragePercentage));
         var overageCeiling = maxUsers + maxExtraUsers;
 
         if (currentUsers > overageCeiling)

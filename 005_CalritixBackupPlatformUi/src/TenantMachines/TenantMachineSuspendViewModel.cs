@@ -45,8 +45,8 @@ public sealed class TenantMachineSuspendViewModel : ViewModelBase
     public TenantMachineSuspendViewModel()
     {
         // This is assigned here because a field initializer cannot read the instance list; the
-        // dialog starts on the first option.
-        selectedReason = ReasonOptions[0];
+        // dialog starts on the suspension reason, since deactivating is the default direction.
+        selectedReason = ReasonOptions.First(o => o.Value == "TemporarySuspension");
     }
 
     private bool targetIsActive;

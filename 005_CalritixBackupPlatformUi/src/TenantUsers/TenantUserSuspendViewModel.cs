@@ -19,8 +19,9 @@ public sealed class TenantUserSuspendViewModel : ViewModelBase
 
     public TenantUserSuspendViewModel()
     {
-        // A field initializer cannot read the instance list; the dialog starts on the first option.
-        selectedReason = ReasonOptions[0];
+        // A field initializer cannot read the instance list; the dialog starts on the suspension
+        // reason, since deactivating is the default direction.
+        selectedReason = ReasonOptions.First(o => o.Value == "TemporarySuspension");
     }
 
     /// <summary>

@@ -415,7 +415,7 @@ public sealed class LegacyBackupMigrationService
                 tenantId.ToString(), subscriptionId.ToString(), tenantMachineId.ToString());
 
             StorageOperationResult upload = await provider.UploadAsync(
-                new StorageUploadRequest(destinationTarget, tempFilePath, objectKey),
+                new StorageUploadRequest(destinationTarget, tempFilePath, objectKey, Overwrite: true),
                 cancellationToken).ConfigureAwait(false);
 
             // A failed upload returns false. Exceptions from serialization, writing or uploading

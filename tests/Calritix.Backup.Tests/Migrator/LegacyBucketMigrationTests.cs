@@ -2,6 +2,7 @@ using System.Text.Json;
 using Amazon.Runtime;
 using Amazon.S3;
 using Amazon.S3.Model;
+using Calritix.Backup.Shared.Configuration;
 using Calritix.Backup.Shared.History;
 using Calritix.Platform.Common.Activation;
 using Calritix.Backup.Migrator.Migration;
@@ -65,6 +66,7 @@ public sealed class LegacyBucketMigrationTests
         Assert.True(service.CanUseServerSideCopy(source, destination));
         var first = await service.CopyObjectsAsync(items, source, destination, Report, CancellationToken.None);
         var catalog = await service.UploadCatalogAsync(items, destination, tenant, subscription, machine, "client-api-key", CancellationToken.None);
+        Assert.True(await service.UploadBackupConfigurationAsync(new BackupConfiguration(), destination, tenant, subscription, machine, "client-api-key", CancellationToken.None));
 
         Assert.Equal((2, 2, 0, 0, 2), (first.Total, first.Copied, first.Skipped, first.Failed, first.ServerSideCopied));
         Assert.Equal((2, 2, 0), (catalog.TotalRuns, catalog.Uploaded, catalog.Failed));
@@ -87,6 +89,7 @@ public sealed class LegacyBucketMigrationTests
 
         var second = await service.CopyObjectsAsync(items, source, destination, Report, CancellationToken.None);
         var catalogAgain = await service.UploadCatalogAsync(items, destination, tenant, subscription, machine, "client-api-key", CancellationToken.None);
+        Assert.True(await service.UploadBackupConfigurationAsync(new BackupConfiguration(), destination, tenant, subscription, machine, "client-api-key", CancellationToken.None));
 
         Assert.Equal((0, 2, 0), (second.Copied, second.Skipped, second.Failed));
         Assert.Equal((2, 2, 0), (catalogAgain.TotalRuns, catalogAgain.Uploaded, catalogAgain.Failed));

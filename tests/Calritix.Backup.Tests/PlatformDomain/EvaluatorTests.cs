@@ -9,25 +9,28 @@ public sealed class EvaluatorTests
     private static readonly DateTimeOffset T0 = new(2025, 1, 10, 9, 0, 0, TimeSpan.Zero);
 
     [Theory]
-    [InlineData(1000, 0.15, StorageQuotaPolicy.Block, StorageQuotaStatus.WithinQuota)]
-    [InlineData(1150, 0.15, StorageQuotaPolicy.Warn, StorageQuotaStatus.OverQuotaWarning)]
-    [InlineData(1150, 0.15, StorageQuotaPolicy.Block, StorageQuotaStatus.OverQuotaBlocked)]
-    [InlineData(1151, 0.15, StorageQuotaPolicy.Warn, StorageQuotaStatus.OverQuotaBlocked)]
-    [InlineData(1001, -1.0, StorageQuotaPolicy.Warn, StorageQuotaStatus.OverQuotaBlocked)]
+    [InlineData(1000, 1000, 0.15, StorageQuotaPolicy.Block, StorageQuotaStatus.WithinQuota)]
+    [InlineData(1150, 1000, 0.15, StorageQuotaPolicy.Warn, StorageQuotaStatus.OverQuotaWarning)]
+    [InlineData(1150, 1000, 0.15, StorageQuotaPolicy.Block, StorageQuotaStatus.OverQuotaBlocked)]
+    [InlineData(1151, 1000, 0.15, StorageQuotaPolicy.Warn, StorageQuotaStatus.OverQuotaBlocked)]
+    [InlineData(1001, 1000, -1.0, StorageQuotaPolicy.Warn, StorageQuotaStatus.OverQuotaBlocked)]
+    [InlineData(129, 100, 0.29, StorageQuotaPolicy.Warn, StorageQuotaStatus.OverQuotaWarning)]
     public void StorageQuotaEvaluator_maps_usage_against_quota_and_ceiling(
-        long used, double percentage, StorageQuotaPolicy policy, StorageQuotaStatus expected)
+        long used, long quota, double percentage, StorageQuotaPolicy policy, StorageQuotaStatus expected)
     {
-        Assert.Equal(expected, StorageQuotaEvaluator.Evaluate(used, 1000, percentage, policy));
+        Assert.Equal(expected, StorageQuotaEvaluator.Evaluate(used, quota, percentage, policy));
     }
 
     [Theory]
-    [InlineData(10, UserLimitPolicy.Block, UserLimitStatus.WithinLimit)]
-    [InlineData(12, UserLimitPolicy.Warn, UserLimitStatus.OverLimitWarning)]
-    [InlineData(12, UserLimitPolicy.Block, UserLimitStatus.OverLimitBlocked)]
-    [InlineData(13, UserLimitPolicy.Warn, UserLimitStatus.OverLimitBlocked)]
-    public void UserLimitEvaluator_floors_the_extra_users(int users, UserLimitPolicy policy, UserLimitStatus expected)
+    [InlineData(10, 10, 0.25, UserLimitPolicy.Block, UserLimitStatus.WithinLimit)]
+    [InlineData(12, 10, 0.25, UserLimitPolicy.Warn, UserLimitStatus.OverLimitWarning)]
+    [InlineData(12, 10, 0.25, UserLimitPolicy.Block, UserLimitStatus.OverLimitBlocked)]
+    [InlineData(13, 10, 0.25, UserLimitPolicy.Warn, UserLimitStatus.OverLimitBlocked)]
+    [InlineData(129, 100, 0.29, UserLimitPolicy.Warn, UserLimitStatus.OverLimitWarning)]
+    public void UserLimitEvaluator_floors_the_extra_users(
+        int users, int maxUsers, double percentage, UserLimitPolicy policy, UserLimitStatus expected)
     {
-        Assert.Equal(expected, UserLimitEvaluator.Evaluate(users, 10, 0.25, policy));
+        Assert.Equal(expected, UserLimitEvaluator.Evaluate(users, maxUsers, percentage, policy));
     }
 
     [Theory]
