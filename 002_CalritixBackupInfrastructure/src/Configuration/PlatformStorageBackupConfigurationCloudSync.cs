@@ -3,6 +3,7 @@ using System.Text.Json;
 
 using Calritix.Backup.Application.Configuration;
 using Calritix.Backup.Application.Provisioning;
+using Calritix.Backup.Application.Recovery;
 using Calritix.Backup.Application.Storage;
 using Calritix.Backup.Application.Storage.Operations;
 using Calritix.Backup.Shared.Configuration;
@@ -31,27 +32,38 @@ public sealed class PlatformStorageBackupConfigurationCloudSync : IBackupConfigu
 
     private readonly IStorageProviderResolver storageProviderResolver;
     private readonly IProvisioningSettingsReader provisioningReader;
+    private readonly ICloudRecoveryGate recoveryGate;
     private readonly ILogger<PlatformStorageBackupConfigurationCloudSync> logger;
 
     public PlatformStorageBackupConfigurationCloudSync(
         IStorageProviderResolver storageProviderResolver,
         IProvisioningSettingsReader provisioningReader,
+        ICloudRecoveryGate recoveryGate,
         ILogger<PlatformStorageBackupConfigurationCloudSync> logger)
     {
         this.storageProviderResolver = storageProviderResolver;
         this.provisioningReader = provisioningReader;
+        this.recoveryGate = recoveryGate;
         this.logger = logger;
     }
 
     /// <summary>
     /// Replaces the snapshot. A target without tenant scope, a missing client API key or an upload
     /// the provider reports as failed is logged and skipped; an exception the provider throws
-    /// reaches the caller (the configuration store logs it).
+    /// reaches the caller (the configuration store logs it). Until the cloud recovery is resolved, a
+    /// configuration without jobs (a fresh install's platform target) is not uploaded, so the
+    /// snapshot an earlier installation left stays there to be offered.
     /// </summary>
     public async Task TryUploadAsync(StorageTargetOptions target, BackupConfiguration configuration, CancellationToken cancellationToken = default)
     {
         ArgumentNullException.ThrowIfNull(target);
         ArgumentNullException.ThrowIfNull(configuration);
+
+        if (configuration.Jobs.Count == 0 && !recoveryGate.WaitForResolutionAsync(CancellationToken.None).IsCompleted)
+        {
+            logger.LogInformation("Bulut kurtarma sonuçlanmadı; işi olmayan yapılandırma bulut anlık görüntüsünün yerine yüklenmedi.");
+            return;
+        }
 
         if (!TryResolveScope(target, out var tenantId, out var clientApiKey, out var objectKey))
         {

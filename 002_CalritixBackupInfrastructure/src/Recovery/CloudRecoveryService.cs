@@ -69,8 +69,8 @@ public sealed class CloudRecoveryService : ICloudRecoveryService
         {
             try
             {
-                // Saving the platform target alone also writes a snapshot, so only one that brings
-                // jobs is worth offering.
+                // A snapshot of the platform target alone (saved once the recovery was resolved) may
+                // be there, so only one that brings jobs is worth offering.
                 hasSettingsOffer = await configurationCloudSync.HasCloudSnapshotAsync(target, cancellationToken).ConfigureAwait(false)
                     && await configurationCloudSync.DownloadSnapshotAsync(target, cancellationToken).ConfigureAwait(false) is { Jobs.Count: > 0 };
             }

@@ -348,12 +348,6 @@ public sealed class BackupJobTests
         platform.ObjectKey.SubscriptionId = Guid.NewGuid().ToString();
         platform.ObjectKey.ClientId = "makine-1";
 
-        // The reinstalled machine knows only the platform target its licence gives.
-        await using var reinstalled = BackupInfrastructureHost.Create(folder, "yeni");
-        await reinstalled.Get<IBackupConfigurationStore>().SaveAsync(new BackupConfiguration { StorageTargets = [platform] });
-        var recovery = reinstalled.Get<ICloudRecoveryService>();
-        Assert.Equal(CloudRecoveryOffer.None, await recovery.GetOfferAsync(forceCheck: true));
-
         // The earlier machine kept its settings and a run there.
         BackupRunResult earlierRun;
         await using (var earlier = BackupInfrastructureHost.Create(folder, "eski"))
@@ -361,6 +355,13 @@ public sealed class BackupJobTests
             var (_, job) = await SaveJobAsync(earlier, [Files(folder, "Belgeler", ("a.txt", "bir"))], [platform]);
             earlierRun = await earlier.Get<IBackupRunCoordinator>().RunJobAsync(new BackupJobRunRequest(job.Id));
         }
+
+        // The reinstalled machine knows only the platform target its licence gives; saving it does
+        // not replace the earlier snapshot before the recovery is resolved.
+        await using var reinstalled = BackupInfrastructureHost.Create(folder, "yeni");
+        var recovery = reinstalled.Get<ICloudRecoveryService>();
+        Assert.Equal(CloudRecoveryOffer.None, await recovery.GetOfferAsync(forceCheck: true));
+        await reinstalled.Get<IBackupConfigurationStore>().SaveAsync(new BackupConfiguration { StorageTargets = [platform] });
 
         var offer = await recovery.GetOfferAsync(forceCheck: true);
         var gate = reinstalled.Get<ICloudRecoveryGate>().WaitForResolutionAsync();

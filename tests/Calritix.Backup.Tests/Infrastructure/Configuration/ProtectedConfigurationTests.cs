@@ -7,6 +7,7 @@ using Calritix.Backup.Application.Storage;
 using Calritix.Backup.Application.Storage.Operations;
 using Calritix.Backup.Infrastructure.Configuration;
 using Calritix.Backup.Infrastructure.Provisioning;
+using Calritix.Backup.Infrastructure.Recovery;
 using Calritix.Backup.Platform.Ui.Provisioning;
 using Calritix.Backup.Shared.Configuration;
 using Calritix.Backup.Shared.Databases;
@@ -42,7 +43,7 @@ public sealed class ProtectedConfigurationTests
 
         var atRest = await File.ReadAllBytesAsync(options.FilePath);
         var query = new BackupConfigurationQueryService(new ProtectedBackupConfigurationStore(
-            Options.Create(options), new PlatformStorageBackupConfigurationCloudSync(storage, ProvisioningReader(folder), NullLogger<PlatformStorageBackupConfigurationCloudSync>.Instance),
+            Options.Create(options), new PlatformStorageBackupConfigurationCloudSync(storage, ProvisioningReader(folder), new CloudRecoveryGate(), NullLogger<PlatformStorageBackupConfigurationCloudSync>.Instance),
             NullLogger<ProtectedBackupConfigurationStore>.Instance));
         var snapshot = await query.GetSnapshotAsync();
 
@@ -90,9 +91,10 @@ public sealed class ProtectedConfigurationTests
         configuration.Jobs.Add(new BackupJobOptions { Name = "Gece Yedeği" });
 
         await Store(StoreOptions(folder), storage, folder).SaveAsync(configuration);
-        var sync = new PlatformStorageBackupConfigurationCloudSync(storage, ProvisioningReader(folder), NullLogger<PlatformStorageBackupConfigurationCloudSync>.Instance);
+        var sync = new PlatformStorageBackupConfigurationCloudSync(storage, ProvisioningReader(folder), new CloudRecoveryGate(), NullLogger<PlatformStorageBackupConfigurationCloudSync>.Instance);
         storage.FailUploads = true;
-        await Store(StoreOptions(folder), storage, folder).SaveAsync(new BackupConfiguration { StorageTargets = [platformTarget] });
+        await Store(StoreOptions(folder), storage, folder).SaveAsync(
+            new BackupConfiguration { StorageTargets = [platformTarget], Jobs = [new BackupJobOptions { Name = "Başka" }] });
 
         var (objectKey, envelope) = Assert.Single(storage.Objects);
         Assert.Equal("tenants/0b7c3f0e-6a53-4c1f-9d25-2f6b8d1e4a90/subscriptions/s-1/clients/m-1/apps/chrono-backup/_config/backup-settings.enc", objectKey);
@@ -116,7 +118,7 @@ public sealed class ProtectedConfigurationTests
     private static ProtectedBackupConfigurationStore Store(ProtectedBackupConfigurationStoreOptions options, InMemoryStorage storage, TempFolder folder)
         => new(
             Options.Create(options),
-            new PlatformStorageBackupConfigurationCloudSync(storage, ProvisioningReader(folder), NullLogger<PlatformStorageBackupConfigurationCloudSync>.Instance),
+            new PlatformStorageBackupConfigurationCloudSync(storage, ProvisioningReader(folder), new CloudRecoveryGate(), NullLogger<PlatformStorageBackupConfigurationCloudSync>.Instance),
             NullLogger<ProtectedBackupConfigurationStore>.Instance);
 
     private static ProvisioningSettingsReader ProvisioningReader(TempFolder folder)
