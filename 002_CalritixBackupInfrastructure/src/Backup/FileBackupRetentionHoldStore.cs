@@ -47,7 +47,12 @@ public sealed class FileBackupRetentionHoldStore:IBackupRetentionHoldStore
         await Gate.WaitAsync(cancellationToken).ConfigureAwait(false);
         try
         {
-            var current=await ReadAllAsync(cancellationToken).ConfigureAwait(false);
+            var current=await TryReadAllAsync(cancellationToken).ConfigureAwait(false);
+            if (current is null)
+            {
+                return;
+            }
+
             // Identity of a hold is the triple RunId, TargetId, ObjectKey; adding a triple already
             // present is a no-op, and duplicates inside the incoming batch are dropped too.
             var set=current.Select(item=>(item.RunId,item.TargetId,item.ObjectKey)).ToHashSet();
@@ -84,7 +89,12 @@ public sealed class FileBackupRetentionHoldStore:IBackupRetentionHoldStore
         await Gate.WaitAsync(cancellationToken).ConfigureAwait(false);
         try
         {
-            var current=await ReadAllAsync(cancellationToken).ConfigureAwait(false);
+            var current=await TryReadAllAsync(cancellationToken).ConfigureAwait(false);
+            if (current is null)
+            {
+                return;
+            }
+
             // Keys not present in the file are ignored; if none match, the file is not rewritten.
             var keySet=keys.ToHashSet();
             var next=current.Where(item=>!keySet.Contains((item.RunId,item.TargetId,item.ObjectKey))).ToList();
@@ -100,10 +110,18 @@ public sealed class FileBackupRetentionHoldStore:IBackupRetentionHoldStore
     }
 
     /// <summary>
-    /// A missing, unreadable or corrupt file reads as an empty list, so the next successful write
-    /// replaces it with only what the caller adds after that.
+    /// A missing, unreadable or corrupt file reads as an empty list.
     /// </summary>
     private async Task<List<BackupRetentionHoldItem>> ReadAllAsync(CancellationToken cancellationToken)
+    {
+        return await TryReadAllAsync(cancellationToken).ConfigureAwait(false) ?? [];
+    }
+
+    /// <summary>
+    /// A missing or corrupt file reads as an empty list; an unreadable file reads as null so
+    /// updates leave it as it is.
+    /// </summary>
+    private async Task<List<BackupRetentionHoldItem>?> TryReadAllAsync(CancellationToken cancellationToken)
     {
         if (!File.Exists(options.FilePath))
         {
@@ -117,10 +135,14 @@ public sealed class FileBackupRetentionHoldStore:IBackupRetentionHoldStore
                 .ConfigureAwait(false)
                 ?? [];
         }
-        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or JsonException)
+        catch (JsonException)
         {
-            // Corrupt / locked files should not block the backup pipeline.
+            // Corrupt files should not block the backup pipeline.
             return [];
+        }
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
+        {
+            return null;
         }
     }
 
