@@ -156,7 +156,7 @@ public sealed class FirebirdDatabaseProvider : IDatabaseProvider
         // error here means the just-written backup is not restorable (missing
         // "create database" permission or a corrupt file).
         var scratchDatabasePath = Path.Combine(
-            Path.GetTempPath(),
+            Path.GetDirectoryName(backupFilePath)!,
             $"calritix-fb-verify-{Guid.NewGuid():N}.fdb");
         var restore = new FbRestore
         {
@@ -195,7 +195,7 @@ public sealed class FirebirdDatabaseProvider : IDatabaseProvider
         {
             // Dropping through the server is tried first because the scratch database was created
             // by the server. The local file delete below is only a fallback for a file reachable
-            // at this same temp path.
+            // at this same path.
             await FbConnection.DropDatabaseAsync(BuildConnectionString(source, scratchDatabasePath))
                 .ConfigureAwait(false);
             return;
