@@ -134,13 +134,14 @@ public sealed class OracleDatabaseProvider : IDatabaseProvider
             UseShellExecute = false,
             RedirectStandardError = true,
             RedirectStandardOutput = true,
+            RedirectStandardInput = true,
             CreateNoWindow = true
         };
 
-        // The connect argument takes the form user/password@host:port/service. This is the same
-        // host, port and service used by BuildConnectionString, so expdp reaches the same database
-        // the provider tests against.
-        startInfo.ArgumentList.Add($"{source.Connection.UserName}/{source.Connection.Password}@{source.Connection.Host}:{port}/{serviceName}");
+        // The connect argument takes the form user@host:port/service; the password is supplied at
+        // expdp's prompt through standard input. This is the same host, port and service used by
+        // BuildConnectionString, so expdp reaches the same database the provider tests against.
+        startInfo.ArgumentList.Add($"{source.Connection.UserName}@{source.Connection.Host}:{port}/{serviceName}");
         startInfo.ArgumentList.Add("directory=" + expdpDirectory);
         startInfo.ArgumentList.Add("dumpfile=" + dumpFileName + ".dmp");
         startInfo.ArgumentList.Add("logfile=" + dumpFileName + ".log");
@@ -158,6 +159,9 @@ public sealed class OracleDatabaseProvider : IDatabaseProvider
             throw new InvalidOperationException(
                 "expdp bulunamadı. Oracle Client / Data Pump araçlarının kurulu ve hedef veritabanına erişebilir durumda olduğundan emin olun (genellikle DB sunucusunda veya TNS bağlantısı yapılandırılmış bir istemcide çalıştırılması gerekir), ya da kaynağın ayarlarında 'ExpdpPath' ile tam yolu belirtin.");
         }
+
+        await process.StandardInput.WriteLineAsync(source.Connection.Password).ConfigureAwait(false);
+        process.StandardInput.Close();
 
         // Both output pipes are drained before waiting for exit. If expdp filled an unread pipe
         // buffer, it would block on write and never exit, and WaitForExitAsync would hang until
