@@ -222,11 +222,15 @@ public sealed class AzureBlobStorageProvider : IStorageProvider
             ? 0
             : (int)((sourceLength + chunkSizeBytes - 1L) / chunkSizeBytes);
         var blockIds = new List<string>(totalBlocks);
-        // Block ids depend only on the index, so a resumed run rebuilds the same ids and can match
-        // them against blocks staged by an earlier attempt.
+        // Block ids depend on the index, the source length, the write time and the chunk size, so
+        // a resumed run rebuilds the same ids and can match them against blocks staged by an
+        // earlier attempt on the same source.
+        var sourceTag = sourceLength.ToString("X16", CultureInfo.InvariantCulture) +
+                        sourceLastWriteUtc.Ticks.ToString("X16", CultureInfo.InvariantCulture) +
+                        chunkSizeBytes.ToString("X8", CultureInfo.InvariantCulture);
         for (var blockIndex = 0; blockIndex < totalBlocks; blockIndex++)
         {
-            blockIds.Add(ComputeBlockId(blockIndex));
+            blockIds.Add(ComputeBlockId(blockIndex, sourceTag));
         }
         var stagedBlockIds = new HashSet<string>(StringComparer.Ordinal);
         // Uncommitted blocks are queried only when resuming. On a fresh upload every block is
@@ -334,11 +338,11 @@ public sealed class AzureBlobStorageProvider : IStorageProvider
         return StorageOperationResult.Success(stagedMessage, blobName, sourceLength);
     }
 
-    private static string ComputeBlockId(int index)
+    private static string ComputeBlockId(int index, string sourceTag)
     {
-        // The D8 padding keeps every id the same length, which the service requires of all block
-        // ids within one blob.
-        var plain = "block-" + index.ToString("D8", CultureInfo.InvariantCulture);
+        // The D8 padding and the fixed-width tag keep every id the same length, which the service
+        // requires of all block ids within one blob.
+        var plain = "block-" + index.ToString("D8", CultureInfo.InvariantCulture) + "-" + sourceTag;
         return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(plain));
     }
 
@@ -523,10 +527,10 @@ public sealed class AzureBlobStorageProvider : IStorageProvider
             return normalizedKey;
         }
 
-        // An empty key resolves to the prefix itself, which lets a list call with no prefix cover
-        // the whole base folder.
+        // An empty key resolves to the prefix and its slash, which lets a list call with no prefix
+        // cover the whole base folder and no sibling folder whose name starts the same way.
         return string.IsNullOrEmpty(normalizedKey)
-            ? basePrefix
+            ? basePrefix + "/"
             : $"{basePrefix}/{normalizedKey}";
     }
 
