@@ -106,11 +106,12 @@ internal static class ChunkedFileUploader
                         cancellationToken: cancellationToken)
                     .ConfigureAwait(false);
 
-                // Ending early on a zero-byte read stops a file that shrank during the copy from
-                // looping forever.
+                // A zero-byte read means the file shrank during the copy, so the copy fails
+                // instead of looping forever or moving an incomplete part file into place.
                 if (bytesRead <= 0)
                 {
-                    break;
+                    throw new IOException(
+                        $"Source file '{request.SourceFilePath}' became shorter than {sourceLength} bytes during the copy.");
                 }
 
                 await destination.WriteAsync(buffer.AsMemory(0, bytesRead), cancellationToken).ConfigureAwait(false);
