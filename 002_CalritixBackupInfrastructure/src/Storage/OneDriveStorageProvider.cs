@@ -594,33 +594,42 @@ public sealed class OneDriveStorageProvider : IStorageProvider, IInteractiveStor
             listUrl += "?$filter=" + Uri.EscapeDataString(filter);
         }
 
-        using (var listRequest = CreateRequest(HttpMethod.Get, listUrl, accessToken))
-        using (var response = await SharedHttpClient.SendAsync(listRequest, cancellationToken).ConfigureAwait(false))
+        var results = new List<StorageObjectDescriptor>();
+        string? nextUrl = listUrl;
+
+        while (!string.IsNullOrWhiteSpace(nextUrl))
         {
-            if (!response.IsSuccessStatusCode)
+            using (var listRequest = CreateRequest(HttpMethod.Get, nextUrl, accessToken))
+            using (var response = await SharedHttpClient.SendAsync(listRequest, cancellationToken).ConfigureAwait(false))
             {
-                var content = await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
-                throw new InvalidOperationException($"OneDrive list failed ({(int)response.StatusCode}): {content}");
+                if (!response.IsSuccessStatusCode)
+                {
+                    var content = await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
+                    throw new InvalidOperationException($"OneDrive list failed ({(int)response.StatusCode}): {content}");
+                }
+
+                var payload = await JsonSerializer
+                    .DeserializeAsync<OneDriveChildrenResponse>(await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false), JsonOptions, cancellationToken)
+                    .ConfigureAwait(false);
+
+                if (payload?.Value is null)
+                {
+                    break;
+                }
+
+                // Every page of children is read by following the next link. A missing size becomes 0.
+                results.AddRange(payload.Value
+                    .Select(item => new StorageObjectDescriptor(
+                        item.Name,
+                        item.Size ?? 0,
+                        item.LastModifiedDateTime,
+                        item.ETag)));
+
+                nextUrl = payload.NextLink;
             }
-
-            var payload = await JsonSerializer
-                .DeserializeAsync<OneDriveChildrenResponse>(await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false), JsonOptions, cancellationToken)
-                .ConfigureAwait(false);
-
-            if (payload?.Value is null)
-            {
-                return Array.Empty<StorageObjectDescriptor>();
-            }
-
-            // Only the first page of children is read. A missing size becomes 0.
-            return payload.Value
-                .Select(item => new StorageObjectDescriptor(
-                    item.Name,
-                    item.Size ?? 0,
-                    item.LastModifiedDateTime,
-                    item.ETag))
-                .ToList();
         }
+
+        return results;
     }
 
     /// <summary>
@@ -770,6 +779,9 @@ public sealed class OneDriveStorageProvider : IStorageProvider, IInteractiveStor
     {
         [JsonPropertyName("value")]
         public List<OneDriveItem> Value { get; set; } = [];
+
+        [JsonPropertyName("@odata.nextLink")]
+        public string? NextLink { get; set; }
     }
 
     private sealed class OneDriveItem
