@@ -38,7 +38,7 @@ public partial class App : System.Windows.Application
             PlatformHostBuilder.Build(builder);
 
             var app = builder.Build();
-            await app.StartAsync().ConfigureAwait(false);
+            await app.StartAsync();
 
             await app.Services.GetRequiredService<ISettingsService<OidcSettings>>()
                 .Load();
