@@ -367,12 +367,24 @@ public partial class App
 
         // Build runs the configuration, logging and service callbacks above. Exceptions thrown
         // from them surface here, before anything has started.
-        host = hostBuilder.Build();
+        try
+        {
+            host = hostBuilder.Build();
 
-        // Starts the hosted services registered by the infrastructure layer. Because of
-        // ConfigureAwait(false), any code added after this await may run off the UI thread and
-        // must dispatch before touching windows.
-        await host.StartAsync().ConfigureAwait(false);
+            // Starts the hosted services registered by the infrastructure layer. Because of
+            // ConfigureAwait(false), any code added after this await may run off the UI thread and
+            // must dispatch before touching windows.
+            await host.StartAsync().ConfigureAwait(false);
+        }
+        catch (Exception exception)
+        {
+            var message = BuildStartupErrorMessage(exception);
+            Dispatcher.Invoke(() =>
+            {
+                MessageBox.Show(message, "Startup error", MessageBoxButton.OK, MessageBoxImage.Error);
+                Shutdown(1);
+            });
+        }
     }
 
     /// <summary>
