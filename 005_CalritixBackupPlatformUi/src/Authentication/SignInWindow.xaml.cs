@@ -98,8 +98,13 @@ public partial class SignInWindow : Syncfusion.Windows.Shared.ChromelessWindow
                 OnExitRequested(this, EventArgs.Empty);
             }
         }
-        catch
+        catch (Exception ex)
         {
+            AppMessageBox.Show(
+                ex.Message,
+                "Hata",
+                MessageBoxButton.OK,
+                MessageBoxImage.Error);
         }
     }
 
