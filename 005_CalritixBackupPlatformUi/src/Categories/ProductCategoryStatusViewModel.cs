@@ -19,7 +19,7 @@ public sealed class ProductCategoryStatusViewModel : ViewModelBase
     {
         // ReasonOptions is initialized before the constructor body runs, so index 0 already exists
         // here.
-        _selectedReason = ReasonOptions[0];
+        _selectedReason = ReasonOptions.FirstOrDefault(o => o.Value == "Discontinued") ?? ReasonOptions[0];
     }
 
     private ProductCategoryStatusReasonOption _selectedReason;
