@@ -6,8 +6,8 @@ using Calritix.Platform.Common.Mvvm;
 namespace Calritix.Backup.Platform.Ui.PaymentGateway;
 
 /// <summary>
-/// Form state for a payment provider with its free-form key/value settings. Only Code and
-/// DisplayName are validated; parameter rows are not.
+/// Form state for a payment provider with its free-form key/value settings. Code and
+/// DisplayName are validated, and parameter keys must be unique after trimming.
 /// </summary>
 public sealed class PaymentGatewayProviderEditViewModel : ViewModelBase
 {
@@ -112,6 +112,15 @@ public sealed class PaymentGatewayProviderEditViewModel : ViewModelBase
             return;
         }
 
+        if (Parameters
+            .Where(parameter => !string.IsNullOrWhiteSpace(parameter.Key))
+            .GroupBy(parameter => parameter.Key.Trim())
+            .Any(group => group.Count() > 1))
+        {
+            SetValidation("Parametre anahtarları benzersiz olmalıdır.");
+            return;
+        }
+
         SetValidation(null);
     }
 
@@ -123,7 +132,8 @@ public sealed class PaymentGatewayProviderEditViewModel : ViewModelBase
 
     /// <summary>
     /// Rows with a blank key are skipped and keys are trimmed, so " apiKey " and "apiKey" collide;
-    /// ToDictionary then throws on the duplicate. A null value is sent as an empty string.
+    /// Validate refuses such a pair before the request is built. A null value is sent as an empty
+    /// string.
     /// </summary>
     public PaymentGatewayProviderEditRequest ToRequest() => new()
     {
