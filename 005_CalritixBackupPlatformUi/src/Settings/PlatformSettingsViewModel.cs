@@ -1755,6 +1755,7 @@ public sealed class PlatformSettingsViewModel : ViewModelBase
             };
             string endpoint = ProvisioningEndpoint.Trim();
             config.ServiceURL = Uri.TryCreate(endpoint, UriKind.Absolute, out Uri? endpointUri)
+                && (endpointUri.Scheme == Uri.UriSchemeHttp || endpointUri.Scheme == Uri.UriSchemeHttps)
                 ? endpointUri.ToString()
                 : (ProvisioningStorageUseSsl ? "https://" : "http://") + endpoint;
             using AmazonS3Client s3 = new(new BasicAWSCredentials(ProvisioningAccessKey.Trim(), ProvisioningSecretKey), config);
