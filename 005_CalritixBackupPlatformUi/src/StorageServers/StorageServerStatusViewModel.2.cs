@@ -8,9 +8,10 @@ public sealed class StorageServerStatusViewModel : ViewModelBase
 {
     public StorageServerStatusViewModel()
     {
-        // Starts on the first option so a reason is selected before TargetIsActive is ever set;
-        // that setter only changes the reason when the value actually changes.
-        selectedReason = ReasonOptions[0];
+        // Starts on the deactivation default, matching the initial inactive target, so a reason is
+        // selected before TargetIsActive is ever set; that setter only changes the reason when the
+        // value actually changes.
+        selectedReason = ReasonOptions.FirstOrDefault(o => o.Value == "MaintenanceRequired") ?? ReasonOptions[0];
     }
 
     private StorageServerStatusReasonOption selectedReason;
