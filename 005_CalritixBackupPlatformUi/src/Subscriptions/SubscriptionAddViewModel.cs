@@ -492,6 +492,11 @@ public sealed partial class SubscriptionAddViewModel : ViewModelBase
         try
         {
             IReadOnlyList<ProductPriceRow> prices = await productDirectoryService.ListPricesAsync(product.ProductId).ConfigureAwait(true);
+            if (!Equals(product, SelectedProduct))
+            {
+                return;
+            }
+
             if (product.IsStorageBased)
             {
                 // Only current rows with a storage size qualify, ordered by size and then billing cycle,
@@ -524,6 +529,11 @@ public sealed partial class SubscriptionAddViewModel : ViewModelBase
         }
         catch (InvalidOperationException)
         {
+            if (!Equals(product, SelectedProduct))
+            {
+                return;
+            }
+
             StorageCapacityOptions = [];
             UserPricePlanOptions = [];
         }
