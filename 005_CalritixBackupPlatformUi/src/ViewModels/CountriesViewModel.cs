@@ -393,7 +393,7 @@ public sealed class CountriesViewModel : ViewModelBase
 
             StatusMessage = $"{Countries.Count} ülke dışa aktarıldı.";
         }
-        catch (IOException ex)
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
             StatusMessage = "Dışa aktarma başarısız: " + ex.Message;
         }
