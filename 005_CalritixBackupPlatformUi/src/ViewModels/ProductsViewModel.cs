@@ -515,7 +515,7 @@ public sealed class ProductsViewModel : ViewModelBase
 
             StatusMessage = $"{Products.Count} uygulama dışa aktarıldı.";
         }
-        catch (IOException ex)
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
             StatusMessage = "Dışa aktarma başarısız: " + ex.Message;
         }
