@@ -382,6 +382,10 @@ public sealed class RegionsViewModel : ViewModelBase
         {
             StatusMessage = "Dışa aktarma başarısız: " + ex.Message;
         }
+        catch (UnauthorizedAccessException ex)
+        {
+            StatusMessage = "Dışa aktarma başarısız: " + ex.Message;
+        }
     }
 
     /// <summary>
