@@ -344,15 +344,15 @@ public sealed class SubscriptionsViewModel : ViewModelBase
                     cancellationToken)
                 .ConfigureAwait(true);
 
+            // Reloading also refreshes server suggestions, so the new allocation is reflected in
+            // the next suggestion.
+            await RefreshAsync(cancellationToken).ConfigureAwait(true);
+
             // Creation can succeed even if the summary e-mail fails. A non-empty warning is shown
             // together with the success message instead of being treated as an error.
             StatusMessage = string.IsNullOrWhiteSpace(notificationWarning)
                 ? "Abonelik oluşturuldu."
                 : $"Abonelik oluşturuldu, ancak özet e-postası gönderilemedi: {notificationWarning}";
-
-            // Reloading also refreshes server suggestions, so the new allocation is reflected in
-            // the next suggestion.
-            await RefreshAsync(cancellationToken).ConfigureAwait(true);
         }
         catch (InvalidOperationException ex)
         {
@@ -754,7 +754,7 @@ public sealed class SubscriptionsViewModel : ViewModelBase
 
             StatusMessage = $"{Subscriptions.Count} abonelik dışa aktarıldı.";
         }
-        catch (IOException ex)
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
             StatusMessage = "Dışa aktarma başarısız: " + ex.Message;
         }
