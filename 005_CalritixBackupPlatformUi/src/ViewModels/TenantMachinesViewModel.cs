@@ -312,7 +312,7 @@ public sealed class TenantMachinesViewModel : ViewModelBase
 
             this.StatusMessage = $"{this.Machines.Count} makine dışa aktarıldı.";
         }
-        catch (IOException exception)
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
         {
             this.StatusMessage = "Dışa aktarma başarısız: " + exception.Message;
         }
