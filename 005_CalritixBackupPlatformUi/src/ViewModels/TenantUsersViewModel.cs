@@ -345,7 +345,7 @@ public sealed class TenantUsersViewModel : ViewModelBase
 
             StatusMessage = $"{Users.Count} kullanıcı dışa aktarıldı.";
         }
-        catch (IOException ioException)
+        catch (Exception ioException) when (ioException is IOException or UnauthorizedAccessException)
         {
             StatusMessage = "Dışa aktarma başarısız: " + ioException.Message;
         }
