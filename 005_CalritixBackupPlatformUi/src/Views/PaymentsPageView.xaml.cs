@@ -37,6 +37,12 @@ public partial class PaymentsPageView : UserControl
     /// </summary>
     private async void OnLoaded(object sender, RoutedEventArgs e)
     {
+        if (viewModel is not null)
+        {
+            viewModel.PropertyChanged -= OnViewModelPropertyChanged;
+            viewModel.PropertyChanged += OnViewModelPropertyChanged;
+        }
+
         try
         {
             await Browser.EnsureCoreWebView2Async().ConfigureAwait(true);
@@ -49,8 +55,8 @@ public partial class PaymentsPageView : UserControl
     }
 
     /// <summary>
-    /// The view model handler is removed on unload, but it is not attached again on the next
-    /// Loaded; it is only re-attached when the DataContext changes.
+    /// The view model handler is removed on unload and attached again on the next Loaded or when
+    /// the DataContext changes.
     /// </summary>
     private void OnUnloaded(object sender, RoutedEventArgs e)
     {
