@@ -626,6 +626,11 @@ public sealed class MainViewModel : ViewModelBase
         {
             this.DestinationInfo = "Hedef depolama sunucusu cozumleniyor...";
             var servers = await this.storageServerDirectoryService.ListAsync().ConfigureAwait(true);
+            if (!ReferenceEquals(this.selectedSubscription, subscription))
+            {
+                return;
+            }
+
             var server = servers.FirstOrDefault(s => string.Equals(s.StorageServerId, subscription.AssignedStorageServerId, StringComparison.OrdinalIgnoreCase));
 
             if (server is null)
@@ -641,6 +646,11 @@ public sealed class MainViewModel : ViewModelBase
         }
         catch (Exception exception)
         {
+            if (!ReferenceEquals(this.selectedSubscription, subscription))
+            {
+                return;
+            }
+
             this.DestinationInfo = $"Depolama sunuculari yuklenemedi: {exception.Message}";
             this.destinationConnection = null;
         }
