@@ -268,7 +268,7 @@ public sealed class BlacklistActivityViewModel : ViewModelBase
 
             StatusMessage = $"{Entries.Count} aktivite kaydı dışa aktarıldı.";
         }
-        catch (System.IO.IOException ex)
+        catch (Exception ex) when (ex is System.IO.IOException or UnauthorizedAccessException)
         {
             StatusMessage = $"Dışa aktarma başarısız: {ex.Message}";
         }

@@ -272,7 +272,7 @@ public sealed class BlacklistViewModel : ViewModelBase
 
             StatusMessage = $"{Entries.Count} kayıt dışa aktarıldı.";
         }
-        catch (IOException exception)
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
         {
             StatusMessage = "Dışa aktarma başarısız: " + exception.Message;
         }

@@ -384,7 +384,7 @@ public sealed class CurrenciesViewModel : ViewModelBase
 
             StatusMessage = $"{Currencies.Count} döviz dışa aktarıldı.";
         }
-        catch (IOException exception)
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
         {
             StatusMessage = "Dışa aktarma başarısız: " + exception.Message;
         }

@@ -835,7 +835,7 @@ public sealed class PaymentsPageViewModel : ViewModelBase
 
             StatusMessage = $"{Payments.Count} ödeme dışa aktarıldı.";
         }
-        catch (IOException exception)
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
         {
             StatusMessage = "Dışa aktarma başarısız: " + exception.Message;
         }

@@ -410,7 +410,7 @@ public sealed class PlatformMaintenancePlansViewModel : ViewModelBase
 
             StatusMessage = $"{Rows.Count} kayıt dışa aktarıldı.";
         }
-        catch (IOException ex)
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
             StatusMessage = "Dışa aktarma başarısız: " + ex.Message;
         }

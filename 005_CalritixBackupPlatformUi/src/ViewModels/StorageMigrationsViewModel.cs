@@ -423,7 +423,7 @@ public sealed class StorageMigrationsViewModel : ViewModelBase
 
             StatusMessage = $"{Rows.Count} kayıt dışa aktarıldı.";
         }
-        catch (IOException exception)
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
         {
             StatusMessage = "Dışa aktarma başarısız: " + exception.Message;
         }

@@ -578,7 +578,7 @@ public sealed class StorageServersViewModel : ViewModelBase
 
             StatusMessage = $"{Servers.Count} depolama sunucusu dışa aktarıldı.";
         }
-        catch (IOException ex)
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
             StatusMessage = $"Dışa aktarma başarısız: {ex.Message}";
         }

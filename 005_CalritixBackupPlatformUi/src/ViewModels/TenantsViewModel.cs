@@ -536,7 +536,7 @@ public sealed class TenantsViewModel : ViewModelBase
 
             StatusMessage = $"{Tenants.Count} kiracı dışa aktarıldı.";
         }
-        catch (IOException exception)
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
         {
             StatusMessage = "Dışa aktarma başarısız: " + exception.Message;
         }
