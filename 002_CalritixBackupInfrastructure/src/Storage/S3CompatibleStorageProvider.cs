@@ -788,7 +788,8 @@ public sealed class S3CompatibleStorageProvider : IStorageProvider, IServerSideC
 
     /// <summary>
     /// Same rule as Azure's blob prefix: the key goes under the target's prefix unless it already
-    /// starts with it, and an empty key stands for the prefix itself.
+    /// starts with it, and an empty key stands for the prefix and its slash, so a listing stays
+    /// inside the base folder.
     /// </summary>
     private static string ResolveObjectKey(S3Connection connection, string? requestedKey)
     {
@@ -801,7 +802,7 @@ public sealed class S3CompatibleStorageProvider : IStorageProvider, IServerSideC
             return normalizedKey;
         }
 
-        return string.IsNullOrEmpty(normalizedKey) ? basePrefix : $"{basePrefix}/{normalizedKey}";
+        return string.IsNullOrEmpty(normalizedKey) ? basePrefix + "/" : $"{basePrefix}/{normalizedKey}";
     }
 
     private sealed record S3Connection(
