@@ -283,10 +283,12 @@ public sealed class AzureBlobStorageProvider : IStorageProvider
             }
 
             source.Seek(offset, SeekOrigin.Begin);
+            // A file that shrank since its length was taken ends the upload with an
+            // EndOfStreamException, so a short block is never staged and committed.
             var bytesRead = await source.ReadAtLeastAsync(
                     buffer.AsMemory(0, requestedBytes),
                     requestedBytes,
-                    throwOnEndOfStream: false,
+                    throwOnEndOfStream: true,
                     cancellationToken: cancellationToken)
                 .ConfigureAwait(false);
 

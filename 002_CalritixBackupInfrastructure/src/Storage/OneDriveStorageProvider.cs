@@ -309,11 +309,12 @@ public sealed class OneDriveStorageProvider : IStorageProvider, IInteractiveStor
                     cancellationToken)
                 .ConfigureAwait(false);
 
-            // A short or empty read means the file shrank since its length was taken. The loop
-            // stops, but the success below still reports the original length.
+            // A short or empty read means the file shrank since its length was taken. The session
+            // then stays incomplete, so the upload fails instead of reporting the original length.
             if (bytesRead <= 0)
             {
-                break;
+                throw new IOException(
+                    $"Source file '{request.SourceFilePath}' became shorter than {sourceLength} bytes during the upload.");
             }
 
             var rangeStart = bytesCompleted;
