@@ -295,6 +295,14 @@ public sealed class BackupJobTests
 
         var holds = host.Get<IBackupRetentionHoldStore>();
         var hold = (await holds.ListAllAsync()).Single();
+        // While another process has the hold file open, an add leaves the file as it is rather
+        // than replacing it with the new hold alone.
+        using (new FileStream(Path.Combine(host.DataFolder, "holds.json"), FileMode.Open, FileAccess.Read, FileShare.None))
+        {
+            await holds.AddAsync([hold with { RunId = "yeni" }]);
+        }
+
+        Assert.Equal([hold], await holds.ListAllAsync());
         await holds.RemoveAsync([(hold.RunId, hold.TargetId, hold.ObjectKey)]);
         await holds.AddAsync([hold with { PurgeAfterUtc = DateTimeOffset.UtcNow.AddMinutes(-1) }]);
 

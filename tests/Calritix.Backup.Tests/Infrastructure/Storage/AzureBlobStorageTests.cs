@@ -31,6 +31,9 @@ public sealed class AzureBlobStorageTests
         var source = StorageTestKit.RandomFile(folder.Path, "db.bak", 2_500_000);
 
         await provider.TestAsync(target);
+        // A folder beside the prefix whose name starts the same way stays out of the listing.
+        await new BlobServiceClient(TestServers.AzuriteConnectionString).GetBlobContainerClient(target.AzureBlobStorage.ContainerName)
+            .UploadBlobAsync("yedekler-eski/db.bak", BinaryData.FromString("komşu"));
         var upload = await provider.UploadAsync(new StorageUploadRequest(target, source, "db/db.bak"));
         var listed = await provider.ListAsync(new StorageListRequest(target, null));
         var download = await provider.DownloadAsync(new StorageDownloadRequest(target, "db/db.bak", folder.File("out/db.bak")));

@@ -61,6 +61,25 @@ public sealed class LocalStorageTests
     }
 
     [Fact]
+    public async Task Chunked_copy_of_a_source_that_shrinks_meanwhile_fails_and_puts_no_copy_in_place()
+    {
+        using var folder = new TempFolder();
+        var kit = new StorageTestKit(folder.Path);
+        var provider = kit.Resolver.Resolve(StorageProviderKind.LocalFileSystem);
+        var target = StorageTestKit.Target(StorageProviderKind.LocalFileSystem, t => t.LocalFileSystem.DirectoryPath = Path.Combine(folder.Path, "store"));
+        var source = StorageTestKit.RandomFile(folder.Path, "big.bak", 3 * 1024 * 1024);
+        // Once the first MiB is copied, another writer cuts the file down to that MiB.
+        var progress = new StorageTestKit.SyncProgress(_ =>
+        {
+            using var writer = new FileStream(source, FileMode.Open, FileAccess.Write, FileShare.ReadWrite);
+            writer.SetLength(1024 * 1024);
+        });
+
+        await Assert.ThrowsAsync<IOException>(() => provider.UploadAsync(new StorageUploadRequest(target, source, "big.bak", Progress: progress)));
+        Assert.False(File.Exists(Path.Combine(folder.Path, "store", "big.bak")));
+    }
+
+    [Fact]
     public async Task Write_protection_where_asked_makes_the_copy_read_only()
     {
         using var folder = new TempFolder();

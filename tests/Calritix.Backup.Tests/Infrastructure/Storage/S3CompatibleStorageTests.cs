@@ -57,6 +57,10 @@ public sealed class S3CompatibleStorageTests
         var file = StorageTestKit.RandomFile(folder.Path, "db.bak", 300_000);
 
         await provider.TestAsync(source);
+        // A folder beside the prefix whose name starts the same way stays out of the listing.
+        var sibling = Target(StorageProviderKind.GenericS3Compatible, source.S3Compatible.BucketName);
+        sibling.S3Compatible.Prefix = "musteri-eski";
+        await provider.UploadAsync(new StorageUploadRequest(sibling, file, "db/db.bak"));
         var upload = await provider.UploadAsync(new StorageUploadRequest(source, file, "db/db.bak"));
         var again = await provider.UploadAsync(new StorageUploadRequest(source, file, "db/db.bak"));
         var listed = await provider.ListAsync(new StorageListRequest(source, null));
