@@ -461,11 +461,11 @@ public sealed class MainViewModel : ViewModelBase
                 return;
             }
 
-            var stillExists = previousTenantId is not null
+            var stillExistingTenant = previousTenantId is not null
                 ? this.Tenants.FirstOrDefault(t => string.Equals(t.TenantId, previousTenantId, StringComparison.OrdinalIgnoreCase))
                 : null;
 
-            if (stillExists is not null)
+            if (stillExistingTenant is not null)
             {
                 // Set around this assignment (as around the Clear above) so the SelectedTenant
                 // setter sees a refresh reselect and keeps the loaded preview; the finally resets it
@@ -476,7 +476,7 @@ public sealed class MainViewModel : ViewModelBase
                     // The setter rebuilds SubscriptionOptions and MachineOptions from the fresh
                     // dictionaries, so the previous subscription and machine are looked up in
                     // those new lists afterwards.
-                    this.SelectedTenant = stillExists;
+                    this.SelectedTenant = stillExistingTenant;
                 }
                 finally
                 {

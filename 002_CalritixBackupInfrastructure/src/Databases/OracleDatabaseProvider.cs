@@ -123,14 +123,14 @@ public sealed class OracleDatabaseProvider : IDatabaseProvider
 
         var configuredPath = source.ProviderProperties.GetValueOrDefault("ExpdpPath");
         // Without ExpdpPath, the bare name "expdp" is resolved through the process PATH.
-        var expdpArg = string.IsNullOrWhiteSpace(configuredPath) ? "expdp" : configuredPath;
+        var executable = string.IsNullOrWhiteSpace(configuredPath) ? "expdp" : configuredPath;
 
         // When no port is configured, 1521 is used. BuildConnectionString uses the same default.
         var port = source.Connection.Port ?? 1521;
 
         var startInfo = new ProcessStartInfo
         {
-            FileName = expdpArg,
+            FileName = executable,
             UseShellExecute = false,
             RedirectStandardError = true,
             RedirectStandardOutput = true,

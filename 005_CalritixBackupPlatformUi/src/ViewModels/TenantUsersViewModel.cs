@@ -208,8 +208,8 @@ public sealed class TenantUsersViewModel : ViewModelBase
                 // Subscriptions are fetched only when activating. When suspending,
                 // SubscriptionOptions is left untouched and SelectedSubscription is expected to
                 // stay null.
-                IReadOnlyList<SubscriptionRow> schedules = await subscriptionDirectoryService.ListAsync(cancellationToken).ConfigureAwait(true);
-                dialogViewModel.SubscriptionOptions = schedules
+                IReadOnlyList<SubscriptionRow> subscriptions = await subscriptionDirectoryService.ListAsync(cancellationToken).ConfigureAwait(true);
+                dialogViewModel.SubscriptionOptions = subscriptions
                     .Where(s => s.TenantId == user.TenantId
                         && s.UserLimit is not null
                         && s.Status == "Active")

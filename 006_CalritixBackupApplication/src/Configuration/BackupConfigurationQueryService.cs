@@ -178,13 +178,13 @@ public sealed class BackupConfigurationQueryService(
         var hasAnyWork = databaseSources.Length > 0 || fileSources.Length > 0;
         // These flags are set only by referenced items that exist but are disabled. Ids that match
         // no configured item are dropped by the filters above and affect only the counts.
-        var missingSources = databaseSources.Any(source => !source.IsEnabled) || fileSources.Any(source => !source.IsEnabled);
-        var missingStorageTargets = storageTargets.Any(target => !target.IsEnabled);
+        var hasInactiveSource = databaseSources.Any(source => !source.IsEnabled) || fileSources.Any(source => !source.IsEnabled);
+        var hasInactiveTarget = storageTargets.Any(target => !target.IsEnabled);
         // A job is ready only when it is enabled, has at least one database or file source, has at
         // least one storage target, and none of the matched sources or targets is disabled.
-        var isReadyToRun = job.IsEnabled && hasAnyWork && storageTargets.Length > 0 && !missingSources && !missingStorageTargets;
+        var isReadyToRun = job.IsEnabled && hasAnyWork && storageTargets.Length > 0 && !hasInactiveSource && !hasInactiveTarget;
 
-        return new BackupJobSummary(job.Id, job.Name, job.IsEnabled, job.ScheduleKind, job.CronExpression, databaseSources.Length, fileSources.Length, storageTargets.Length, missingSources, missingStorageTargets, isReadyToRun);
+        return new BackupJobSummary(job.Id, job.Name, job.IsEnabled, job.ScheduleKind, job.CronExpression, databaseSources.Length, fileSources.Length, storageTargets.Length, hasInactiveSource, hasInactiveTarget, isReadyToRun);
     }
 
     private static StorageTargetSummary CreateStorageTargetSummary(StorageTargetOptions target, StorageTargetDefaultsOptions targetDefaults)

@@ -45,11 +45,11 @@ public sealed class EmailBackupNotificationService : IBackupNotificationService
 
         // A failed run gets two exceptions to the usual rules: it bypasses the master IsEnabled
         // switch, and it may fall back to the activated user's address.
-        bool isLicenseExpiresBeforeAlert = result.Status == BackupRunStatus.Failed;
+        bool isFailedRun = result.Status == BackupRunStatus.Failed;
         // Because && binds tighter than ||, this reads as "!ShouldNotify || (!IsEnabled &&
         // !failed)". NotifyOnFailure is still honoured, but a failed run is sent even when e-mail
         // is disabled.
-        if (!ShouldNotify(configuration.Email, result.Status) || !configuration.Email.IsEnabled && !isLicenseExpiresBeforeAlert)
+        if (!ShouldNotify(configuration.Email, result.Status) || !configuration.Email.IsEnabled && !isFailedRun)
         {
             return;
         }
@@ -62,7 +62,7 @@ public sealed class EmailBackupNotificationService : IBackupNotificationService
 
         // The fallback applies only to failed runs. The activation store may return null or a
         // blank address, and then no recipient is added.
-        if (recipients.Count == 0 && isLicenseExpiresBeforeAlert)
+        if (recipients.Count == 0 && isFailedRun)
         {
             string? activatedUserEmail = activationInfoStore.TryRead()?.ActivatedUserEmail;
             if (!string.IsNullOrWhiteSpace(activatedUserEmail))
