@@ -27,7 +27,7 @@ public static class StorageProviderChunkingLimits
             StorageProviderKind.DigitalOceanSpaces or
             StorageProviderKind.OracleCloudObjectStorage or
             StorageProviderKind.IbmCloudObjectStorage or
-            StorageProviderKind.GoogleCloudStorage => 5L * 1024L * 1024L * 1024L,
+            StorageProviderKind.GoogleCloudStorage => 5L * 1024L * OneMiB,
 
             // Microsoft's Put Blob limit is 5,000 decimal MiB, which is not
             // an integral mebibyte value: 5,242,880,000 bytes.
