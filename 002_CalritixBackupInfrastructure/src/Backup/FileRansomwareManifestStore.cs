@@ -32,8 +32,7 @@ public sealed class FileRansomwareManifestStore:IRansomwareManifestStore
         try
         {
             await using var stream=File.OpenRead(filePath);
-            var manifest=await JsonSerializer.DeserializeAsync<Dictionary<string,RansomwareManifestEntry>>(stream,SerializerOptions,cancellationToken).ConfigureAwait(false);
-            return manifest;
+            return await JsonSerializer.DeserializeAsync<Dictionary<string,RansomwareManifestEntry>>(stream,SerializerOptions,cancellationToken).ConfigureAwait(false);
         }
         catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or JsonException)
         {

@@ -40,8 +40,7 @@ public sealed class FileResumableRunStateStore:IResumableRunStateStore
         try
         {
             await using var stream=File.OpenRead(filePath);
-            var state=await JsonSerializer.DeserializeAsync<ResumableRunState>(stream,SerializerOptions,cancellationToken).ConfigureAwait(false);
-            return state;
+            return await JsonSerializer.DeserializeAsync<ResumableRunState>(stream,SerializerOptions,cancellationToken).ConfigureAwait(false);
         }
         catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or JsonException)
         {

@@ -365,7 +365,7 @@ public sealed class MySqlDatabaseProvider : IDatabaseProvider
         var builder = new MySqlConnectionStringBuilder
         {
             Server = source.Connection.Host,
-            Port = (uint?)(source.Connection.Port ?? 3306) ?? 3306,
+            Port = (uint)(source.Connection.Port ?? 3306),
             UserID = source.Connection.UserName,
             Password = source.Connection.Password,
             ConnectionTimeout = 30,

@@ -187,9 +187,8 @@ public sealed class ProductPriceAddViewModel : ViewModelBase
             // the options. An empty list leaves the selection null, which fails validation.
             if (this.SetProperty(ref this.currencyOptions, value) && this.SelectedCurrency is null)
             {
-                var defaultCurrencyId = this.DefaultCurrencyId;
                 // Matched by Guid.ToString() text (lowercase, hyphenated) against CurrencyId.
-                CurrencyRow? defaultCurrency = defaultCurrencyId is { } id
+                CurrencyRow? defaultCurrency = this.DefaultCurrencyId is { } id
                     ? value.FirstOrDefault(c => c.CurrencyId == id.ToString())
                     : null;
                 defaultCurrency ??= value.FirstOrDefault(c => c.Code == "TRY")

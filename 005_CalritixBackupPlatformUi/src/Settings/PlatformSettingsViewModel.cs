@@ -1476,11 +1476,10 @@ public sealed class PlatformSettingsViewModel : ViewModelBase
                 FromAddress = OtpFromAddress
             }
         };
-        PlatformPreferences persisted = updated;
         // The new object becomes the baseline before the save completes. A later save then builds
         // on these values even if this save failed.
-        loadedPreferences = persisted;
-        return settingsService.SaveAsync(persisted);
+        loadedPreferences = updated;
+        return settingsService.SaveAsync(updated);
     }
 
     private async Task TestProvisioningEmailAsync()

@@ -46,8 +46,7 @@ public sealed class HttpProvisioningPublishService : IProvisioningPublishService
 
         if (!response.IsSuccessStatusCode)
         {
-            var message = await ReadErrorAsync(response, timeoutCancellation.Token).ConfigureAwait(false);
-            throw new InvalidOperationException(message);
+            throw new InvalidOperationException(await ReadErrorAsync(response, timeoutCancellation.Token).ConfigureAwait(false));
         }
 
         var result = await response.Content.ReadFromJsonAsync<ProvisioningPublishResult>(JsonOptions, timeoutCancellation.Token).ConfigureAwait(false);
