@@ -378,11 +378,7 @@ public sealed class RegionsViewModel : ViewModelBase
 
             StatusMessage = $"{Regions.Count} bölge dışa aktarıldı.";
         }
-        catch (System.IO.IOException ex)
-        {
-            StatusMessage = "Dışa aktarma başarısız: " + ex.Message;
-        }
-        catch (UnauthorizedAccessException ex)
+        catch (Exception ex) when (ex is System.IO.IOException or UnauthorizedAccessException)
         {
             StatusMessage = "Dışa aktarma başarısız: " + ex.Message;
         }
