@@ -228,7 +228,7 @@ internal sealed class NetworkShareConnection : IDisposable
     private const int NoError = 0;
     /// <summary>
     /// 85 is returned when a connection to the name already exists; it is treated as success so
-    /// that an open connection is reused.
+    /// that an open connection is reused, and it is not cancelled at Dispose.
     /// </summary>
     private const int ErrorAlreadyAssigned = 85; // mevcut bir bağlantıyı hatasız yeniden kullanmaya yönlendir
 
@@ -273,7 +273,9 @@ internal sealed class NetworkShareConnection : IDisposable
             throw new IOException($"Ağ paylaşımına bağlanılamadı ({remoteName}) - Win32 hata kodu: {result}. Kullanıcı adı/parola/domain alanlarını ve paylaşım izinlerini kontrol edin.");
         }
 
-        return new NetworkShareConnection(remoteName);
+        // A connection that already existed is reused but not owned, so Dispose leaves it to the
+        // operations still using it.
+        return new NetworkShareConnection(result == NoError ? remoteName : null);
     }
 
     /// <summary>

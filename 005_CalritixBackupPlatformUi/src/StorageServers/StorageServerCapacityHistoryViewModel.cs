@@ -284,6 +284,9 @@ public sealed class StorageServerCapacityHistoryViewModel : ViewModelBase
                 CurrentPlatformUserId(),
                 cancellationToken).ConfigureAwait(true);
             StatusMessage = "Kapasite artırımı geri alındı.";
+            // The server is back at the previous capacity; the refresh below finds no latest row
+            // to take it from when the undone increase was the only one.
+            CurrentCapacityGb = selected.PreviousCapacityGb;
             await RefreshAsync(cancellationToken).ConfigureAwait(true);
         }
         catch (InvalidOperationException exception)

@@ -97,7 +97,11 @@ public sealed class ValidationReportViewModel : ViewModelBase
         private set => SetProperty(ref statusMessage, value);
     }
 
-    private void SetDimension(bool storage)
+    /// <summary>
+    /// Async void, as a command's run is: a failure other than InvalidOperationException reaches
+    /// the dispatcher, where the application's unhandled-exception handler reports it.
+    /// </summary>
+    private async void SetDimension(bool storage)
     {
         // Choosing the current dimension again does not reload.
         if (isStorageDimension == storage)
@@ -108,7 +112,7 @@ public sealed class ValidationReportViewModel : ViewModelBase
         isStorageDimension = storage;
         OnPropertyChanged(nameof(IsStorageDimensionSelected));
         OnPropertyChanged(nameof(IsUserDimensionSelected));
-        _ = RefreshAsync();
+        await RefreshAsync();
     }
 
     public async Task RefreshAsync(CancellationToken cancellationToken = default)
@@ -118,11 +122,19 @@ public sealed class ValidationReportViewModel : ViewModelBase
         {
             // ConfigureAwait(true) keeps the rest on the UI thread, because the bound collections
             // below are changed after the await.
-            var newRows = isStorageDimension
+            var storage = isStorageDimension;
+            var newRows = storage
                 ? (await storageUsageService.ListAsync(cancellationToken).ConfigureAwait(true))
                     .Select(ToRow).ToList()
                 : (await userLimitValidationService.ListAsync(cancellationToken).ConfigureAwait(true))
                     .Select(ToRow).ToList();
+
+            // A dimension switch made during the await has started its own refresh, so this older
+            // result is dropped rather than shown under the other dimension.
+            if (storage != isStorageDimension)
+            {
+                return;
+            }
 
             // While this is set, the SelectedTenant setter does not filter, so writes during the
             // rebuild never filter against a half-built option list.

@@ -1,12 +1,14 @@
 using Calritix.Backup.Platform.Ui.MaintenancePlans;
 using Calritix.Backup.Platform.Ui.Models;
+using Calritix.Backup.Platform.Ui.Services;
 using Calritix.Backup.Platform.Ui.StorageMigrations;
+using Calritix.Backup.Platform.Ui.ViewModels;
 
 namespace Calritix.Backup.Tests.PlatformUi;
 
 /// <summary>
-/// Plain C# rules of the console's migration and maintenance-plan screens (the files are linked in,
-/// nothing of WPF is compiled here).
+/// Plain C# rules of the console's migration, maintenance-plan and validation-report screens (the
+/// files are linked in, nothing of WPF is compiled here).
 /// </summary>
 public sealed class ScreenRuleTests
 {
@@ -42,5 +44,30 @@ public sealed class ScreenRuleTests
         vm.ScheduledDate = DateTime.Today.AddDays(4);
         Assert.True(vm.IsValid);
         Assert.Equal("Yeni Bakım Planla", vm.DialogTitle);
+    }
+
+    [Fact]
+    public async Task Validation_report_keeps_the_chosen_dimension_when_an_earlier_load_ends_last()
+    {
+        var storageRows = new TaskCompletionSource<IReadOnlyList<StorageUsageRow>>();
+        var userRows = new UserLimits([new UserLimitValidationRow { TenantId = "t1", TenantTitle = "Kiracı", CurrentUsers = 6, MaxUsers = 5, PolicyText = "Uyar", StatusText = "Aşıldı" }]);
+        var vm = new ValidationReportViewModel(new StorageUsage(storageRows.Task), userRows);
+
+        var storageLoad = vm.RefreshAsync();
+        vm.IsUserDimensionSelected = true;
+        storageRows.SetResult([new StorageUsageRow { TenantId = "t2", CompanyName = "Firma", ApplicationCode = "Yedek", SyncUsedGb = 3, SyncQuotaGb = 2 }]);
+        await storageLoad;
+
+        Assert.Equal("Kullanıcı Limiti", Assert.Single(vm.Rows).Dimension);
+    }
+
+    private sealed class StorageUsage(Task<IReadOnlyList<StorageUsageRow>> rows) : IStorageUsageService
+    {
+        public Task<IReadOnlyList<StorageUsageRow>> ListAsync(CancellationToken cancellationToken = default) => rows;
+    }
+
+    private sealed class UserLimits(IReadOnlyList<UserLimitValidationRow> rows) : IUserLimitValidationService
+    {
+        public Task<IReadOnlyList<UserLimitValidationRow>> ListAsync(CancellationToken cancellationToken = default) => Task.FromResult(rows);
     }
 }
